@@ -1043,7 +1043,7 @@ namespace WinOfflineReader.View
                 // Each click adds one subscription, and each response removes one in
                 // resultHandler.
                 RESTService.Instance.ResetPasswordCompletedEvent_AHAEU += resultHandler;
-                RESTService.Instance.Resetpassword(reset_api_url, APIsConstants.APIsResetpasswordParaNameAHAEU, _reset_api_param);
+                RESTService.Instance.Resetpassword(reset_api_url, APIsConstants.APIsResetpasswordParaNameBRIVILIO, _reset_api_param);
 
             }
         }
