@@ -10,7 +10,7 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using WinOfflineReader.Model;
-using WinOfflineReader.Utils.UpdateMessageBoxCustom;
+using static WinOfflineReader.Utils.UpdateMessageBoxCustom;
 
 namespace WinOfflineReader
 {
@@ -144,7 +144,7 @@ namespace WinOfflineReader
         {
 
             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(AcceptAllCertifications);
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
 
             //Getting response file from url
             XmlDocument xmlDoc = new XmlDocument();
@@ -198,7 +198,8 @@ namespace WinOfflineReader
         /// <param name="e"></param>
         static void Completed(object sender, AsyncCompletedEventArgs e)
         {
-            InstallFile();
+            if (e.Error == null)
+                InstallFile();
         }
 
         /// <summary>
@@ -254,6 +255,7 @@ namespace WinOfflineReader
             {
                 Process p = new Process();
                 p.StartInfo.FileName = filePath;
+                p.StartInfo.UseShellExecute = true;
                 p.Start();
                 p.WaitForExit();
             }

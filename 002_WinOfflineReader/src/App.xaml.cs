@@ -57,6 +57,7 @@ namespace WinOfflineReader
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
             wnd = new Offline();
+            InitApplication();
             CultureInfo uiCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(uiCulture.Name);
             ServicePointManager.DefaultConnectionLimit = 1000;
@@ -493,7 +494,7 @@ namespace WinOfflineReader
             RegistryKey extensionSubKey = Registry.CurrentUser.CreateSubKey("Software\\classes\\.ipef");
             RegistryKey appsSubKey = Registry.CurrentUser.CreateSubKey("Software\\classes\\Applications\\WinOfflineReader.exe");
             RegistryKey userChoiceKey = Registry.CurrentUser.CreateSubKey("Software\\Microsorft\\windows\\CurrentVersion\\Explorer\\FileExts\\.ipef");
-            string location = Assembly.GetExecutingAssembly().Location;
+            string location = Environment.ProcessPath;
             Uri IconPath;
             if (OfflineModel.Instance.publisher_branding == ApplicationName.IPCReader.Value)
             {

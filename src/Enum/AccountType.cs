@@ -1,5 +1,6 @@
 using System;
 using WinOfflineReader.Json;
+using WinOfflineReader.Model;
 
 namespace WinOfflineReader.Enum
 {
@@ -23,26 +24,34 @@ namespace WinOfflineReader.Enum
 
         /// <summary>
         /// A token with an AuthType comes from an institution login (for example "INST_IP"); a
-        /// user token without it belongs to an institution when it carries an InstitutionId.
+        /// user token without it belongs to an institution when it carries an InstitutionId. Also
+        /// sets the matching user-kind flag of OfflineModel (IsInstCommonUser, IsInstSubUser or
+        /// IsNormalUser) and clears the other two.
         /// </summary>
         public static string ScholarAccounttype(Scholar_Token_Parser token)
         {
-            if (token == null)
-                return NORMAL.Value;
-            if (!string.IsNullOrEmpty(Convert.ToString(token.AuthType)))
-                return INSTITUTIONAL.Value;
-            if (!string.IsNullOrEmpty(Convert.ToString(token.InstitutionId)))
-                return INSTITUTIONAL_USER.Value;
-            return NORMAL.Value;
+            string type = NORMAL.Value;
+            if (token != null && !string.IsNullOrEmpty(Convert.ToString(token.AuthType)))
+                type = INSTITUTIONAL.Value;
+            else if (token != null && !string.IsNullOrEmpty(Convert.ToString(token.InstitutionId)))
+                type = INSTITUTIONAL_USER.Value;
+            OfflineModel.Instance.IsInstCommonUser = type == INSTITUTIONAL.Value;
+            OfflineModel.Instance.IsInstSubUser = type == INSTITUTIONAL_USER.Value;
+            OfflineModel.Instance.IsNormalUser = type == NORMAL.Value;
+            return type;
         }
 
         /// <summary>
         /// True when the token's BusinessModel claim is the e-library model, where books are
-        /// checked out and in.
+        /// checked out and in. Also sets OfflineModel.Elibrary to that and OfflineModel.Enterprise
+        /// to whether the claim is the enterprise model (callers call it for these flags alone).
         /// </summary>
         public static bool ScholarBussinessmodel(Scholar_Token_Parser token)
         {
-            return token != null && string.Equals(Convert.ToString(token.BusinessModel), "ELIBRARY", StringComparison.OrdinalIgnoreCase);
+            string model = token != null ? Convert.ToString(token.BusinessModel) : null;
+            OfflineModel.Instance.Elibrary = string.Equals(model, "ELIBRARY", StringComparison.OrdinalIgnoreCase);
+            OfflineModel.Instance.Enterprise = string.Equals(model, "ENTERPRISE", StringComparison.OrdinalIgnoreCase);
+            return OfflineModel.Instance.Elibrary;
         }
 
         /// <summary>

@@ -36,6 +36,10 @@ namespace WinOfflineReader.Model
         /// </summary>
         public Dictionary<int, string> DictChapters = new Dictionary<int, string>();
         /// <summary>
+        /// The spine in reading order: position to manifest item.
+        /// </summary>
+        public Dictionary<int, OPFItem> Spine = new Dictionary<int, OPFItem>();
+        /// <summary>
         /// "adv", "nav" or "ncx".
         /// </summary>
         public string tocType;

@@ -34,5 +34,6 @@ namespace WinOfflineReader.Model
         public string servernotetitle { get; set; }
         public string servernoteDescription { get; set; }
         public Visibility privacy { get; set; }
+        public pdftron.PDF.Annot annot { get; set; }
     }
 }

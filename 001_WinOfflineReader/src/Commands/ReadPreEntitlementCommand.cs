@@ -113,7 +113,7 @@ namespace WinOfflineReader.Commands
                         {
                             Console.WriteLine(e.ToString());
                         }
-                        if (EntitlementModel.Instance.userName == null || EntitlementModel.Instance.userName == "" && OfflineModel.Instance.pub_Name == Properties.Resources.zalleNor_Reader)
+                        if ((EntitlementModel.Instance.userName == null || EntitlementModel.Instance.userName == "") && OfflineModel.Instance.pub_Name == Properties.Resources.zalleNor_Reader)
                         {
                             StringBuilder urlStr = new StringBuilder();
                             // For the zalleNor reader, the still-encrypted info3 value is sent to

@@ -1134,7 +1134,7 @@ namespace WinOfflineReader.Commands {
 
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p18", htbl["filesize"]));
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p19", htbl["no_of_pages"]));
-                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p20", htbl["0"]));
+                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p20", "0"));
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p21", Enum.BrightnessLevel.DefaultBrigthtness.Value));
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p22", htbl["isVideoBook"]));
                                         // Bookindex records the book's position in the fetch page,
@@ -1182,7 +1182,7 @@ namespace WinOfflineReader.Commands {
 
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p18", htbl["filesize"]));
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p19", htbl["no_of_pages"]));
-                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p20", htbl["0"]));
+                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p20", "0"));
 
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p21", Enum.BrightnessLevel.DefaultBrigthtness.Value));
                                         cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@p22", htbl["isVideoBook"]));
@@ -1341,7 +1341,7 @@ namespace WinOfflineReader.Commands {
 
                 removeURL.Append(siteUrl).Append("/catalog/v1/subscriptions:removed").Append("?")
                     .Append("page-number=" + OfflineModel.Instance.pagenumber.ToString())
-                    .Append("&pagesize=100")
+                    .Append("&page-size=100")
                     .Append("&timeStamp=" + syncdate);
 
                 RESTService.Instance.RemovedProductsComplete += new RESTService.RemovedProductsCompleteCompletedEventHandler(resultHandler);
@@ -1349,7 +1349,7 @@ namespace WinOfflineReader.Commands {
 
                 addURL.Append(siteUrl).Append("/catalog/v1/subscriptions:added").Append("?")
                     .Append("page-number=" + OfflineModel.Instance.pagenumber.ToString())
-                    .Append("&pagesize=100")
+                    .Append("&page-size=100")
                     .Append("&timeStamp=" + syncdate);
 
                 // Enterprise accounts get their additions through the subscriptions:fetch and

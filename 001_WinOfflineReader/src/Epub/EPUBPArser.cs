@@ -312,10 +312,10 @@ namespace WinOfflineReader.Epub
                 }
                 id = node.Attributes["id"].Value;
                 string extn = "";
-                // The extension is the second dot-separated part of href, so "toc.v2.ncx" yields
-                // "v2" and that file is not seen as NCX by extension.
+                // The extension is the part after the last dot of the file name, so "../toc.ncx"
+                // yields "ncx".
                 if (node.Attributes["href"].Value.Split('.').Count() > 1)
-                    extn = node.Attributes["href"].Value.Split('.')[1].ToString();
+                    extn = Path.GetExtension(node.Attributes["href"].Value).TrimStart('.');
                 string media_type = node.Attributes["media-type"].Value;
                 string properties = string.Empty;
 
@@ -732,50 +732,11 @@ namespace WinOfflineReader.Epub
         {
             searchList.Clear();
 
-            //* Start Escape special character
-            string patternEscape = @"\p{Sc}";
-
-            // Currency symbols are escaped with a backslash so the term can be used as a regex
-            // pattern. delta moves each insert point past the backslashes already added.
-            MatchCollection matchList = Regex.Matches(SearchTerm, patternEscape, RegexOptions.IgnoreCase);
-            StringBuilder stb = new StringBuilder(SearchTerm);
-            int delta = 0;
-            delta = 0;
-            foreach (Match m in matchList)
-            {
-                stb.Insert(m.Index + delta, @"\");
-                delta++;
-            }
-
-            //searchTerm
-            SearchTerm = stb.ToString();
-
-            //String substitution
-            patternEscape = @"\₹";
-            String replacementEscape = @"\₹";
-
-            Regex regEscape = new Regex(patternEscape);
-            SearchTerm = regEscape.Replace(SearchTerm, replacementEscape);
-
-
-            patternEscape = @"\(";
-            replacementEscape = @"\(";
-
-            regEscape = new Regex(patternEscape);
-            SearchTerm = regEscape.Replace(SearchTerm, replacementEscape);
-
-
-
-            patternEscape = @"\)";
-            replacementEscape = @"\)";
-
-            regEscape = new Regex(patternEscape);
-            SearchTerm = regEscape.Replace(SearchTerm, replacementEscape);
+            //* Escape special character: the term is matched as plain text
+            SearchTerm = Regex.Escape(SearchTerm);
             //* End
             htmlContent = Regex.Replace(htmlContent, @"(\s)\s+", "$1");
             SearchTerm.ToLower().ToString();
-            // Both texts are lowercased, so an uppercase escape such as \P would turn into \p and
-            // change the pattern.
             MatchCollection mc = Regex.Matches(htmlContent.ToLower(), SearchTerm.ToLower().ToString(), RegexOptions.IgnoreCase);
             int i = mc.Count;
             foreach (Match m in mc)

@@ -7,28 +7,16 @@ using System.Windows.Controls;
 using System.Windows;
 using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
-using Ixbetor.Utility;
 using WinOfflineReader.Model;
-using WinOfflineReader.io;
-using WinOfflineReader.RealMVC.Views;
 using WinOfflineReader.Commands;
 using System.Windows.Forms;
-using WinOfflineReader.Popup;
-using WinOfflineReader.Schedulers;
 using WinOfflineReader.Properties;
-using wylib.es.integration.epub;
 using Newtonsoft.Json.Linq;
 using System.Windows.Threading;
 using WinOfflineReader.View;
-using wyxml;
 using System.Security.Cryptography;
 using WinOfflineReader.Enum;
 using Ionic.Zip;
-using WinOfflineReader.BookShelf;
-using ViewPDFCore2010;
-using wyEncrypt;
-using WinOfflineReader.RealMVC.ShareBook;
-using WinOfflineReader.Schedulers.NativeApp;
 
 namespace WinOfflineReader.Managers
 {
@@ -237,8 +225,8 @@ namespace WinOfflineReader.Managers
             }
             DataTable dt;
             // The total counts every matching row rather than one page, so the view can work out
-            // how many pages exist. Removed and expired rows are left out of the count.
-            String queryCount = @"SELECT COUNT(*) FROM ioffline_book as b, ioffline_site_user_book as sub, ioffline_user as u, ioffline_sites_master as sm WHERE sm.site_id=u.site_id  AND sm.site_id = sub.site_id AND sm.site_id = b.site_id AND u.user_id = sub.user_id AND u.user_id = sm.user_id AND b.dams_id = sub.dams_id AND sub.isVideoBook='NO' AND sub.download_status NOT LIKE 'removed' AND sub.download_status NOT LIKE 'expired' order by " + sortQuery + ";";
+            // how many pages exist. Expired rows are left out of the count, as they are of the list.
+            String queryCount = @"SELECT COUNT(*) FROM ioffline_book as b, ioffline_site_user_book as sub, ioffline_user as u, ioffline_sites_master as sm WHERE sm.site_id=u.site_id  AND sm.site_id = sub.site_id AND sm.site_id = b.site_id AND u.user_id = sub.user_id AND u.user_id = sm.user_id AND b.dams_id = sub.dams_id AND sub.isVideoBook='NO' AND sub.download_status NOT LIKE 'expired' order by " + sortQuery + ";";
 
             dt = new DataTable();
             dt = DBManager.Instance.returnDataTable(queryCount);
@@ -299,7 +287,7 @@ order by " + sortQuery + @")T Where rowvalue>" + OfflineModel.Instance.booksFrom
             BooksViewModel.Instance.AllBooksCount = Convert.ToInt32(dt.Rows[0][0]);
 
             //SORTING THE DOWNLOADED EBOOKS WITH CUSTOM SORTING OPTION
-            String query = @"SELECT T.* FROM (SELECT DISTINCT  ROW_NUMBER() OVER(ORDER BY b.title) AS Rowvalue, b.dams_id, b.site_id, b.product_id, b.title, b.subtitle, b.small_desc, b.main_desc, b.published_date, b.edition, b.ISBN10, 
+            String query = @"SELECT T.* FROM (SELECT DISTINCT  ROW_NUMBER() OVER(ORDER BY " + sortQuery + @") AS Rowvalue, b.dams_id, b.site_id, b.product_id, b.title, b.subtitle, b.small_desc, b.main_desc, b.published_date, b.edition, b.ISBN10, 
 b.ISBN13, sub.no_of_pages, b.bookimage, b.author_name, b.By, b.updated_date, b.site_rating_summary, b.encryption_version, sub.filesize, b.tocpath,b.md5_value, b.CP, sub.bookthumbnailimage, sub.download_date,ifnull( sub.read_count,  '0' )read_count, sub.download_percent, sub.download_status, sub.download_site_status, sub.lastread_date, sub.fileformat, sub.isVideoBook,sub.lastread_page, 
 sub.subscription_start_date, sub.insightsSite_id, sub.insightTenant_id, sub.subscription_end_date, sub.expiry_date, sub.user_id, sub.institution_id, sub.applyrule, sub.decryption_key, sub.CPFilePath, u.username, sm.publishername,
 sm.site_url 

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Reflection;
 using System.Data.SQLite;
 using DataTable = System.Data.DataTable;
-using WinOfflineReader.Controls.EbookText.Ez;
 
 namespace WinOfflineReader.Managers
 {

@@ -254,11 +254,12 @@ namespace WinOfflineReader.Managers
 
                 //Edition
                 {
-                    num = DT.Columns.Contains("edition").ToString() == "" ? "1" : DT.Rows[i]["edition"].ToString();
+                    num = !DT.Columns.Contains("edition") || DT.Rows[i]["edition"].ToString() == "" ? "1" : DT.Rows[i]["edition"].ToString();
                 }
 
                 //isbn10
                 {
+                    isbn10 = 0; isbn13 = 0;
                     bool IsNumeric = checkNumeric(DT.Rows[i]["ISBN10"].ToString());
                     if (DT.Rows[i]["ISBN10"].ToString() != "" && IsNumeric)
                     {
@@ -282,6 +283,7 @@ namespace WinOfflineReader.Managers
                 catch { }
                 //Get date (string) from expiry long
                 expiry_status = ExpiryTime.ToString("yyyy MMM dd");
+                if (OfflineModel.Instance.Scholar) expiry_status = ExpiryTime.ToString("dd-MM-yyyy");
                 expiryStr = Resources.Expires_on + ExpiryTime.ToString("yyyy MMM dd");
 
                 //Get Dams and ImageURL
@@ -298,6 +300,7 @@ namespace WinOfflineReader.Managers
                 imgop = percent / 100;
                 institution_id_val = !DT.Columns.Contains("institution_id") ? "" : DT.Rows[i]["institution_id"].ToString();
                 isVideoBook_val = !DT.Columns.Contains("isVideoBook") ? "" : DT.Rows[i]["isVideoBook"].ToString();
+                string access_type = !DT.Columns.Contains("access_type") ? "" : DT.Rows[i]["access_type"].ToString();
 
                 if (downloadstatus == BookDownloadStatus.DOWNLOAD_COMPLETE.Value)
                 {
@@ -397,6 +400,7 @@ namespace WinOfflineReader.Managers
                 OfflineModel.Instance.Token = !DT.Columns.Contains("token") ? OfflineModel.Instance.Token : DT.Rows[i]["token"].ToString();
                 OfflineModel.Instance.RefreshToken = !DT.Columns.Contains("Refreshtoken") ? OfflineModel.Instance.RefreshToken : DT.Rows[i]["Refreshtoken"].ToString();
                 OfflineModel.Instance.ParsedToken = Newtonsoft.Json.JsonConvert.DeserializeObject<Scholar_Token_Parser>(UserTokenParser.Instance.ParseUserInfoFromToken(OfflineModel.Instance.Token));
+                OfflineModel.Instance.currentInstitutionId = OfflineModel.Instance.ParsedToken != null ? OfflineModel.Instance.ParsedToken.InstitutionId : "";
                 AccountType.ScholarBussinessmodel(Newtonsoft.Json.JsonConvert.DeserializeObject<Scholar_Token_Parser>(UserTokenParser.Instance.ParseUserInfoFromToken(OfflineModel.Instance.Token)));
 
 
@@ -520,12 +524,16 @@ namespace WinOfflineReader.Managers
                     siteCode = siteCode_val,
                     insightsSiteId = insightsSiteiD,
                     insightTenantId = insightTenantiD,
-                    Book_index = Book_Index
+                    Book_index = Book_Index,
+                    access_type = access_type
                 }); ;
             }
 
             BooksViewModel.Instance.BookArrColl.Clear();
-            BooksViewModel.Instance.BookArrColl = bookArr;
+            // FilterBookArrColl keeps every loaded book; the shelf shows those filterKey selects
+            // ("All", "RESTRICTED_ACCESS" or "OPEN_ACCESS"; any other key shows none).
+            BooksViewModel.Instance.FilterBookArrColl = bookArr;
+            BooksViewModel.Instance.BookArrColl = new ObservableCollection<BSBookModel>(bookArr.Where(b => OfflineModel.Instance.filterKey == "All" || (OfflineModel.Instance.filterKey == "RESTRICTED_ACCESS" && b.access_type != "OPEN_ACCESS") || (OfflineModel.Instance.filterKey == "OPEN_ACCESS" && b.access_type == "OPEN_ACCESS")));
 
             if (BookShelfViewModel.Instance.Accounts.Count > 0)
             {

@@ -2,7 +2,7 @@ using pdftron.PDF;
 using System;
 using System.Drawing.Printing;
 using System.Drawing;
-using WinOfflineReader.View.PdfView;
+using static WinOfflineReader.View.PdfView;
 
 namespace PDFPrintClass
 {

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using MahApps.Metro;
 using System.Windows.Media.Animation;
 using System.Reflection;
 using WinOfflineReader.Model;

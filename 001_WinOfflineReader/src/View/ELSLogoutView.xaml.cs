@@ -3,9 +3,9 @@ using System.IO;
 
 namespace WinOfflineReader.View
 {
-    public class ELSLogoutView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector
+    public partial class ELSLogoutView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector
     {
-        public static readonly global::System.Windows.RoutedEvent LoginScreenEvent = global::System.Windows.EventManager.RegisterRoutedEvent("LoginScreen", global::System.Windows.RoutingStrategy.Bubble, typeof(global::System.Windows.RoutedEventHandler), typeof(global::WinOfflineReader.View.BSCustomLogoutItem));
+        public static readonly global::System.Windows.RoutedEvent LoginScreenEvent = global::System.Windows.EventManager.RegisterRoutedEvent("LoginScreen", global::System.Windows.RoutingStrategy.Bubble, typeof(global::System.Windows.RoutedEventHandler), typeof(global::WinOfflineReader.View.ELSLogoutView));
         public Offline wnd;
         private string site_id;
         public string userType = "";
@@ -13,18 +13,6 @@ namespace WinOfflineReader.View
         private DateTime syncTime;
         private string user_type;
         private int indx;
-        internal global::System.Windows.Controls.StackPanel itemGrid;
-        internal global::System.Windows.Controls.TextBlock elsusername;
-        internal global::System.Windows.Controls.TextBlock synctime;
-        internal global::System.Windows.Controls.Label sync;
-        internal global::System.Windows.Controls.TextBlock supportMsg;
-        internal global::System.Windows.Controls.Button els_common_logout;
-        internal global::System.Windows.Controls.TextBlock msg1;
-        internal global::System.Windows.Controls.TextBlock msg2;
-        internal global::System.Windows.Controls.Button els_Inst_logout;
-
-        internal global::System.Windows.Controls.Button els_institute_personalization;
-        private bool _contentLoaded;
 
 
         public ELSLogoutView(int indx)
@@ -331,87 +319,5 @@ namespace WinOfflineReader.View
 
 
 
-        [System.Diagnostics.DebuggerNonUserCode()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-        if ((this._contentLoaded))
-        {
-            return;
-        }
-        this._contentLoaded = true;
-        System.Uri resourceLocater = new System.Uri("/GardeNex;component/view/elslogoutview.xaml", System.UriKind.Relative);
-        
-#line 1 "..\..\..\view\ELSLogoutView.xaml"
-        System.Windows.Application.LoadComponent(this, resourceLocater);
-        
-        #line default
-        #line hidden
-    }
-    
-    [System.Diagnostics.DebuggerNonUserCode()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-    {
-        switch (connectionId)
-        {
-        case 1:
-        this.itemGrid = ((System.Windows.Controls.StackPanel)(target));
-        return;
-        case 2:
-        this.elsusername = ((System.Windows.Controls.TextBlock)(target));
-        return;
-        case 3:
-        this.synctime = ((System.Windows.Controls.TextBlock)(target));
-        return;
-        case 4:
-        this.sync = ((System.Windows.Controls.Label)(target));
-        
-        #line 33 "..\..\..\view\ELSLogoutView.xaml"
-        this.sync.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.sync_MouseLeftButtonDown);
-        
-        #line default
-        #line hidden
-        return;
-        case 5:
-        this.supportMsg = ((System.Windows.Controls.TextBlock)(target));
-        return;
-        case 6:
-        this.els_common_logout = ((System.Windows.Controls.Button)(target));
-        
-        #line 38 "..\..\..\view\ELSLogoutView.xaml"
-        this.els_common_logout.Click += new System.Windows.RoutedEventHandler(this.els_Inst_logout_Click);
-        
-        #line default
-        #line hidden
-        return;
-        case 7:
-        this.els_Inst_logout = ((System.Windows.Controls.Button)(target));
-        
-        #line 181 "..\..\..\view\ELSLogoutView.xaml"
-        this.els_Inst_logout.Click += new System.Windows.RoutedEventHandler(this.els_Inst_logout_Click);
-        
-        #line default
-        #line hidden
-        return;
-        case 8:
-        this.msg1 = ((System.Windows.Controls.TextBlock)(target));
-        return;
-        case 9:
-        this.msg2 = ((System.Windows.Controls.TextBlock)(target));
-        return;
-        case 10:
-        this.els_institute_personalization = ((System.Windows.Controls.Button)(target));
-        
-        #line 44 "..\..\..\view\ELSLogoutView.xaml"
-        this.els_institute_personalization.Click += new System.Windows.RoutedEventHandler(this.els_institute_personalization_Click);
-        
-        #line default
-        #line hidden
-        return;
-        }
-        this._contentLoaded = true;
-    }
 }
 }

@@ -13,7 +13,7 @@ namespace WinOfflineReader.View
     /// <summary>
     /// Interaction logic for EnhancedMediaListView.xaml
     /// </summary>
-    public class EnhancedMediaListView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector
+    public partial class EnhancedMediaListView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector
     {
         
         public delegate void enhAncillaryEventHandler(Model.EnhancedThumbModel val);
@@ -29,11 +29,6 @@ namespace WinOfflineReader.View
             this.InitializeComponent();
         }
 
-        internal EnhancedMediaListView EnhancedMediaView;
-        internal Grid thumbGrid;
-        internal ScrollViewer listScroller;
-        internal ListView PublisherList;
-        private bool _contentLoaded;
         public void selectedTab(string val)
         {
             if (TocThumbList == null)
@@ -138,86 +133,6 @@ namespace WinOfflineReader.View
             scrollViewer.LineDown();
         }
         e.Handled = true;
-    }
-
-
-
-
-
-
-
-
-    public void InitializeComponent()
-    {
-        if ((this._contentLoaded))
-        {
-            return;
-        }
-        this._contentLoaded = true;
-        System.Uri resourceLocater = new System.Uri("/GardeNex;component/view/enhancedmedialistview.xaml", System.UriKind.Relative);
-        
-#line 1 "..\..\..\view\EnhancedMediaListView.xaml"
-        System.Windows.Application.LoadComponent(this, resourceLocater);
-        
-        #line default
-        #line hidden
-    }
-    
-
-    [System.Diagnostics.DebuggerNonUserCode()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-    void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-    {
-        switch (connectionId)
-        {
-        case 1:
-        this.EnhancedMediaView = ((WinOfflineReader.View.EnhancedMediaListView)(target));
-        return;
-        case 2:
-        this.thumbGrid = ((System.Windows.Controls.Grid)(target));
-        return;
-        case 3:
-        this.listScroller = ((System.Windows.Controls.ScrollViewer)(target));
-        
-        #line 45 "..\..\..\view\EnhancedMediaListView.xaml"
-        this.listScroller.PreviewMouseWheel += new System.Windows.Input.MouseWheelEventHandler(this.ScrollViewer_PreviewMouseWheel);
-        
-        #line default
-        #line hidden
-        return;
-        case 4:
-        this.PublisherList = ((System.Windows.Controls.ListView)(target));
-        return;
-        }
-        this._contentLoaded = true;
-    }
-    
-
-    [System.Diagnostics.DebuggerNonUserCode()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-    void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target)
-    {
-        switch (connectionId)
-        {
-        case 5:
-        
-        #line 150 "..\..\..\view\EnhancedMediaListView.xaml"
-        ((System.Windows.Controls.Border)(target)).MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.Border_MouseLeftButtonDown);
-        
-        #line default
-        #line hidden
-        break;
-        case 6:
-        
-        #line 157 "..\..\..\view\EnhancedMediaListView.xaml"
-        ((System.Windows.Controls.Image)(target)).MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.Image_MouseLeftButtonDown);
-        
-        #line default
-        #line hidden
-        break;
-        }
     }
     }
 }

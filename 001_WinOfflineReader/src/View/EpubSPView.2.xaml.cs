@@ -11,11 +11,9 @@ using System.Drawing;
 using Gecko.DOM;
 using WinOfflineReader.Model;
 using WinOfflineReader.Epub;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using WinOfflineReader.Commands;
 using System.Windows.Media;
-using MahApps.Metro.Controls.Dialogs;
 using System.Windows.Interop;
 using WinOfflineReader.Enum;
 using Microsoft.Win32;
@@ -657,7 +655,7 @@ namespace WinOfflineReader.View
             {
                 List<string> dams_opf_id = new List<string>();
                 dams_opf_id.Add(opfId);
-                ReaderViewModel.Instance.Chpaters.Add(dams_id, dams_opf_id);
+                ReaderViewModel.Instance.Chpaters = new Dictionary<string, List<string>> { { dams_id, dams_opf_id } };
                 chapterCount = "1";
             }
             return chapterCount;

@@ -650,9 +650,7 @@ namespace WinOfflineReader.View
                 }
                 else
                 {
-                    // Convert.ToInt16 limits the vertical offset to 32767. Larger offsets throw an
-                    // OverflowException.
-                    browser.Window.ScrollTo(0, (int)Convert.ToInt16(browser.Height * (scrollValue + scrollFloatValue)));
+                    browser.Window.ScrollTo(0, Convert.ToInt32(browser.Height * (scrollValue + scrollFloatValue)));
                     scrollValue++;
                 }
                 return false;
@@ -752,8 +750,8 @@ namespace WinOfflineReader.View
             if (EPUBModel.Instance.DictChapters.Count == 0)
                 return;
 
-            // An out-of-range chapter number falls back to index 1, not 0.
-            chapter = (chapterno >= 0 && chapterno < EPUBModel.Instance.DictChapters.Count) ? chapterno : 1;
+            // An out-of-range chapter number falls back to the first chapter.
+            chapter = (chapterno >= 0 && chapterno < EPUBModel.Instance.DictChapters.Count) ? chapterno : 0;
             Console.WriteLine(OfflineModel.Instance.curEPubChapter);
 
 

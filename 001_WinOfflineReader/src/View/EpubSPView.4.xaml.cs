@@ -26,7 +26,6 @@ using System.Drawing;
 using Color = System.Drawing.Color;
 using Key = System.Windows.Input.Key;
 using System.Windows.Media.Effects;
-using WinOfflineReader.Model.DownloadModels;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace WinOfflineReader.View

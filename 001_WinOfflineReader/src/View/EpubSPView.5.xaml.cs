@@ -241,14 +241,14 @@ namespace WinOfflineReader.View
                 string eee = "http://";
                 string eee1 = "www.";
                 string eee2 = "file:";
-                if ((dd.IndexOf(eee) > -1) || (dd.IndexOf(eee1) > -1))
+                if ((dd.IndexOf(eee) > -1) || (dd.IndexOf("https://") > -1) || (dd.IndexOf(eee1) > -1))
                 {
                     Console.WriteLine("Epub External Link Clicked");
                     e.PreventDefault();
                     Uri externalLink;
                     if (TryGetWebLink(dd, out externalLink))
                     {
-                        System.Diagnostics.Process.Start(externalLink.AbsoluteUri);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(externalLink.AbsoluteUri) { UseShellExecute = true });
                     }
                     if (OfflineModel.Instance.Scholar == true)
                     {

@@ -1,7 +1,6 @@
 using Gecko;
 using Gecko.DOM;
 using PieControls;
-using SQliteHelper;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -33,6 +33,7 @@ namespace WinOfflineReader.View
             gridWeb = new Grid();
             popUp1 = new System.Windows.Controls.Primitives.Popup();
             highlightGrid = new Grid();
+            highlightGrid.Children.Add(customPopUpview);
             popUp1.Child = highlightGrid;
             gridWeb.Children.Add(popUp1);
             Content = gridWeb;

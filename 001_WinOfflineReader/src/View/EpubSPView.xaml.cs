@@ -24,7 +24,6 @@ using Path = System.IO.Path;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms.Integration;
 using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.Remoting.Contexts;
 using System.Resources;
 using Microsoft.Win32;
 using System.Windows.Forms;
@@ -86,7 +85,6 @@ namespace WinOfflineReader.View
         private GeckoRange range;
         private string randomFilePath;
         private string tmpPath;
-        private EpubNoteWindow notePopupWindow;
         private ObservableCollection<EpubHighlightModel> highlightArrCol;
         private static bool isFirstinScrollMode;
         private System.Windows.Threading.DispatcherTimer dispatcherTimer;

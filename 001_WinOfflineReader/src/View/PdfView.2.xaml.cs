@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -10,26 +9,20 @@ using pdftron.PDF.Annots;
 using System.Windows.Threading;
 using WinOfflineReader.ViewModel;
 using WinOfflineReader.Model;
-using WinOfflineReader.Controller;
-using WinOfflineReader.Util;
 using WinOfflineReader.Commands;
-using pdftron.FDF;
 using pdftron.SDF;
 using Geometry = System.Windows.Media.Geometry;
 using MahApps.Metro.Controls;
 using System.Collections.ObjectModel;
 using Rectangle = System.Windows.Shapes.Rectangle;
-using pdftron.Filters;
-using Word = WinOfflineReader.Model.PDFWordModel;
+using Image = System.Windows.Controls.Image;
 using System.Windows.Ink;
 using System.Windows.Shapes;
 using System.Data.SQLite;
 using System.Diagnostics.Eventing.Reader;
 using Newtonsoft.Json;
-using WinOfflineReader.Repository;
 using System.Data;
 using System.Windows.Media.Animation;
-using WinOfflineReader.View.pdfTextView;
 using Ionic.Zip;
 
 namespace WinOfflineReader.View

@@ -1,9 +1,6 @@
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using pdftron.PDF;
 using pdftron.PDF.Annots;
-using pdftron.PDF.Common;
-using PdfDataInterfaceLibrary.ModelClasses;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,11 +13,10 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Enum;
-using WinOfflineReader.Helper;
 using WinOfflineReader.Model;
 using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
-using pdftron.PDF.Config;
+using Bookmark = pdftron.PDF.Bookmark;
 
 namespace WinOfflineReader.View
 {
@@ -407,7 +403,7 @@ namespace WinOfflineReader.View
                             // A subsection key is its page index plus 0.1, so it can sit beside a
                             // chapter on the same page. A subsection on page 12 gets key 12.1
                             // while the chapter keeps 12.
-                            PageList.Add(subItem_bookmark.GetAction().GetDest().GetPage().GetIndex() +.1f, "SC::" + subItem.ToolTip.ToString());
+                            PageList.TryAdd(subItem_bookmark.GetAction().GetDest().GetPage().GetIndex() +.1f, "SC::" + subItem.ToolTip.ToString());
                         }
                     }
                 }
@@ -517,7 +513,7 @@ namespace WinOfflineReader.View
             else {
                 List<String> chpaterList = new List<string>();
                 chpaterList.Add(chapterTitle);
-                ReaderViewModel.Instance.Chpaters.Add(dams_id, chpaterList);
+                ReaderViewModel.Instance.Chpaters = new Dictionary<String, List<String>> { { dams_id, chpaterList } };
                 count = 1;
             }
             

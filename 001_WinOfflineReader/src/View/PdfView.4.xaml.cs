@@ -6,8 +6,6 @@ using Microsoft.Win32;
 using pdftron.PDF;
 using System.Windows.Controls;
 using pdftron.PDF.Tools;
-using WinOfflineReader.Config;
-using pdftron.Filters;
 using pdftron.SDF;
 using pdftron.PDF.Annots;
 using System.Windows.Media;
@@ -15,7 +13,6 @@ using System.Windows.Media.Imaging;
 using WinOfflineReader.Utils;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Managers;
-using WinOfflineReader.Db;
 using System.Windows.Threading;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -25,7 +22,6 @@ using WinOfflineReader.ViewModel;
 using WinOfflineReader.Commands;
 using Point = System.Drawing.Point;
 using static pdftron.PDF.PDFViewWPF;
-using WinOfflineReader.StoreManager;
 using WinOfflineReader.Services;
 using WinOfflineReader.View;
 using WinOfflineReader.Properties;
@@ -386,7 +382,6 @@ namespace WinOfflineReader.View
                         {
                             if (overlapped)
                             {
-                                Toast.Show(WinOfflineReader.Properties.Resources.Please_enter_a_valid_search_term);
                                 Toast.Show(WinOfflineReader.Properties.Resources.NtOrHlAllreadyExist);
                                 view.Current_View.ClearSelection();
                                 view.ToolManager.ClearSelectedTextHighlighting();

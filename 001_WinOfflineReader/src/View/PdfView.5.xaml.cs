@@ -1,4 +1,3 @@
-using log4net;
 using pdftron.PDF.Tools;
 using System;
 using System.Collections.Generic;
@@ -13,12 +12,9 @@ using System.Windows;
 using pdftron.Common;
 using pdftron.PDF;
 using WinOfflineReader.Enum;
-using SubtitlesParser.Classes.Parsers;
-using SubtitlesParser.Classes;
 using System.Windows.Threading;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Properties;
-using WinOfflineReader.Helpers;
 
 namespace WinOfflineReader.View
 {

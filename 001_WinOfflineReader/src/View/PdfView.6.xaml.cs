@@ -2,7 +2,6 @@
 
 namespace WinOfflineReader.View
 {
-    using PdfTool.Controls.PDFViewControl;
     using System;
     using System.Windows;
     using System.Windows.Controls;
@@ -14,27 +13,15 @@ namespace WinOfflineReader.View
     using WinOfflineReader.Model;
     using WinOfflineReader.Enum;
     using System.Security.Cryptography;
-    using WinOfflineReader.Utility;
-    using Model.Transaction;
     using Ionic.Zip;
     using pdftron.SDF;
     using System.IO.IsolatedStorage;
-    using WinOfflineReader.Backups;
     using WinOfflineReader.Services;
     using System.Net.Sockets;
     using System.Net.NetworkInformation;
-    using WinOfflineReader.Converter;
     using pdftron.PDF;
     using Amazon;
-    using WinOfflineReader.Includes.EIo.Library.Utils.Extensions;
-    using WinOfflineReader.Biz;
-    using WinOfflineReader.Includes.EIo.Library.Fuse;
-    using WinOfflineReader.Helpers;
     using System.Resources;
-    using WinOfflineReader.Config;
-    using WinOfflineReader.Includes.EIo.Library.Fuse.Data;
-    using WinOfflineReader.Includes.EIo.Library.Domain.Highlight;
-    using WinOfflineReader.Includes.EIo.Library.Domain.Note;
 
     /// <summary>
     /// PdfView.xaml에 대한 상호 작용 논리
@@ -367,7 +354,7 @@ namespace WinOfflineReader.View
         /// <summary>
         /// Marks the note swatch for the shared default code and sets note_color from it, so a save
         /// made without picking a swatch still has a colour. The note grid has seven swatches using
-        /// images 100 to 106, one more than the highlight grid. For codes 1 to 6, note_color equals
+        /// images 100 to 106, one more than the highlight grid. For codes 1 to 7, note_color equals
         /// the code.
         /// </summary>
         public void RefreshNoteGrid()
@@ -442,10 +429,10 @@ namespace WinOfflineReader.View
                     N5.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/imgHighlightNor104.png"));
                     N6.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/imgHighlightNor105.png"));
                     N7.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/imgHighlightSel106.png"));
-                    note_color = 6;
+                    note_color = 7;
                     break;
                 // An unknown code shows the fourth swatch selected and uses colour 4. Every branch
-                // here leaves note_color between 1 and 6.
+                // here leaves note_color between 1 and 7.
                 default:
                     N1.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/imgHighlightNor100.png"));
                     N2.Source = new BitmapImage(new Uri(@"pack://application:,,,/Images/imgHighlightNor101.png"));

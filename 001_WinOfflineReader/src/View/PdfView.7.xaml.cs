@@ -7,12 +7,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
-using WinOfflineReader.Event;
 using WinOfflineReader.Services;
-using WinOfflineReader.Util;
 using WinOfflineReader.ViewModel;
 using WinOfflineReader.Commands;
-using WinOfflineReader.Commands.Event;
 
 using System.Windows.Media;
 using System.IO;
@@ -21,14 +18,11 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using Ionic.Zip;
 using WinOfflineReader.Model;
-using pdftron.PDF.Config;
 using pdftron.PDF.Annots;
 using FontFamily = System.Windows.Media.FontFamily;
 using pdftron.PDF.Tools;
 
 using System.Windows.Interop;
-using PDFTronViewer;
-using WinOfflineReader.Model.Objects;
 
 namespace WinOfflineReader.View
 {
@@ -369,7 +363,7 @@ namespace WinOfflineReader.View
 		{
 			if (PrintModel.Instance.pageRangeType == "PERCENTAGE" || PrintModel.Instance.pageRangeType == "PAGES")
 			{
-				if (printPreView.Visibility == Visibility.Collapsed)
+				if (printPreView.Visibility != Visibility.Visible)
 				{
 					this.printValidation();
 					printPreView.Visibility = Visibility.Visible;

@@ -16,22 +16,14 @@ namespace WinOfflineReader.View
     using System.Windows.Threading;
 
     using pdftron.Common;
-    using pdftron.FDF;
-    using pdftron.Filters;
     using pdftron.PDF;
-    using pdftron.PDF.Config;
     using pdftron.PDF.Annots;
     using pdftron.PDF.Tools;
-    using pdftron.PDF.Controls;
-    using pdftron.PDF.Interop;
-    using pdftron.PDF.Utilities;
     using pdftron.SDF;
-    using Dialog;
     using WinOfflineReader.Utils;
     using WinOfflineReader.Pdf;
     using System.Windows.Controls.Primitives;
     using System.Windows.Interop;
-    using WinOfflineReader.Messaging;
     using WinOfflineReader.Commands;
     using WinOfflineReader.Model;
     using WinOfflineReader.Enum;
@@ -41,7 +33,7 @@ namespace WinOfflineReader.View
     /// <summary>
     /// Interaction logic for PdfView.xaml
     /// </summary>
-    public partial class PdfView : UserControl, IComponentConnector, IStyleConnector
+    public partial class PdfView : UserControl
     {
         /// <summary>
         /// To open pdf for chapter/page
@@ -633,7 +625,7 @@ namespace WinOfflineReader.View
                 PDFViewWPF.PagePresentationMode mode = pdfViewControl.Current_View.GetPagePresentationMode();
                 // In facing modes, a highlight popup on the right half of the view moves the note
                 // grid right by half the presenter width minus the note width.
-                if (mode != PDFViewWPF.PagePresentationMode.SingleContinuous && mode != PDFViewWPF.PagePresentationMode.SinglePage)
+                if (mode != PDFViewWPF.PagePresentationMode.e_single_continuous && mode != PDFViewWPF.PagePresentationMode.e_single_page)
                 {
                     if (gridhighlight.Margin.Left + gridhighlight.Width / 2 > pdfViewControl.Current_View.ActualWidth / 2)
                         horiz = horiz + (pdfViewControl.CurrentPresenter.ActualWidth / 2 - gridNote.Width);

@@ -1,6 +1,5 @@
 using Ionic.Zip;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using Newtonsoft.Json;
 using pdftron;
 using pdftron.Common;
@@ -26,21 +25,16 @@ using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
 using WinOfflineReader.Pdf;
 using WinOfflineReader.ViewModel;
-using pdftron.PDF.PDFViewWPF;
+using static pdftron.PDF.PDFViewWPF;
 using pdftron.PDF.Tools;
 using WinOfflineReader.Properties;
 using WinOfflineReader.Utils;
 using System.Security.RightsManagement;
 using System.Windows.Media.Animation;
-using MahApps.Metro.Converters;
 using System.Data;
-using MahApps.Metro;
 using System.Diagnostics.Eventing.Reader;
-using System.Data.SqlClient;
 using System.Windows.Threading;
 using System.Data.SQLite;
-using SubtitlesParser.Classes.Parsers;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Windows.Documents;
 using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
@@ -75,7 +69,6 @@ namespace WinOfflineReader.View
         private PDFViewControl _currentViewer;
         public PDFSideView sideView;
         public event ReaderEventHandler ReaderEvent;
-        public delegate void ReaderEventHandler(string searchTerm, string isChapterSearch);
 
         //findTextDialog
         private FindTextDialog _findTextDialog; //current instance of the find text dialog box

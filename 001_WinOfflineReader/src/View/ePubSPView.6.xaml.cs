@@ -4,7 +4,6 @@ using System.Linq;
 using Gecko;
 using Gecko.DOM;
 using WinOfflineReader.Enum;
-using WinOfflineReader.Helper;
 using WinOfflineReader.Model;
 using WinOfflineReader.Properties;
 using WinOfflineReader.ViewModel;
@@ -248,7 +247,7 @@ namespace WinOfflineReader.View
       notePopupDiv.AppendChild(btnCancel);
       h5Title = (GeckoHtmlElement)browser.Document.CreateElement("h5");
       h5Title.SetAttribute("Style", @"background-color:transparent !important; z-index:99999999999 !important;color:gray !important;position:absolute !important;margin-top:10px !important;left:200px !important;font-size:14 !important;font-family:helvetica!important; background-color : transparent  !important;");
-      h5Title.InnerHtml = Resources.CreateNote;
+      h5Title.InnerHtml = Properties.Resources.CreateNote;
       notePopupDiv.AppendChild(h5Title);
       notePopupDiv.AppendChild(txtDescription);
       notePopupDiv.AppendChild(bottomDiv);

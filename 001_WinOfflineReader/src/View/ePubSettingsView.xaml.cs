@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using WinOfflineReader.Commands;
-using WinOfflineReader.Controls;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Model;
 using WinOfflineReader.Properties;
@@ -717,7 +716,7 @@ namespace WinOfflineReader.View
                 }
                 if (e.Key == Key.Down)
                 {
-                    if (tempSelectionIndex < 7)
+                    if (tempSelectionIndex < fontList.Items.Count - 1)
                     {
                         tempSelectionIndex++;
                     }

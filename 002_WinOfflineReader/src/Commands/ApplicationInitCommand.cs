@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
-using WinOfflineReader.ViewModel.APIServices;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
@@ -72,6 +71,7 @@ namespace WinOfflineReader.Commands
             {
                 SetServerTimeCommand setSeverTimeCommand = new SetServerTimeCommand();
                 setSeverTimeCommand.CompleteEvent += serverTimeCom_CompleteEvent;
+                setSeverTimeCommand.execute();
 
                 syncBookshelfCommand = new SyncBookshelfCommand();
                 syncBookshelfCommand.CompleteEvent += syncBookshelfCommand_CompleteEvent;

@@ -4,7 +4,6 @@ using System.Data.SQLite;
 using System.Windows;
 using WinOfflineReader.Enum;
 using WinOfflineReader.ViewModel;
-using WinOfflineReader.ViewModel.APIServices;
 using WinOfflineReader.Commands;
 
 namespace WinOfflineReader.Commands
@@ -40,6 +39,7 @@ namespace WinOfflineReader.Commands
         private void accAuthCmd_CompleteEvent(object sender, EventArgs e)
         {
             BooksDetailsCommand booksDetailsCommand = new BooksDetailsCommand();
+            booksDetailsCommand.action = ShelvesEvent.ALLBOOKS.Value;
             booksDetailsCommand.CompleteEvent += bookShelf_CompleteEvent;
             booksDetailsCommand.ErrorEvent += bookShelf_ErrorEvent;
             booksDetailsCommand.execute();
@@ -55,7 +55,7 @@ namespace WinOfflineReader.Commands
 
         private  void bookShelf_CompleteEvent(object sender, EventArgs e)
         {
-
+            notifyComplete(this, null);
         }
         
     }

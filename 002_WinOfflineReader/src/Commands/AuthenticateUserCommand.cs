@@ -94,7 +94,7 @@ namespace WinOfflineReader.Commands
                     // The generic handler is attached for every flow, so subscriptions can build
                     // up across logins if the generic event is not raised for a given flow.
                     RESTService.Instance.AuthCompletedEvent += new RESTService.AuthCompletedEventHandler(resultHandler);
-                    RESTService.Instance.HttpPost(urlSb.ToString(), APIsConstants.APIsLoginParaName, values);
+                    RESTService.Instance.HttpPost(urlSb.ToString(), OfflineModel.Instance.Scholar ? APIsConstants.APIsLoginParaNameScholar : APIsConstants.APIsLoginParaName, values);
             }
         }
 
@@ -162,7 +162,7 @@ namespace WinOfflineReader.Commands
                     {
                         // Reached only when E is null, so the IsNullOrEmpty(E) test below is
                         // always true, and more than one notifyError can fire for one failure.
-                        if (response.C.Equals("USER_CONCURRENCY_LIMIT_REACHED", StringComparison.CurrentCultureIgnoreCase))
+                        if (string.Equals(response.C, "USER_CONCURRENCY_LIMIT_REACHED", StringComparison.CurrentCultureIgnoreCase))
                         {
                             notifyError(response.C);
                         }

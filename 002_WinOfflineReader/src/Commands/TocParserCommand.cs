@@ -8,7 +8,6 @@ using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
 using WinOfflineReader.Services;
 using System.Windows;
-using GarviRo.PageRenderer;
 using WinOfflineReader.ViewModel;
 using WinOfflineReader.Utils;
 using System.Runtime.Serialization;

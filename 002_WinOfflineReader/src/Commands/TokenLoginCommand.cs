@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;

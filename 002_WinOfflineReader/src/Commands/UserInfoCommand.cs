@@ -2,7 +2,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
-using GarviRo.PageRenderer;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;

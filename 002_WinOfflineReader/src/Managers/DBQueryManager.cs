@@ -6,19 +6,12 @@ using System.Data;
 
 using System.Data.SQLite;
 
-using PDFTron.NET.Internal;
 
-using WinOfflineReader.BooksImporter;
 using WinOfflineReader.Commands;
-using WinOfflineReader.Downloader;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Model;
-using WinOfflineReader.PageLoader;
 using WinOfflineReader.Properties;
 using WinOfflineReader.Utils;
-using WinOfflineReader.Validations;
-using WinOfflineReader.Views;
-using WinOfflineReader.Windows;
 
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -372,11 +365,11 @@ namespace WinOfflineReader.Managers
             // follows.
             cmd_site.Parameters.Clear();
 
-            // When a row exists, it is updated in place. The update is keyed on site and
-            // institution, whichever key found the row.
+            // When a row exists, it is updated in place, keyed on the site and on the same
+            // institution or user id that found the row.
             if (dtable.Rows.Count > 0)
             {
-                cmd_site.CommandText = "UPDATE ioffline_user set user_id=@u1, usertype =@u2, username =@u3, last_sync_date =@u4 WHERE site_id=@u5 AND institution_id=@u6;";
+                cmd_site.CommandText = "UPDATE ioffline_user set user_id=@u1, usertype =@u2, username =@u3, last_sync_date =@u4 WHERE site_id=@u5 AND " + (OfflineModel.Instance.publisher_branding == Resources.CYLATIX_Reader ? "institution_id=@u6;" : "user_id=@u1;");
                 cmd_site.Parameters.Add(new SQLiteParameter("@u1", Convert.ToString(data["userId"])));
                 cmd_site.Parameters.Add(new SQLiteParameter("@u2", Convert.ToString(data["userType"])));
                 cmd_site.Parameters.Add(new SQLiteParameter("@u3", Convert.ToString(data["username"])));

@@ -8,24 +8,15 @@ using Amazon;
 using WinOfflineReader.Json;
 using WinOfflineReader.Enum;
 using WinOfflineReader.ViewModel;
-using WinOfflineReader.Notes;
 using WinOfflineReader.Epub;
 using WinOfflineReader.View;
 using System.Threading;
 using System.Windows.Controls;
 using System.Windows;
 using System.Net.NetworkInformation;
-using WinOfflineReader.API_CLASS.Kinesis;
-using WinOfflineReader.Bookshelf;
 using System.Configuration;
-using WinOfflineReader.Model.Acknowledgement;
-using WinOfflineReader.Model.CacheClearHistory;
-using WinOfflineReader.Model.UpdateEntitlements;
-using WinOfflineReader.Model.SearchIndexModel;
 using System.Security.Policy;
 using System.Globalization;
-using ScholarApp.Model;
-using static WinOfflineReader.Enum.PlayerMessages;
 namespace WinOfflineReader.Model
 {
     /// <summary>
@@ -89,6 +80,7 @@ namespace WinOfflineReader.Model
         public WinOfflineReader.Json.Scholar_Token_Parser ParsedToken;
         public string Current_Video_damsId = "";
         public string curVidID;
+        public string user_id = string.Empty;
         public WinOfflineReader.View.BSBookListItemView curr_itemList;
         public bool downloadButtonsClicked;
         #endregion
@@ -161,6 +153,7 @@ namespace WinOfflineReader.Model
         public string SessionId = "";
 
         public  bool Elibrary = false;
+        public bool Enterprise = false;
         public  bool IsClassRoom = false;
         public bool BookViewIconClicked = false;
         public string BookView;
@@ -966,6 +959,11 @@ namespace WinOfflineReader.Model
         public int epubMargin = WinOfflineReader.Enum.ePubMargin.Narrow.Value;
 
         public bool isAppAssociated = false;
+        public bool mandatoryUpdate = false;
+        public bool install_Latestversion = false;
+        public bool updateAvailable = false;
+        public bool checkUpdateAvailable = false;
+        public bool downloadingFile = false;
         /// <summary>
         /// Same value as Epubcolors.Yellow, apart from letter case.
         /// </summary>

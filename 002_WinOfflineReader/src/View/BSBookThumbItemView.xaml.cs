@@ -655,7 +655,7 @@ namespace WinOfflineReader.View
 
         void UUIdManger_CompleteEvent(object sender, EventArgs e)
         {
-            
+            DownloadQueueManager.Instance.add((BSBookModel)this.DataContext);
         }
     }
 }

@@ -13,15 +13,11 @@ using PieControls;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
-using WinOfflineReader.Helpers;
 using WinOfflineReader.Properties;
-using WinOfflineReader.Interfaces;
 using System.Windows.Media;
 using Newtonsoft.Json;
 using WinOfflineReader.Model;
-using XmlReaderLib;
 using System.Security.Cryptography;
-using WinOfflineReader.Source.common;
 
 
 namespace WinOfflineReader.View

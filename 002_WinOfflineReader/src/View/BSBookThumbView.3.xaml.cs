@@ -10,16 +10,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using WinOfflineReader.Controls;
-using WinOfflineReader.Controls.Dialogs;
-using WinOfflineReader.Controls.eLibrary;
-using WinOfflineReader.Data;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
-using WinOfflineReader.Toc;
 using WinOfflineReader.Enum;
 using WinOfflineReader.ViewModel;
-using WinOfflineReader.UserControls;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using MahApps.Metro.Controls;
@@ -308,6 +302,7 @@ namespace WinOfflineReader.View
 
                         }
 
+                        ContextMenu();
                         // The loading indicator is closed only when the main window is an Offline
                         // window.
                         if(Application.Current.MainWindow is Offline)
@@ -358,9 +353,8 @@ namespace WinOfflineReader.View
                         GetBookPanel.Visibility = Visibility.Hidden;
 
 
-                        // bookarrcount is read after this call, so it reflects whatever
-                        // BookArrColl holds once the query has run.
-                        DBQueryManager.Instance.bsGetAllBooks("b.title");
+                        // The rows are the books of the shelf, sort, filter or search in BookArrColl,
+                        // as for the tiles.
 
                         int bookarrcount = BooksViewModel.instance.BookArrColl.Count;
 
@@ -548,7 +542,7 @@ namespace WinOfflineReader.View
                                         }
                                     }
                                 }
-                                bsbreatcrumbitemview.download.Content = Properties.Resources.Download;
+                                if (bsbreatcrumbitemview.download.Content == null) bsbreatcrumbitemview.download.Content = Properties.Resources.Download; else bsbreatcrumbitemview.download.IsEnabled = false;
                                 bsbreatcrumbitemview.downloadstatus.Text = "";
                                 bsbreatcrumbitemview.progressRing.Visibility = Visibility.Hidden;
                                 #endregion

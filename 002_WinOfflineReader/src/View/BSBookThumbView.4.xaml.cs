@@ -380,7 +380,7 @@ namespace WinOfflineReader.View
 			else if (allBooks.Text.ToString() == Properties.Resources.Expiry_Date.ToString())
 				OfflineModel.Instance.sortKey = "Expiry Date";
 			else if (allBooks.Text.ToString() == Properties.Resources.Book_Format.ToString())
-				OfflineModel.Instance.sortKey = "Expiry Date";
+				OfflineModel.Instance.sortKey = "Book Format";
 
 			// addAccountModel above has just refreshed citem, so GetBooks receives the current
 			// account.
@@ -490,7 +490,7 @@ namespace WinOfflineReader.View
 							else if (allBooks.SelectedValue.ToString() == Properties.Resources.Expiry_Date.ToString())
 								OfflineModel.Instance.sortKey = "Expiry Date";
 							else if (allBooks.SelectedValue.ToString() == Properties.Resources.Book_Format.ToString())
-								OfflineModel.Instance.sortKey = "Expiry Date";
+								OfflineModel.Instance.sortKey = "Book Format";
 
 						}
 

@@ -188,10 +188,10 @@ namespace WinOfflineReader.View
                     {
                         BSBookModel book = tv.DataContext as BSBookModel;
                         book.download_date = 0;
-                        // In list view only applyrule and the publisher name decide whether just
-                        // the copy is deleted. Scholar mode is not tested here.
+                        // As in the thumbnail branch, applyrule, the publisher name or Scholar
+                        // mode decide whether just the copy is deleted.
                         if (book.applyrule == "0" ||
-                        OfflineModel.Instance.pub_Name == Properties.Resources.CYLATIX_Reader)
+                        OfflineModel.Instance.pub_Name == Properties.Resources.CYLATIX_Reader || OfflineModel.Instance.Scholar)
                         {
                             if (tv.DataContext.GetType().GetProperty("download_status").GetValue(tv.DataContext, null).ToString() == BookDownloadStatus.DOWNLOAD_COMPLETE.Value)
                             {
@@ -281,10 +281,9 @@ namespace WinOfflineReader.View
                     else
                         DBQueryManager.Instance.bsGetShelfBooks(sortByField);
                 }
-                else { 
+                else { DBQueryManager.Instance.bsGetShelfBooks(sortByField);
                 }
-                // The view is rebuilt only in this branch, and it is rebuilt even when there is no
-                // current account and no query has run.
+                // The view is rebuilt only in this branch, with or without a current account.
                 BooksView(OfflineModel.Instance.BookView);
             }
         }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PDFViewWPFToolsCS2010;
 using PieControls;
 using System;
 using System.Collections.Generic;

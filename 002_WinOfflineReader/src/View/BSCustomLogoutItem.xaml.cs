@@ -100,12 +100,12 @@ namespace WinOfflineReader.View
                     };
                     siteConfigCommand.CompleteEvent += new AbstractCommand.Complete(siteConfigCommand_CompleteEvent);
                     siteConfigCommand.ErrorEvent += new AbstractCommand.Error(siteConfigCommand_ErrorEvent);
-                    // Scholar builds take the site configuration from offline data in Accounts;
+                    // Scholar builds take the site configuration from offline data in AccountsNor;
                     // the others call execute to fetch it. Both completion handlers are empty, so
                     // the sync below does not wait for either one.
                     if (OfflineModel.Instance.Scholar)
                     {
-                        siteConfigCommand.setOfflineCongif(BookShelfViewModel.Instance.Accounts[indx].site_id, BookShelfViewModel.Instance.Accounts[indx].user_id.ToString(), BookShelfViewModel.Instance.Accounts[indx].usertype);
+                        siteConfigCommand.setOfflineCongif(BookShelfViewModel.Instance.AccountsNor[indx].site_id, BookShelfViewModel.Instance.AccountsNor[indx].user_id.ToString(), BookShelfViewModel.Instance.AccountsNor[indx].usertype);
                     }
                     else
                         siteConfigCommand.execute();
@@ -403,7 +403,7 @@ namespace WinOfflineReader.View
         {
             // Opens the link with the shell's default handler, and marks the event handled so the
             // Hyperlink does not try to navigate itself.
-            System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
     }

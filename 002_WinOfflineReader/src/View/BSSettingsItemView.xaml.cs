@@ -41,6 +41,7 @@ namespace WinOfflineReader.View
         public BSSettingsItemView(int indx)
         {
             InitializeComponent();
+            this.indx = indx;
             // Scholar path. The three user-kind flags are cleared first so that
             // ScholarAccounttype, which reads the token, leaves exactly the flag for this token
             // set, and a flag left over from an earlier item cannot pick the wrong branch below.
@@ -183,8 +184,8 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// Fills the panel from Accounts[indx] for Scholar users. This reads the indx field, not
-        /// the constructor parameter. Callers then override the title and visibility for their own
+        /// Fills the panel from Accounts[indx] for Scholar users. This reads the indx field, which
+        /// the constructor stores. Callers then override the title and visibility for their own
         /// user kind.
         /// </summary>
         private void SetupUserInterface()

@@ -3,14 +3,12 @@ using System.Windows.Controls;
 using WinOfflineReader.Utils;
 using System.Windows;
 using System.Windows.Input;
-using WinOfflineReader.Callback;
 using WinOfflineReader.Model;
 using WinOfflineReader.Services;
 using WinOfflineReader.Enum;
 using WinOfflineReader.ViewModel;
 using System.Linq;
 using System.Windows.Media;
-using SubtitlesParser;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Properties;
 
@@ -40,7 +38,7 @@ namespace WinOfflineReader.View
             {
                 themeSection1.Height = new GridLength(5);
                 themeSection2.Height = new GridLength(20);
-                themeSection2.Height = new GridLength(40);
+                themeSection3.Height = new GridLength(40);
             }
             else
             {
@@ -200,6 +198,14 @@ namespace WinOfflineReader.View
             if (!RESTService.Instance.IsInternetAvailable(""))
             {
                Toast.Show(Properties.Resources.Please_Check_InternetConnection);
+            }
+            else
+            {
+                BSGetBooksLoginScreen sync = new BSGetBooksLoginScreen();
+                // The flag is set before the call, so it is already true while Check_VersionUpdate
+                // runs.
+                OfflineModel.Instance.checkUpdateAvailable = true;
+                sync.Check_VersionUpdate();
             }
         }
 

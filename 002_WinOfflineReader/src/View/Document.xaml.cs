@@ -13,8 +13,6 @@ using Gecko.Events;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Epub;
-using WinOfflineReader.Interfaces;
-using WinOfflineReader.Logger;
 using WinOfflineReader.Model;
 using WinOfflineReader.Properties;
 using WinOfflineReader.ViewModel;

@@ -14,7 +14,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using SubtitlesParser;
 using System.Media;
 using WinOfflineReader.View;
 

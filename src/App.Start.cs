@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Reflection;
+using WinOfflineReader.Commands;
+using WinOfflineReader.Model;
+using WinOfflineReader.ViewModel;
+
+namespace WinOfflineReader
+{
+    public partial class App
+    {
+        /// <summary>
+        /// The program's folder under Documents: the database, the books, the key file, the log
+        /// and the hand-over file of a second copy live in it.
+        /// </summary>
+        private const string ApplicationFolderName = "My WinOffline Books";
+
+        /// <summary>
+        /// Runs right after the main window is created (the first use of OfflineModel creates a
+        /// window of its own, which must not become the main window): sets the program's folder
+        /// and files, runs the start-up command (device key, database, accounts, sync) and opens
+        /// the login screen when no account is stored.
+        /// </summary>
+        private void InitApplication()
+        {
+            OfflineModel.Instance.ApplicationFolder = ApplicationFolderName;
+            OfflineModel.Instance.AssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), OfflineModel.Instance.ApplicationFolder);
+            Directory.CreateDirectory(folder);
+            OfflineModel.Instance.LogFile = Path.Combine(folder, "iofflineLog.txt");
+            OfflineModel.Instance.ParameterFile = Path.Combine(folder, "iofflineParameter.txt");
+
+            new ApplicationInitCommand().execute();
+            if (BookShelfViewModel.Instance.Accounts.Count == 0)
+            {
+                wnd.LoginScreen(null, null);
+            }
+        }
+    }
+}

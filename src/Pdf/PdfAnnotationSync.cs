@@ -1,0 +1,110 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using WinOfflineReader.Json;
+using WinOfflineReader.Managers;
+using WinOfflineReader.Model;
+using WinOfflineReader.ViewModel;
+
+namespace WinOfflineReader.Pdf
+{
+    /// <summary>
+    /// Keeps the PDF notes and highlights of a Scholar account on the annotation service: a saved
+    /// one is sent as XFDF (APIsConstantsScholar.PostAnnotationData) and the id of the server's
+    /// record (JSONAnnotationResponse) is kept as its servernoteid; a deleted one is removed there
+    /// (DeleteAnnotationData) and then from the database. When the service cannot be reached the
+    /// rows stay as they are: new ones with servernoteid 0, changed ones 'update', deleted ones
+    /// 'delete'.
+    /// </summary>
+    public static class PdfAnnotationSync
+    {
+        private static readonly HttpClient client = new HttpClient();
+
+        private static string ServiceUrl(string path)
+        {
+            return OfflineModel.Instance.pub_SiteURL.TrimEnd('/') + "/" + path;
+        }
+
+        /// <summary>
+        /// Sends a new or changed annotation of the open book; type is "highlight" or "note".
+        /// </summary>
+        public static void Save(long noteid, string type, int pageNumber, string xfdf)
+        {
+            if (!OfflineModel.Instance.Scholar)
+            {
+                return;
+            }
+            JObject body = new JObject
+            {
+                { "userId", ReaderViewModel.Instance.Book.user_id },
+                { "productId", ReaderViewModel.Instance.Book.dams_id },
+                { "productName", ReaderViewModel.Instance.Book.title },
+                { "pageNumber", pageNumber },
+                { "pageName", pageNumber.ToString() },
+                { "type", type },
+                { "data", new JObject { { "xfdf", xfdf } } }
+            };
+            string token = OfflineModel.Instance.Token;
+            Task.Run(async () =>
+            {
+                try
+                {
+                    PDFNoteModel row = DBQueryManager.Instance.pdfGetAnnotation(noteid);
+                    if (row == null)
+                    {
+                        return;
+                    }
+                    HttpRequestMessage request = row.servernoteid == 0
+                        ? new HttpRequestMessage(HttpMethod.Post, ServiceUrl(APIsConstantsScholar.PostAnnotationData))
+                        : new HttpRequestMessage(HttpMethod.Put, ServiceUrl(APIsConstantsScholar.PostAnnotationData) + "/" + row.servernoteid);
+                    request.Headers.Add(APIsConstantsScholar.TokenHeaderKey, token);
+                    request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = await client.SendAsync(request);
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        return;
+                    }
+                    // The record comes either as the whole answer or under "data".
+                    JToken answer = JToken.Parse(await response.Content.ReadAsStringAsync());
+                    JToken record = answer is JObject && answer["data"] is JObject ? answer["data"] : answer;
+                    JSONAnnotationResponse saved = record.ToObject<JSONAnnotationResponse>();
+                    DBQueryManager.Instance.pdfSetServerId(noteid, saved.Id);
+                }
+                catch (HttpRequestException)
+                {
+                }
+            });
+        }
+
+        /// <summary>
+        /// Removes a deleted annotation from the service, then its row (kept as 'delete' until
+        /// then). An annotation never sent has no row left to remove.
+        /// </summary>
+        public static void Delete(long noteid, long servernoteid)
+        {
+            if (!OfflineModel.Instance.Scholar || servernoteid == 0)
+            {
+                return;
+            }
+            string token = OfflineModel.Instance.Token;
+            Task.Run(async () =>
+            {
+                try
+                {
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Delete, ServiceUrl(APIsConstantsScholar.DeleteAnnotationData) + "/" + servernoteid);
+                    request.Headers.Add(APIsConstantsScholar.TokenHeaderKey, token);
+                    HttpResponseMessage response = await client.SendAsync(request);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        DBQueryManager.Instance.pdfRemoveAnnotation(noteid);
+                    }
+                }
+                catch (HttpRequestException)
+                {
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for PDFTron: pdftron.PDF.Annots, the annotation kinds the program names (Link, Markup).
+// Both are views over the same data as the Annot they are made from.
+namespace pdftron.PDF.Annots
+{
+    public class Link : Annot
+    {
+        public Link(Annot annot) : base(annot.GetSDFObj())
+        {
+        }
+
+        /// <summary>The link's action; invalid, as no link target is read from a document.</summary>
+        public Action GetAction()
+        {
+            return new Action();
+        }
+    }
+
+    public class Markup : Annot
+    {
+        public Markup(Annot annot) : base(annot.GetSDFObj())
+        {
+        }
+    }
+}

@@ -1,0 +1,377 @@
+// Stand-in for PDFTron: the WPF viewer control (PDFViewWPF, with its Selection) and Highlights.
+// It draws nothing: the document, current page, zoom, rotation, presentation and view modes and
+// the text selection are plain state, and the events are raised when that state changes.
+using System.Collections.Generic;
+using System.Windows.Controls;
+using pdftron.SDF;
+
+namespace pdftron.PDF
+{
+    public class PDFViewWPF : ContentControl
+    {
+        public enum PagePresentationMode
+        {
+            e_single_page,
+            e_single_continuous,
+            e_facing,
+            e_facing_continuous,
+            e_facing_cover,
+            e_facing_continuous_cover
+        }
+
+        public enum PageViewMode
+        {
+            e_fit_page,
+            e_fit_width,
+            e_zoom
+        }
+
+        public delegate void CurrentPageNumberChangedHandler(PDFViewWPF viewer, int currentPage, int totalPages);
+
+        public delegate void CurrentZoomChangedHandler(PDFViewWPF viewer);
+
+        public delegate void LayoutChangedHandler(PDFViewWPF viewer);
+
+        public delegate void TextFindDoneHandler(PDFViewWPF viewer, bool found, Selection selection);
+
+        /// <summary>Text selected on one page: its text and its quads (8 numbers, four x,y corners, per quad).</summary>
+        public class Selection
+        {
+            private readonly int page;
+            private readonly string text;
+            private readonly double[] quads;
+
+            internal Selection(int page, string text, double[] quads)
+            {
+                this.page = page;
+                this.text = text;
+                this.quads = quads;
+            }
+
+            public int GetPageNum()
+            {
+                return page;
+            }
+
+            public string GetAsUnicode()
+            {
+                return text;
+            }
+
+            public double[] GetQuads()
+            {
+                return quads;
+            }
+        }
+
+        private readonly Dictionary<int, Selection> selections = new Dictionary<int, Selection>();
+        private PDFDoc doc;
+        private int currentPage;
+        private double zoom = 1.0;
+        private Page.Rotate rotation = Page.Rotate.e_Rotate0;
+        private PagePresentationMode presentationMode = PagePresentationMode.e_single_continuous;
+        private PageViewMode viewMode = PageViewMode.e_fit_width;
+
+        public event CurrentPageNumberChangedHandler CurrentPageNumberChanged;
+
+        public event CurrentZoomChangedHandler CurrentZoomChanged;
+
+        public event LayoutChangedHandler LayoutChanged;
+
+        public event TextFindDoneHandler FindTextFinished;
+
+        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; } = ScrollBarVisibility.Auto;
+
+        public PDFDoc CurrentDocument
+        {
+            get { return doc; }
+        }
+
+        public void SetDoc(PDFDoc document)
+        {
+            doc = document;
+            selections.Clear();
+            currentPage = doc != null && doc.GetPageCount() > 0 ? 1 : 0;
+            RaisePageChanged();
+        }
+
+        public PDFDoc GetDoc()
+        {
+            return doc;
+        }
+
+        public void CloseDoc()
+        {
+            SetDoc(null);
+        }
+
+        public int GetPageCount()
+        {
+            return doc == null ? 0 : doc.GetPageCount();
+        }
+
+        public int GetCurrentPage()
+        {
+            return currentPage;
+        }
+
+        /// <summary>Moves to the 1-based page number; false when the document has no such page.</summary>
+        public bool SetCurrentPage(int pageNumber)
+        {
+            if (pageNumber < 1 || pageNumber > GetPageCount())
+            {
+                return false;
+            }
+            if (pageNumber != currentPage)
+            {
+                currentPage = pageNumber;
+                RaisePageChanged();
+            }
+            return true;
+        }
+
+        public bool GotoFirstPage()
+        {
+            return SetCurrentPage(1);
+        }
+
+        public bool GotoLastPage()
+        {
+            return SetCurrentPage(GetPageCount());
+        }
+
+        public bool GotoNextPage()
+        {
+            return SetCurrentPage(currentPage + 1);
+        }
+
+        public bool GotoPreviousPage()
+        {
+            return SetCurrentPage(currentPage - 1);
+        }
+
+        public double GetZoom()
+        {
+            return zoom;
+        }
+
+        /// <summary>Sets the zoom factor (1 is 100 %); the view mode becomes e_zoom.</summary>
+        public void SetZoom(double value)
+        {
+            zoom = value;
+            viewMode = PageViewMode.e_zoom;
+            if (CurrentZoomChanged != null)
+            {
+                CurrentZoomChanged(this);
+            }
+        }
+
+        public PagePresentationMode GetPagePresentationMode()
+        {
+            return presentationMode;
+        }
+
+        public void SetPagePresentationMode(PagePresentationMode mode)
+        {
+            presentationMode = mode;
+            RaiseLayoutChanged();
+        }
+
+        public PageViewMode GetPageViewMode()
+        {
+            return viewMode;
+        }
+
+        public void SetPageViewMode(PageViewMode mode)
+        {
+            viewMode = mode;
+            RaiseLayoutChanged();
+        }
+
+        public Page.Rotate GetRotation()
+        {
+            return rotation;
+        }
+
+        public void RotateClockwise()
+        {
+            rotation = (Page.Rotate)(((int)rotation + 1) % 4);
+            RaiseLayoutChanged();
+        }
+
+        public void RotateCounterClockwise()
+        {
+            rotation = (Page.Rotate)(((int)rotation + 3) % 4);
+            RaiseLayoutChanged();
+        }
+
+        /// <summary>Page points to screen points: scaled by the zoom, as no page is laid out on screen.</summary>
+        public void ConvPagePtToScreenPt(ref double x, ref double y, int pageNumber)
+        {
+            x = x * zoom;
+            y = y * zoom;
+        }
+
+        /// <summary>The page under a screen point: the current page, as pages are not laid out.</summary>
+        public int GetPageNumberFromScreenPt(double x, double y)
+        {
+            return currentPage;
+        }
+
+        /// <summary>The SDF object of the topmost annotation of the current page under the point, or null.</summary>
+        public Obj GetAnnotationAt(double x, double y)
+        {
+            if (doc == null)
+            {
+                return null;
+            }
+            double pageX = x / zoom;
+            double pageY = y / zoom;
+            Page page = doc.GetPage(currentPage);
+            for (int i = page.GetNumAnnots() - 1; i >= 0; i--)
+            {
+                Annot annot = page.GetAnnot(i);
+                if (annot.GetRect().Contains(pageX, pageY))
+                {
+                    return annot.GetSDFObj();
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Follows a GoTo action to its page; other actions are left to the caller.</summary>
+        public void ExecuteAction(Action action)
+        {
+            if (action.IsValid() && action.GetType() == Action.Type.e_GoTo)
+            {
+                SetCurrentPage(action.GetDest().GetPage().GetIndex());
+            }
+        }
+
+        /// <summary>The selection on a page; empty (no text, no quads) when nothing is selected there.</summary>
+        public Selection GetSelection(int pageNumber)
+        {
+            Selection selection;
+            if (selections.TryGetValue(pageNumber, out selection))
+            {
+                return selection;
+            }
+            return new Selection(pageNumber, "", new double[0]);
+        }
+
+        public bool HasSelectionOnPage(int pageNumber)
+        {
+            return selections.ContainsKey(pageNumber);
+        }
+
+        /// <summary>Selects the quads of every entry of highlights, page by page.</summary>
+        public void Select(Highlights highlights)
+        {
+            selections.Clear();
+            Dictionary<int, List<double>> quadsByPage = new Dictionary<int, List<double>>();
+            foreach (KeyValuePair<int, double[]> entry in highlights.Entries)
+            {
+                List<double> quads;
+                if (!quadsByPage.TryGetValue(entry.Key, out quads))
+                {
+                    quads = new List<double>();
+                    quadsByPage.Add(entry.Key, quads);
+                }
+                quads.AddRange(entry.Value);
+            }
+            foreach (KeyValuePair<int, List<double>> page in quadsByPage)
+            {
+                selections[page.Key] = new Selection(page.Key, "", page.Value.ToArray());
+            }
+        }
+
+        /// <summary>Selects all text; the stand-in has no text layer, so nothing is selected.</summary>
+        public void SelectAll()
+        {
+            selections.Clear();
+        }
+
+        public void ClearSelection()
+        {
+            selections.Clear();
+        }
+
+        /// <summary>Searches the text; with no text layer nothing is found, and FindTextFinished reports so.</summary>
+        public void FindText(string searchText, bool matchCase, bool matchWholeWord, bool searchUp, bool regExp)
+        {
+            if (FindTextFinished != null)
+            {
+                FindTextFinished(this, false, null);
+            }
+        }
+
+        public void Update()
+        {
+            InvalidateVisual();
+        }
+
+        public void UpdatePageLayout()
+        {
+            InvalidateMeasure();
+        }
+
+        private void RaisePageChanged()
+        {
+            if (CurrentPageNumberChanged != null)
+            {
+                CurrentPageNumberChanged(this, currentPage, GetPageCount());
+            }
+        }
+
+        private void RaiseLayoutChanged()
+        {
+            if (LayoutChanged != null)
+            {
+                LayoutChanged(this);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A list of (page number, quads) entries, such as the hits of a search, read one at a time
+    /// after Begin.
+    /// </summary>
+    public class Highlights
+    {
+        private readonly List<KeyValuePair<int, double[]>> entries = new List<KeyValuePair<int, double[]>>();
+        private int position;
+
+        internal List<KeyValuePair<int, double[]>> Entries
+        {
+            get { return entries; }
+        }
+
+        /// <summary>Adds the quads (8 numbers per quad) found on the 1-based page.</summary>
+        public void Add(int pageNumber, double[] quads)
+        {
+            entries.Add(new KeyValuePair<int, double[]>(pageNumber, quads));
+        }
+
+        /// <summary>Goes back to the first entry. The document is the one the entries belong to.</summary>
+        public void Begin(PDFDoc doc)
+        {
+            position = 0;
+        }
+
+        public bool HasNext()
+        {
+            return position < entries.Count;
+        }
+
+        public void Next()
+        {
+            position++;
+        }
+
+        /// <summary>The page of the current entry, or 0 past the end.</summary>
+        public int GetCurrentPageNumber()
+        {
+            return HasNext() ? entries[position].Key : 0;
+        }
+    }
+}

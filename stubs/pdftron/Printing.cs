@@ -1,0 +1,69 @@
+// Stand-in for PDFTron: the printing types (PDFDraw, PDFRasterizer, PrinterMode, OCG.Context).
+// PDFDraw keeps its settings but rasterises nothing: a page is drawn as a blank area.
+using System;
+using System.Drawing;
+
+namespace pdftron.PDF
+{
+    public class PDFRasterizer
+    {
+        public enum Type
+        {
+            e_BuiltIn,
+            e_GDIPlus
+        }
+    }
+
+    /// <summary>Print options handed along with a document to print; it carries none of its own.</summary>
+    public class PrinterMode
+    {
+    }
+
+    public class PDFDraw : IDisposable
+    {
+        private bool printMode;
+
+        private PDFRasterizer.Type rasterizerType;
+
+        private Page.Rotate rotation;
+
+        private double dpi;
+
+        public void SetPrintMode(bool printMode)
+        {
+            this.printMode = printMode;
+        }
+
+        public void SetRasterizerType(PDFRasterizer.Type type)
+        {
+            rasterizerType = type;
+        }
+
+        public void SetRotate(Page.Rotate angle)
+        {
+            rotation = angle;
+        }
+
+        public void SetDPI(double dpi)
+        {
+            this.dpi = dpi;
+        }
+
+        /// <summary>Draws page into rect of graphics; the stand-in has no renderer, so nothing is drawn.</summary>
+        public void DrawInRect(Page page, Graphics graphics, Rect rect)
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
+namespace pdftron.PDF.OCG
+{
+    /// <summary>Which optional content (layers) is shown; the stand-in has no layers.</summary>
+    public class Context
+    {
+    }
+}

@@ -1,0 +1,116 @@
+// Stand-in for PDFTron: pdftron.SDF (low-level objects and the security handler registry).
+// The registry only records what is registered; no encrypted document is opened through it.
+using System.Collections.Generic;
+
+namespace pdftron.SDF
+{
+    /// <summary>
+    /// A low-level object. The stand-in reads no document content, so every Obj is an empty
+    /// dictionary; an annotation keeps its own data on the Obj it wraps.
+    /// </summary>
+    public class Obj
+    {
+        /// <summary>The annotation data this object belongs to, shared by every Annot made from it.</summary>
+        internal object Owner;
+
+        internal Obj()
+        {
+        }
+
+        /// <summary>Looks up a dictionary entry; as the dictionary is empty, Value() is null.</summary>
+        public DictIterator Get(string key)
+        {
+            return new DictIterator(null);
+        }
+
+        public string GetAsPDFText()
+        {
+            return "";
+        }
+    }
+
+    public class DictIterator
+    {
+        private readonly Obj value;
+
+        internal DictIterator(Obj value)
+        {
+            this.value = value;
+        }
+
+        public Obj Value()
+        {
+            return value;
+        }
+    }
+
+    /// <summary>
+    /// Base class of a security handler; the program supplies its own. The engine asks it for the
+    /// password of an encrypted document (GetAuthorizationData) and reports a wrong one
+    /// (AuthorizeFailed); the stand-in opens no encrypted document, so it never asks.
+    /// </summary>
+    public class SecurityHandler
+    {
+        public enum Permission
+        {
+            e_owner,
+            e_doc_open
+        }
+
+        /// <summary>The password handed over by InitPassword.</summary>
+        private string password;
+
+        public void InitPassword(string password)
+        {
+            this.password = password;
+        }
+
+        public virtual bool GetAuthorizationData(Permission p)
+        {
+            return false;
+        }
+
+        public virtual void AuthorizeFailed()
+        {
+        }
+    }
+
+    public delegate SecurityHandler CreateDelegate();
+
+    public class SecurityDescriptor
+    {
+        public SecurityDescriptor(string guiName, CreateDelegate createFunction)
+        {
+            GuiName = guiName;
+            CreateFunction = createFunction;
+        }
+
+        public string GuiName { get; private set; }
+
+        public CreateDelegate CreateFunction { get; private set; }
+    }
+
+    public class SecurityManager
+    {
+        private readonly Dictionary<string, SecurityDescriptor> handlers = new Dictionary<string, SecurityDescriptor>();
+
+        internal SecurityManager()
+        {
+        }
+
+        public void RegisterSecurityHandler(string name, SecurityDescriptor descriptor)
+        {
+            handlers[name] = descriptor;
+        }
+    }
+
+    public static class SecurityManagerSingleton
+    {
+        private static readonly SecurityManager instance = new SecurityManager();
+
+        public static SecurityManager Instance()
+        {
+            return instance;
+        }
+    }
+}

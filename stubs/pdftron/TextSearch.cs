@@ -1,0 +1,51 @@
+// Stand-in for PDFTron: pdftron.PDF.TextSearch, the search of a document's text. The stand-in reads
+// no text layer, so a search ends at once with nothing found.
+using System;
+
+namespace pdftron.PDF
+{
+    public class TextSearch : IDisposable
+    {
+        public enum ResultCode
+        {
+            e_done,
+            e_page,
+            e_found
+        }
+
+        [Flags]
+        public enum SearchMode
+        {
+            e_reg_expression = 0x0001,
+            e_case_sensitive = 0x0002,
+            e_whole_word = 0x0004,
+            e_search_up = 0x0008,
+            e_page_stop = 0x0010,
+            e_highlight = 0x0020,
+            e_ambient_string = 0x0040
+        }
+
+        private PDFDoc doc;
+
+        /// <summary>Starts a search of pattern in doc (mode: SearchMode flags); false without a document.</summary>
+        public bool Begin(PDFDoc doc, string pattern, int mode)
+        {
+            this.doc = doc;
+            return doc != null;
+        }
+
+        /// <summary>
+        /// Finds the next match: its page, text, surrounding text and, with e_highlight, its quads
+        /// added to hlts. With no text layer the search is done at once.
+        /// </summary>
+        public ResultCode Run(ref int pageNumber, ref string resultString, ref string ambientString, Highlights hlts)
+        {
+            return ResultCode.e_done;
+        }
+
+        public void Dispose()
+        {
+            doc = null;
+        }
+    }
+}
