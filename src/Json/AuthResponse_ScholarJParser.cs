@@ -14,7 +14,6 @@ namespace WinOfflineReader.Json
         {
             public string TOKEN { get; set; }
             public string REFRESHTOKEN { get; set; }
-            public string AUTHTYPE { get; set; }
             public LoginUser UserData { get; set; }
         }
 

@@ -1,12 +1,11 @@
 namespace WinOfflineReader.Json
 {
     /// <summary>
-    /// The answer of catalog/v1/products/{id}/subscriptionContentUrl?type=offline. Status is "200"
-    /// on success and Data.URL the address of the book's package; otherwise Error says why.
+    /// The answer of catalog/v1/products/{id}/subscriptionContentUrl?type=offline: Data.URL is the
+    /// address of the book's package; without it Error says why.
     /// </summary>
     public class BookDownloadResponse_Scholar
     {
-        public string Status { get; set; }
         public ScholarError Error { get; set; }
         public ContentData Data { get; set; }
 

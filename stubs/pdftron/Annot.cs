@@ -10,7 +10,6 @@ namespace pdftron.PDF
     {
         public enum Type
         {
-            e_Text,
             e_Link,
             e_Highlight,
             e_Underline,
@@ -22,9 +21,7 @@ namespace pdftron.PDF
 
         public enum Flag
         {
-            e_invisible,
-            e_hidden,
-            e_print
+            e_hidden
         }
 
         internal class Data

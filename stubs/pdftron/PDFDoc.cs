@@ -263,11 +263,6 @@ namespace pdftron.PDF
             return Math.Abs(x2 - x1);
         }
 
-        public double Height()
-        {
-            return Math.Abs(y2 - y1);
-        }
-
         public bool Contains(double x, double y)
         {
             return x >= Math.Min(x1, x2) && x <= Math.Max(x1, x2) && y >= Math.Min(y1, y2) && y <= Math.Max(y1, y2);

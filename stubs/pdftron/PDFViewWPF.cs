@@ -48,11 +48,6 @@ namespace pdftron.PDF
                 this.quads = quads;
             }
 
-            public int GetPageNum()
-            {
-                return page;
-            }
-
             public string GetAsUnicode()
             {
                 return text;
@@ -186,11 +181,6 @@ namespace pdftron.PDF
         {
             viewMode = mode;
             RaiseLayoutChanged();
-        }
-
-        public Page.Rotate GetRotation()
-        {
-            return rotation;
         }
 
         public void RotateClockwise()
@@ -346,12 +336,6 @@ namespace pdftron.PDF
             get { return entries; }
         }
 
-        /// <summary>Adds the quads (8 numbers per quad) found on the 1-based page.</summary>
-        public void Add(int pageNumber, double[] quads)
-        {
-            entries.Add(new KeyValuePair<int, double[]>(pageNumber, quads));
-        }
-
         /// <summary>Goes back to the first entry. The document is the one the entries belong to.</summary>
         public void Begin(PDFDoc doc)
         {
@@ -361,11 +345,6 @@ namespace pdftron.PDF
         public bool HasNext()
         {
             return position < entries.Count;
-        }
-
-        public void Next()
-        {
-            position++;
         }
 
         /// <summary>The page of the current entry, or 0 past the end.</summary>

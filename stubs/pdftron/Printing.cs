@@ -9,8 +9,7 @@ namespace pdftron.PDF
     {
         public enum Type
         {
-            e_BuiltIn,
-            e_GDIPlus
+            e_BuiltIn
         }
     }
 

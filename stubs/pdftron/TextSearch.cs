@@ -9,18 +9,12 @@ namespace pdftron.PDF
         public enum ResultCode
         {
             e_done,
-            e_page,
             e_found
         }
 
         [Flags]
         public enum SearchMode
         {
-            e_reg_expression = 0x0001,
-            e_case_sensitive = 0x0002,
-            e_whole_word = 0x0004,
-            e_search_up = 0x0008,
-            e_page_stop = 0x0010,
             e_highlight = 0x0020,
             e_ambient_string = 0x0040
         }

@@ -6,7 +6,6 @@ namespace pdftron.PDF.Tools
     {
         public enum ToolType
         {
-            e_none,
             e_pan,
             e_text_select,
             e_text_select_rectangular,

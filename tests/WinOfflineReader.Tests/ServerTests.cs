@@ -141,6 +141,30 @@ namespace WinOfflineReader.Tests
             }
         }
 
+        private class ProbeCommand : AbstractCommand
+        {
+            public override void execute()
+            {
+            }
+        }
+
+        [Fact]
+        public void NotifyErrorMapsKnownCodesEmptyCodesAndPassesOthersThrough()
+        {
+            ProbeCommand command = new ProbeCommand();
+            string shown = null;
+            command.ErrorEvent += msg => shown = msg;
+
+            command.notifyError(ErrorType.DEVICE_LIMIT_EXCEEDED1);
+            Assert.Equal(WinOfflineReader.Properties.Resources.Device_limit_exceeded, shown);
+
+            command.notifyError("");
+            Assert.Equal(WinOfflineReader.Properties.Resources.Error_Unknown, shown);
+
+            command.notifyError("SOME_NEW_CODE");
+            Assert.Equal("SOME_NEW_CODE", shown);
+        }
+
         [Fact]
         public void LoginPasswordEncryptionRoundTripsAndRefusesTheWrongKey()
         {
