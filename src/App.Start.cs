@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Model;
-using WinOfflineReader.ViewModel;
 
 namespace WinOfflineReader
 {
@@ -18,11 +18,14 @@ namespace WinOfflineReader
         /// <summary>
         /// Runs right after the main window is created (the first use of OfflineModel creates a
         /// window of its own, which must not become the main window): sets the program's folder
-        /// and files, runs the start-up command (device key, database, accounts, sync) and opens
-        /// the login screen when no account is stored.
+        /// and files and runs the start-up command (device key, database, accounts, sync). With no
+        /// account stored, the shelves list asks for the login screen when it first loads.
         /// </summary>
         private void InitApplication()
         {
+            // The social login window OfflineModel creates is never closed, so the program ends
+            // with the main window.
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
             OfflineModel.Instance.ApplicationFolder = ApplicationFolderName;
             OfflineModel.Instance.AssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), OfflineModel.Instance.ApplicationFolder);
@@ -31,10 +34,6 @@ namespace WinOfflineReader
             OfflineModel.Instance.ParameterFile = Path.Combine(folder, "iofflineParameter.txt");
 
             new ApplicationInitCommand().execute();
-            if (BookShelfViewModel.Instance.Accounts.Count == 0)
-            {
-                wnd.LoginScreen(null, null);
-            }
         }
     }
 }

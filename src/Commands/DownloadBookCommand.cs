@@ -12,6 +12,7 @@ using WinOfflineReader.Enum;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
+using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
 
 namespace WinOfflineReader.Commands
@@ -45,6 +46,7 @@ namespace WinOfflineReader.Commands
         /// </summary>
         public long download_Date;
 
+        private string applyrule;
         private string decryption_key;
         private CancellationTokenSource pauseSource = new CancellationTokenSource();
 
@@ -55,6 +57,7 @@ namespace WinOfflineReader.Commands
             this.user_id = user_id;
             this.siteURL = site_url;
             this.fileformat = fileformat;
+            this.applyrule = applyrule;
             this.decryption_key = decryption_key;
             lock (running)
             {
@@ -121,7 +124,7 @@ namespace WinOfflineReader.Commands
                     }
                     else
                     {
-                        notifyError(answer == null ? "" : (answer.E ?? answer.C ?? ""));
+                        notifyError(answer != null && answer.E != null ? answer.E : "");
                     }
                 }
 
@@ -215,7 +218,9 @@ namespace WinOfflineReader.Commands
 
         /// <summary>
         /// Unpacks the package into the book's folder. A PDF book's file is then named
-        /// pdf-&lt;dams_id&gt;.pdf, the name the PDF reader opens.
+        /// pdf-&lt;dams_id&gt;.pdf, the name the PDF reader opens; under a copy rule (applyrule not
+        /// "0", not a catalogue build) the reader decrypts it with the device key, so it is
+        /// encrypted with that key here.
         /// </summary>
         private void Unpack(string package, string bookFolder)
         {
@@ -233,6 +238,11 @@ namespace WinOfflineReader.Commands
                 if (!File.Exists(pdf))
                 {
                     File.Move(Directory.GetFiles(bookFolder, "*.pdf", SearchOption.AllDirectories).First(), pdf);
+                }
+                if (applyrule != "0" && !OfflineModel.Instance.Scholar)
+                {
+                    SymetricDEncrypt.EncryptFile(pdf, pdf + ".enc", ReaderViewModel.Instance.encryptKey);
+                    File.Move(pdf + ".enc", pdf, true);
                 }
             }
         }

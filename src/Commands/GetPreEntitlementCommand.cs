@@ -57,9 +57,9 @@ namespace WinOfflineReader.Commands
             form[names[0]] = userDetails.ToString(Newtonsoft.Json.Formatting.None);
             form[names[1]] = apiKey;
             form[names[2]] = ReaderViewModel.Instance.physicalKey;
-            form[names[3]] = Constants.version;
+            form[names[3]] = "1";
             form[names[4]] = "en_IN";
-            form[names[5]] = "1";
+            form[names[5]] = Constants.version;
 
             string url = endPointUrl.TrimEnd('/') + PreEntitlementCall;
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + OfflineModel.Instance.ApplicationFolder + Path.DirectorySeparatorChar + "PreEntitlement";

@@ -9,7 +9,7 @@ namespace WinOfflineReader.Commands
 {
     /// <summary>
     /// The shared part of the insight commands: usage events are kept in the table
-    /// ioffline_insight until the insight stream has taken them.
+    /// ioffline_insight (made by DatabaseInitCommand) until the insight stream has taken them.
     /// </summary>
     abstract class InsightCommand : AbstractCommand
     {
@@ -20,7 +20,6 @@ namespace WinOfflineReader.Commands
         /// </summary>
         protected void StoreInsight(string kind, string eventJson)
         {
-            CreateTable();
             SQLiteCommand cmd = new SQLiteCommand();
             cmd.CommandText = "INSERT INTO ioffline_insight(insight_kind, event_data, created_date) VALUES(@p1,@p2,@p3)";
             cmd.Parameters.Add(new SQLiteParameter("@p1", kind));
@@ -39,7 +38,6 @@ namespace WinOfflineReader.Commands
         {
             lock (sendLock)
             {
-                CreateTable();
                 DataTable pending;
                 using (SQLiteConnection conn = DBManager.Instance.Openconn())
                 using (SQLiteCommand select = new SQLiteCommand("SELECT insight_id, event_data FROM ioffline_insight WHERE insight_kind=@p1 ORDER BY insight_id LIMIT 500", conn))
@@ -86,13 +84,6 @@ namespace WinOfflineReader.Commands
                     notifyError("");
                 }
             }
-        }
-
-        private static void CreateTable()
-        {
-            SQLiteCommand cmd = new SQLiteCommand("CREATE TABLE IF NOT EXISTS ioffline_insight(insight_id INTEGER PRIMARY KEY AUTOINCREMENT, insight_kind TEXT NOT NULL, event_data TEXT NOT NULL, created_date INTEGER NOT NULL DEFAULT 0)");
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
         }
     }
 }

@@ -98,7 +98,8 @@ namespace WinOfflineReader.Commands
                 userID = userId,
                 siteID = Convert.ToInt64(site_id),
                 siteUrl = url,
-                userType = userType
+                // A tenant login stores the account type its token gives (AuthenticateUserCommand).
+                userType = OfflineModel.Instance.Scholar ? EntitlementModel.Instance.itemType : userType
             };
             OfflineModel.Instance.currentSiteID = site_id;
             sync.CompleteEvent += (s, e) => notifyComplete(this, null);

@@ -4,13 +4,16 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json.Linq;
+using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
 
 namespace WinOfflineReader.Commands
 {
     /// <summary>
     /// Fills PrintModel with the print allowance of a PDF before it opens: from the publisher's
-    /// site (execute), or from the book's pre-entitlement (getOfflinePrintmodel).
+    /// site (execute), or from the book's pre-entitlement (getOfflinePrintmodel). Whether printing
+    /// is allowed is also stored for the book (DBQueryManager.pdfUpdatePrintEnabled), where the PDF
+    /// reader looks before it enables its print button.
     /// </summary>
     class PrintBooksCommand : AbstractCommand
     {
@@ -42,6 +45,7 @@ namespace WinOfflineReader.Commands
                 {
                     HttpResponseMessage response = await client.PostAsync(url, new FormUrlEncodedContent(form));
                     JObject answer = JObject.Parse(await response.Content.ReadAsStringAsync());
+                    DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, (string)answer["S"] == "1", false);
                     if ((string)answer["S"] == "1")
                     {
                         JToken data = answer["Data"];
@@ -78,7 +82,9 @@ namespace WinOfflineReader.Commands
         {
             PrintModel.Instance.userId = userId;
             PrintModel.Instance.bookid = dams_id;
-            if (EntitlementModel.Instance.printStatus && EntitlementModel.Instance.BookID.ToString() == dams_id)
+            bool allowed = EntitlementModel.Instance.printStatus && EntitlementModel.Instance.BookID.ToString() == dams_id;
+            DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, dams_id, allowed, true);
+            if (allowed)
             {
                 PrintModel.Instance.pageRangeType = EntitlementModel.Instance.printType;
                 PrintModel.Instance.pageRange = EntitlementModel.Instance.printValue;

@@ -23,7 +23,7 @@ namespace WinOfflineReader.Commands
 
         public override void execute()
         {
-            string body = RESTService.Instance.Get(SiteUrl + TenantsPath + Uri.EscapeDataString(EmailId), false);
+            string body = RESTService.Instance.Get(SiteUrl + TenantsPath + Uri.EscapeDataString(EmailId));
             TenantsAnswer answer = null;
             if (!string.IsNullOrEmpty(body))
             {

@@ -2,61 +2,112 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
+using System.Linq;
 using Newtonsoft.Json;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Services;
+using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
 
 namespace WinOfflineReader.Commands
 {
     /// <summary>
-    /// Sends one account's reading data made offline to its site: the EPUB bookmarks not yet on
-    /// the server (server id 0) and those deleted offline (dataStatus "delete"), to
-    /// api/v2.0/epub/syncOfflineBookmarks. The site answers S "1" with the server id of each new
-    /// bookmark (Data: bookmarkid, serverbookmarkid); the ids are stored and the deletions it
-    /// received are removed. Completes when nothing is left to send.
+    /// Sends one account's reading data made offline to its site: the EPUB bookmarks and
+    /// highlights/notes, and the PDF bookmarks, notes and highlights, that the site does not have
+    /// yet (server id 0), that were changed ('update') or deleted ('delete'). Each kind goes to
+    /// its own endpoint (APIsConstants) as a JSON list of its rows, texts decoded. The site
+    /// answers S "1" with the server id of each new row (Data: id, serverid); the ids are stored,
+    /// changed rows marked as sent and deleted rows removed. Completes when every kind was taken
+    /// or nothing was waiting; otherwise reports the first error and keeps the rest for the next
+    /// sync. The bookshelf itself is synced by SyncBookshelfCommand, which every caller runs
+    /// before or beside this command.
     /// </summary>
     class SyncCommand : AbstractCommand
     {
+        /// <summary>
+        /// The columns the database keeps encoded (StringEncryption).
+        /// </summary>
+        private static readonly string[] EncodedColumns = { "highlightText", "note_text", "selectedtext", "notedescription" };
+
         public string siteUrl;
         public string uid;
         public string site_id;
         /// <summary>
-        /// The part to sync; callers pass "" for all of it.
+        /// The callers pass "" (all of the reading data).
         /// </summary>
         public string action = "";
 
         public override void execute()
         {
-            DataTable pending = new DataTable();
-            using (SQLiteConnection conn = DBManager.Instance.Openconn())
-            using (SQLiteCommand select = new SQLiteCommand("SELECT bookmarkid, damsid, chapter_number, bookmarktitle, opf_id, page_no, createddate, serverbookmarkid, dataStatus FROM ioffline_epub_bookmark WHERE userid=@p1 AND site_id=@p2 AND (serverbookmarkid=0 OR dataStatus=@p3)", conn))
-            using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(select))
+            string device = ReaderViewModel.Instance.physicalKey;
+            string syncDate = DBQueryManager.Instance.bsGetSyncDate(site_id);
+            string webcall = siteUrl + APIsConstants.APIsWebcall;
+            // In each list of values the "" stands where the rows go, under the name given.
+            string[] errors =
             {
-                select.Parameters.Add(new SQLiteParameter("@p1", uid));
-                select.Parameters.Add(new SQLiteParameter("@p2", site_id));
-                select.Parameters.Add(new SQLiteParameter("@p3", SyncdataStatus.DELETE.Value));
-                adapter.Fill(pending);
-            }
-            if (pending.Rows.Count == 0)
+                send("ioffline_epub_bookmark", "bookmarkid", "serverbookmarkid", null, siteUrl + APIsConstants.APIsOfflineEpubBookmarkSync,
+                    APIsConstants.APIsEpubofflineBookmarkSyncParameters, "bookmarks", new string[] { site_id, device, device, syncDate, uid, "" }),
+                send("ioffline_epub_highlight", "highlightId", "serverhighlightid", null, siteUrl + APIsConstants.APIsOfflineEpubNoteSync,
+                    APIsConstants.APIsEpubofflineNoteSyncParameters, "highlights", new string[] { site_id, device, device, syncDate, uid, "" }),
+                send("ioffline_pdf_notes", "noteid", "servernoteid", "B", webcall + APIsConstants.APIsOfflineBookmarkSync,
+                    APIsConstants.APIsPDFofflineBookmarkSyncParameters, "bookmarks", new string[] { device, uid, "", "1", site_id, device, syncDate, "en_IN", Constants.version }),
+                send("ioffline_pdf_notes", "noteid", "servernoteid", "N", webcall + APIsConstants.APIsOfflineNoteSync,
+                    APIsConstants.APIsPDFofflinenoteSyncParameters, "notes", new string[] { device, uid, site_id, device, syncDate, "" }),
+                send("ioffline_pdf_notes", "noteid", "servernoteid", "H", webcall + APIsConstants.APIsOfflineHighlightSync,
+                    APIsConstants.APIsPDFofflineHighlightSyncParameters, "highlights", new string[] { device, uid, "", "1", site_id, device, syncDate, "en_IN", Constants.version })
+            };
+            string error = errors.FirstOrDefault(e => e != null);
+            if (error == null)
             {
                 notifyComplete(this, null);
-                return;
+            }
+            else
+            {
+                notifyError(error);
+            }
+        }
+
+        /// <summary>
+        /// Sends the waiting rows of one kind (of the PDF type given, or all rows of the table) as
+        /// the value named list; null when none was waiting or the site took them, otherwise the
+        /// site's error code ("" when no answer came).
+        /// </summary>
+        private string send(string table, string key, string serverKey, string type, string url, string[] names, string list, string[] values)
+        {
+            DataTable rows = new DataTable();
+            using (SQLiteConnection conn = DBManager.Instance.Openconn())
+            using (SQLiteCommand select = new SQLiteCommand("SELECT * FROM " + table + " WHERE userid=@uid AND site_id=@site AND (" + serverKey + "=0 OR dataStatus IN ('update', @deleted))" + (type == null ? "" : " AND type=@type"), conn))
+            using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(select))
+            {
+                select.Parameters.Add(new SQLiteParameter("@uid", uid));
+                select.Parameters.Add(new SQLiteParameter("@site", site_id));
+                select.Parameters.Add(new SQLiteParameter("@deleted", SyncdataStatus.DELETE.Value));
+                if (type != null)
+                {
+                    select.Parameters.Add(new SQLiteParameter("@type", type));
+                }
+                adapter.Fill(rows);
+            }
+            if (rows.Rows.Count == 0)
+            {
+                return null;
             }
 
-            List<Dictionary<string, object>> bookmarks = new List<Dictionary<string, object>>();
-            foreach (DataRow row in pending.Rows)
+            List<Dictionary<string, object>> records = new List<Dictionary<string, object>>();
+            foreach (DataRow row in rows.Rows)
             {
-                Dictionary<string, object> bookmark = new Dictionary<string, object>();
-                foreach (DataColumn column in pending.Columns)
+                Dictionary<string, object> record = new Dictionary<string, object>();
+                foreach (DataColumn column in rows.Columns)
                 {
-                    bookmark.Add(column.ColumnName, row[column] == DBNull.Value ? null : row[column]);
+                    object value = row[column] == DBNull.Value ? null : row[column];
+                    record.Add(column.ColumnName, value != null && EncodedColumns.Contains(column.ColumnName) ? StringEncryption.Decode(value.ToString()) : value);
                 }
-                bookmarks.Add(bookmark);
+                records.Add(record);
             }
-            string[] values = { site_id, ReaderViewModel.Instance.physicalKey, ReaderViewModel.Instance.physicalKey, DBQueryManager.Instance.bsGetSyncDate(site_id), uid, JsonConvert.SerializeObject(bookmarks) };
-            string body = RESTService.Instance.Post(siteUrl + APIsConstants.APIsOfflineEpubBookmarkSync, APIsConstants.APIsEpubofflineBookmarkSyncParameters, values);
+            values[Array.IndexOf(names, list)] = JsonConvert.SerializeObject(records);
+
+            string body = RESTService.Instance.Post(url, names, values);
             SyncAnswer answer = null;
             if (!string.IsNullOrEmpty(body))
             {
@@ -70,48 +121,45 @@ namespace WinOfflineReader.Commands
             }
             if (answer == null || answer.S != "1")
             {
-                notifyError(answer != null && answer.E != null ? answer.E : "");
-                return;
+                return answer != null && answer.E != null ? answer.E : "";
             }
 
+            foreach (DataRow row in rows.Rows)
+            {
+                bool deleted = row["dataStatus"].ToString() == SyncdataStatus.DELETE.Value;
+                SQLiteCommand done = new SQLiteCommand(deleted ? "DELETE FROM " + table + " WHERE " + key + "=@id" : "UPDATE " + table + " SET dataStatus='' WHERE " + key + "=@id");
+                done.Parameters.Add(new SQLiteParameter("@id", row[key]));
+                DBManager.Instance.ExecuteQueryCommand(done);
+                done.Dispose();
+            }
             if (answer.Data != null)
             {
-                foreach (SyncedBookmark synced in answer.Data)
+                foreach (SyncedRow synced in answer.Data)
                 {
-                    SQLiteCommand update = new SQLiteCommand("UPDATE ioffline_epub_bookmark SET serverbookmarkid=@p1 WHERE bookmarkid=@p2 AND serverbookmarkid=0");
-                    update.Parameters.Add(new SQLiteParameter("@p1", synced.serverbookmarkid));
-                    update.Parameters.Add(new SQLiteParameter("@p2", synced.bookmarkid));
+                    SQLiteCommand update = new SQLiteCommand("UPDATE " + table + " SET " + serverKey + "=@server WHERE " + key + "=@id AND " + serverKey + "=0");
+                    update.Parameters.Add(new SQLiteParameter("@server", synced.serverid));
+                    update.Parameters.Add(new SQLiteParameter("@id", synced.id));
                     DBManager.Instance.ExecuteQueryCommand(update);
                     update.Dispose();
                 }
             }
-            foreach (DataRow row in pending.Rows)
-            {
-                if (row["dataStatus"].ToString() == SyncdataStatus.DELETE.Value)
-                {
-                    SQLiteCommand delete = new SQLiteCommand("DELETE FROM ioffline_epub_bookmark WHERE bookmarkid=@p1");
-                    delete.Parameters.Add(new SQLiteParameter("@p1", row["bookmarkid"]));
-                    DBManager.Instance.ExecuteQueryCommand(delete);
-                    delete.Dispose();
-                }
-            }
-            notifyComplete(this, null);
+            return null;
         }
 
         /// <summary>
-        /// The site's answer: S "1" with the new server ids, or the error code in E.
+        /// The site's answer: S "1" with the server ids of the new rows, or the error code in E.
         /// </summary>
         private class SyncAnswer
         {
             public string S { get; set; }
             public string E { get; set; }
-            public List<SyncedBookmark> Data { get; set; }
+            public List<SyncedRow> Data { get; set; }
         }
 
-        private class SyncedBookmark
+        private class SyncedRow
         {
-            public long bookmarkid { get; set; }
-            public long serverbookmarkid { get; set; }
+            public long id { get; set; }
+            public long serverid { get; set; }
         }
     }
 }

@@ -30,9 +30,9 @@ namespace WinOfflineReader.Commands
         {
             Dictionary<string, string> form = new Dictionary<string, string>();
             form["deviceId"] = ReaderViewModel.Instance.physicalKey;
-            form["appVer"] = Constants.version;
+            form["appVer"] = "1";
             form["local"] = "en_IN";
-            form["version"] = "1";
+            form["version"] = Constants.version;
             string url = UUIDModel.Instance.serverPath + (string.IsNullOrEmpty(UUIDModel.Instance.apiPath) ? DeviceApiPath : UUIDModel.Instance.apiPath);
             Task.Run(async () =>
             {

@@ -57,10 +57,7 @@ namespace WinOfflineReader.Epub
                 {
                     index++;
                     NavPoint point = new NavPoint();
-                    point.Index = index;
-                    point.Order = index;
                     point.Level = level;
-                    point.ID = item.Attributes["id"] == null ? "" : item.Attributes["id"].Value;
                     point.Title = link.InnerText.Trim();
                     point.Source = link.Attributes["href"] == null ? "" : link.Attributes["href"].Value;
                     EPUBModel.Instance.tocList.Add(point);

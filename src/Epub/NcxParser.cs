@@ -45,16 +45,14 @@ namespace WinOfflineReader.Epub
         }
 
         /// <summary>
-        /// One navPoint: id, label text, content src and play order (the running position when the
+        /// One navPoint: label text, content src and play order (the running position when the
         /// play order is missing).
         /// </summary>
-        internal NavPoint NewNavPoint(XmlNode node, int level, XmlNamespaceManager nsmgr)
+        private NavPoint NewNavPoint(XmlNode node, int level, XmlNamespaceManager nsmgr)
         {
             index++;
             NavPoint point = new NavPoint();
-            point.Index = index;
             point.Level = level;
-            point.ID = node.Attributes["id"] == null ? "" : node.Attributes["id"].Value;
             XmlNode label = node.SelectSingleNode("ncx:navLabel/ncx:text", nsmgr);
             point.Title = label == null ? "" : label.InnerText.Trim();
             XmlNode content = node.SelectSingleNode("ncx:content", nsmgr);

@@ -54,9 +54,10 @@ namespace WinOfflineReader.Epub
         }
 
         /// <summary>
-        /// The HTML of every EPUBModel.Spine entry, keyed by its position. A protected book (a
-        /// chapter copy rule gave ReaderViewModel.cp_encryptKey, or the book has the advanced table
-        /// of contents) has its chapters decrypted, and each chapter image, found next to the
+        /// The HTML of every EPUBModel.Spine entry, keyed by its position. A protected book has its
+        /// chapters decrypted: one under a chapter copy rule with the book's key
+        /// (ReaderViewModel.cp_encryptKey), one with the advanced table of contents with the device
+        /// key, as the parser decrypts its other files. Each chapter image, found next to the
         /// chapter or else by name under rootPath, gets an EPUBModel.HtmlImages entry in
         /// imageFolder ("" makes a new random folder) that the page then refers to. Images of an
         /// advanced book are decrypted into place by the parser; the others are decrypted here and
@@ -67,6 +68,7 @@ namespace WinOfflineReader.Epub
             string folder = imageFolder == "" ? RandomDirectory.createRandomDirectory() : imageFolder;
             bool advanced = EPUBModel.Instance.tocType == "adv";
             bool protectedBook = !string.IsNullOrEmpty(ReaderViewModel.Instance.cp_encryptKey) || advanced;
+            string key = advanced ? ReaderViewModel.Instance.encryptKey : ReaderViewModel.Instance.cp_encryptKey;
             EPUBModel.Instance.HtmlImages = new List<HtmlImage>();
             Dictionary<int, string> chapters = new Dictionary<int, string>();
             int chapter = 0;
@@ -76,7 +78,7 @@ namespace WinOfflineReader.Epub
                 string html;
                 if (protectedBook)
                 {
-                    html = DecryptedText(path);
+                    html = DecryptedText(path, key);
                     int number = chapter;
                     string chapterFolder = Path.GetDirectoryName(path);
                     html = ImageReference.Replace(html, m => m.Groups[1].Value + m.Groups[2].Value + ImageCopy(m.Groups[3].Value, chapterFolder, rootPath, folder, number, advanced) + m.Groups[2].Value);
@@ -134,10 +136,10 @@ namespace WinOfflineReader.Epub
             return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(tocPath), file));
         }
 
-        private static string DecryptedText(string path)
+        private static string DecryptedText(string path, string key)
         {
             string plain = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            SymetricDEncrypt.DecryptFile(path, plain);
+            SymetricDEncrypt.DecryptImgFile(path, plain, key);
             string text = File.ReadAllText(plain);
             File.Delete(plain);
             return text;
@@ -168,7 +170,7 @@ namespace WinOfflineReader.Epub
                 HtmlImage image = new HtmlImage { ChapterNo = chapter, ReferencePath = target };
                 if (!advanced)
                 {
-                    SymetricDEncrypt.DecryptImgFile(source, target, ReaderViewModel.Instance.encryptKey);
+                    SymetricDEncrypt.DecryptImgFile(source, target, ReaderViewModel.Instance.cp_encryptKey);
                     image.ImageHtml = File.ReadAllBytes(target);
                 }
                 EPUBModel.Instance.HtmlImages.Add(image);

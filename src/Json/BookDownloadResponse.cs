@@ -1,15 +1,14 @@
 namespace WinOfflineReader.Json
 {
     /// <summary>
-    /// The answer of webcall/bookdownloadurl. S is "1" on success; otherwise E (or C) holds the
-    /// error code. Data.URL is the address of the book's package; Data.Key the book key, empty for
+    /// The answer of webcall/bookdownloadurl. S is "1" on success; otherwise E holds the error
+    /// code. Data.URL is the address of the book's package; Data.Key the book key, empty for
     /// books that need none.
     /// </summary>
     public class BookDownloadResponse
     {
         public string S { get; set; }
         public string E { get; set; }
-        public string C { get; set; }
         public DownloadData Data { get; set; }
 
         public class DownloadData

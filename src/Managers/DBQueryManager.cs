@@ -57,11 +57,13 @@ namespace WinOfflineReader.Managers
             "CREATE TABLE IF NOT EXISTS ioffline_insight (insight_id INTEGER PRIMARY KEY AUTOINCREMENT, insight_kind TEXT NOT NULL, event_data TEXT NOT NULL, created_date INTEGER NOT NULL DEFAULT 0)",
             // The tenants (publishers) a Scholar login offers.
             "CREATE TABLE IF NOT EXISTS ioffline_publisher (accountId TEXT PRIMARY KEY, accountName TEXT, categoryId TEXT, description TEXT, portalUrl TEXT, logoUrl TEXT, enable TEXT)",
-            // Per book and user: the print rights (the book's own, print_enabled, and the print
-            // settings', printEnabled; either allows printing) and the characters copied so far.
+            // Per book and user: the print rights (print_enabled from the book's pre-entitlement,
+            // printEnabled from the publisher's print settings; either allows printing, both
+            // written by PrintBooksCommand) and the characters copied so far.
             "CREATE TABLE IF NOT EXISTS ioffline_book_config (site_id INTEGER, user_id TEXT, dams_id TEXT, print_enabled BOOLEAN, printEnabled BOOLEAN, currentCopy INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, PRIMARY KEY (site_id, user_id, dams_id))",
-            // The downloaded media (videos) of a book.
-            "CREATE TABLE IF NOT EXISTS ioffline_media (dams_id TEXT, media_id TEXT, site_id INTEGER, user_id TEXT, file_path TEXT, download_status TEXT, PRIMARY KEY (dams_id, media_id))",
+            // The media of a book, which mediaDeleteAll clears. Nothing in this program stores
+            // rows here: a video book's media come inside its package.
+            "CREATE TABLE IF NOT EXISTS ioffline_media (dams_id TEXT)",
             // One row: the latest time seen (Unix seconds), for the offline clock checks.
             "CREATE TABLE IF NOT EXISTS ioffline_system_time (id INTEGER PRIMARY KEY CHECK (id = 1), system_time INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0)"
         };
@@ -512,6 +514,22 @@ namespace WinOfflineReader.Managers
         public DataTable pdfPrintEnabled(string user_id, string dams_id)
         {
             return selectTable("SELECT print_enabled, printEnabled FROM ioffline_book_config WHERE user_id=@user_id AND dams_id=@dams_id", "@user_id", user_id, "@dams_id", dams_id);
+        }
+
+        /// <summary>
+        /// Stores whether the user may print the book, as pdfPrintEnabled reads it: from the
+        /// book's pre-entitlement (print_enabled) or from the publisher's print settings
+        /// (printEnabled). Only a book the user holds gets a row.
+        /// </summary>
+        public void pdfUpdatePrintEnabled(string user_id, string dams_id, bool enabled, bool fromPreEntitlement)
+        {
+            runStatements(new string[]
+            {
+                "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id",
+                fromPreEntitlement
+                    ? "UPDATE ioffline_book_config SET print_enabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id"
+                    : "UPDATE ioffline_book_config SET printEnabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id"
+            }, "@user_id", user_id, "@dams_id", dams_id, "@enabled", enabled);
         }
 
         /// <summary>

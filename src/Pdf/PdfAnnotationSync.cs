@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;
@@ -66,10 +67,7 @@ namespace WinOfflineReader.Pdf
                     {
                         return;
                     }
-                    // The record comes either as the whole answer or under "data".
-                    JToken answer = JToken.Parse(await response.Content.ReadAsStringAsync());
-                    JToken record = answer is JObject && answer["data"] is JObject ? answer["data"] : answer;
-                    JSONAnnotationResponse saved = record.ToObject<JSONAnnotationResponse>();
+                    JSONAnnotationResponse saved = JsonConvert.DeserializeObject<JSONAnnotationResponse>(await response.Content.ReadAsStringAsync());
                     DBQueryManager.Instance.pdfSetServerId(noteid, saved.Id);
                 }
                 catch (HttpRequestException)

@@ -122,9 +122,13 @@ namespace WinOfflineReader.Services
             return body;
         }
 
+        /// <summary>
+        /// Synchronous, so the institution is known when the login goes on to store the account:
+        /// raises GetInstdataCompletedEventScholar on the calling thread.
+        /// </summary>
         public void GetInstituiondata(string url)
         {
-            Deliver(CatalogueGet(url), body => GetInstdataCompletedEventScholar?.Invoke(Parse<Scholar_Institution_Data>(body)));
+            GetInstdataCompletedEventScholar?.Invoke(Parse<Scholar_Institution_Data>(Send(CatalogueGet(url))));
         }
 
         /// <summary>
@@ -176,12 +180,11 @@ namespace WinOfflineReader.Services
         }
 
         /// <summary>
-        /// Synchronous GET, with the sign-in token when withToken is set; the answer's text, or
-        /// null when none came.
+        /// Synchronous GET; the answer's text, or null when none came.
         /// </summary>
-        public string Get(string url, bool withToken)
+        public string Get(string url)
         {
-            return Send(withToken ? CatalogueGet(url) : new HttpRequestMessage(HttpMethod.Get, url));
+            return Send(new HttpRequestMessage(HttpMethod.Get, url));
         }
 
         /// <summary>

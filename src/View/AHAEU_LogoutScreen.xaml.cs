@@ -6,7 +6,7 @@ namespace WinOfflineReader.View
 {
     /// <summary>
     /// The settings of the EU publisher in a dialog of its own: the signed-in account with sync
-    /// now and log out (or the login row while none is signed in), and check for updates.
+    /// now, log out and switch account, and check for updates.
     /// </summary>
     public partial class AHAEU_LogoutScreen : Window
     {
@@ -19,22 +19,19 @@ namespace WinOfflineReader.View
             settings.AddItems();
             accountGrid.Children.Add(settings);
             AddHandler(BSSettingsItemView.LoginScreenEvent, new RoutedEventHandler(LoginScreen));
-            AddHandler(BSSettingsView.PublisherLoginEvent, new RoutedEventHandler(LoginScreen));
         }
 
         /// <summary>
-        /// A request for the login screen (after a log-out that left no books, to switch
-        /// accounts, or from the login row) closes this dialog and goes on in the main window,
-        /// which handles these events from its own settings panel.
+        /// A row asks for the login screen (after a log-out that left no books, or to switch
+        /// accounts): the dialog closes and the main window shows it.
         /// </summary>
         private void LoginScreen(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
             Close();
-            RoutedEvent request = e.RoutedEvent;
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                Application.Current.MainWindow.RaiseEvent(new RoutedEventArgs(request));
+                ((Offline)Application.Current.MainWindow).LoginScreen(null, null);
             }));
         }
     }

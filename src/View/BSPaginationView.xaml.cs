@@ -9,16 +9,12 @@ using WinOfflineReader.ViewModel;
 namespace WinOfflineReader.View
 {
     /// <summary>
-    /// Pages through the shelf 20 books at a time. The shelf gets a new BSPaginationViewModel
-    /// after each fill; a page this control asked for is kept on it, any other fill starts at the
-    /// first page.
+    /// Pages through the shelf 20 books at a time (DataContext: the shelf's BSPaginationViewModel).
     /// </summary>
     public partial class BSPaginationView : UserControl
     {
         private BSPaginationViewModel model;
         private int page = 0;
-        private int shownItemCount = 0;
-        private bool pageRequested = false;
 
         public BSPaginationView()
         {
@@ -36,12 +32,6 @@ namespace WinOfflineReader.View
             {
                 return;
             }
-            if (pageRequested && model.ItemCount == shownItemCount)
-            {
-                model.CurrentPageIndex = page;
-            }
-            pageRequested = false;
-            shownItemCount = model.ItemCount;
             model.PropertyChanged += model_PropertyChanged;
             showPage();
         }
@@ -87,7 +77,6 @@ namespace WinOfflineReader.View
         /// </summary>
         private void goToPage(int index)
         {
-            pageRequested = true;
             // The model sets OfflineModel.booksFrom and booksTo, the window the queries load.
             model.CurrentPageIndex = index;
 

@@ -65,7 +65,7 @@ namespace WinOfflineReader.View
 
         /// <summary>
         /// Opens the book's file through the registered security handler, shows its highlights and
-        /// notes and goes to the page last read; false when the file cannot be opened.
+        /// notes and goes to the page the shelf asked for; false when the file cannot be opened.
         /// </summary>
         public bool OpenPDF(string path)
         {
@@ -94,11 +94,12 @@ namespace WinOfflineReader.View
             {
                 annotations.AddAnnotations(GetPDFDoc(), (int)note.PageNo, note.XFDFCoordinates, note.note_color, "note#" + note.note_id);
             }
-            BSBookModel book = ReaderViewModel.Instance.Book;
-            int lastPage = new BooksDetailsCommand().getLastRead(book.site_id.ToString(), book.dams_id, book.user_id)[0];
-            if (lastPage > 0)
+            // The shelf hands on the page to open at (OfflineModel.gotoPage: the last one read or
+            // the one picked in its menu); the cover, contents and beginning choices (1, -1, -2)
+            // and no choice leave the book at its first page.
+            if (OfflineModel.Instance.gotoPage > 0)
             {
-                Current_View.SetCurrentPage(lastPage);
+                Current_View.SetCurrentPage(OfflineModel.Instance.gotoPage);
             }
             return true;
         }
@@ -318,7 +319,6 @@ namespace WinOfflineReader.View
         private void Current_View_CurrentPageNumberChanged(PDFViewWPF viewer, int currentPage, int totalPages)
         {
             _parent.txtbox_pagenum.Text = currentPage.ToString();
-            _parent.txtPageCount.Text = Properties.Resources.Pdf_PageOf + totalPages;
             if (pageSlider != null)
             {
                 sliderFollowsPage = true;

@@ -105,10 +105,12 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// What an earlier book left in EPUBModel is dropped before the next is parsed.
+        /// What an earlier book left in EPUBModel, and its page counts, are dropped before the next
+        /// is parsed.
         /// </summary>
         private static void ClearBook()
         {
+            OfflineModel.Instance.epubPageList.Clear();
             EPUBModel model = EPUBModel.Instance;
             model.Title = null;
             model.Version = null;

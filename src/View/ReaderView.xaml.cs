@@ -281,8 +281,7 @@ namespace WinOfflineReader.View
             OfflineModel.Instance.epubHistory.Add(new HistoryModel
             {
                 chapterNo = OfflineModel.Instance.curEPubChapter,
-                pageNo = CurrentPosition(),
-                pagePer = (int)VisibleStart()
+                pageNo = CurrentPosition()
             });
         }
 
@@ -418,8 +417,8 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// Searches the chapters one after the other (a search started while one runs is
-        /// dropped), gathering the hits of each.
+        /// Searches the chapters one after the other, gathering the hits of each into the list on
+        /// show; a new search shows a new list.
         /// </summary>
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
@@ -515,17 +514,6 @@ namespace WinOfflineReader.View
             }
             start = Math.Max(0, offset / length * 100);
             end = Math.Min(100, (offset + viewer) / length * 100);
-        }
-
-        private double VisibleStart()
-        {
-            if (doc.epubsp == null)
-            {
-                return 0;
-            }
-            double start, end;
-            VisibleRange(out start, out end);
-            return start;
         }
 
         /// <summary>

@@ -17,8 +17,6 @@ namespace Gecko
 
     public class GeckoWebBrowser : Control
     {
-        private readonly Dictionary<string, Action<string>> messageListeners = new Dictionary<string, Action<string>>();
-
         public GeckoWebBrowser()
         {
             Window = new GeckoWindow();
@@ -78,11 +76,10 @@ namespace Gecko
         }
 
         /// <summary>
-        /// Keeps the callback for page messages of this name; with no script engine none arrive.
+        /// With no script engine no page message arrives, so the callback is never called.
         /// </summary>
         public void AddMessageEventListener(string eventName, Action<string> action)
         {
-            messageListeners[eventName] = action;
         }
 
         protected virtual void OnDocumentCompleted(GeckoDocumentCompletedEventArgs e)

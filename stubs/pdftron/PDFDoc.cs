@@ -278,10 +278,5 @@ namespace pdftron.PDF
         {
             components = new[] { red, green, blue };
         }
-
-        public double Get(int index)
-        {
-            return components[index];
-        }
     }
 }

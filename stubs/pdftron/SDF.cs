@@ -53,8 +53,6 @@ namespace pdftron.SDF
     {
         public enum Permission
         {
-            e_owner,
-            e_doc_open
         }
 
         /// <summary>The password handed over by InitPassword.</summary>

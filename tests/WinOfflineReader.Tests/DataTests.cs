@@ -297,6 +297,25 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
+        public void PrintIsAllowedWhenEitherSourceAllowsItAndOnlyForAHeldBook()
+        {
+            AddBook(Site, User, "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
+            db.getCopyConfiguration(25, User, 1001);
+
+            db.pdfUpdatePrintEnabled(User, "1001", true, false);
+            db.pdfUpdatePrintEnabled(User, "1001", false, true);
+            db.pdfUpdatePrintEnabled(User, "9999", true, false);
+
+            // One row per book, as the PDF reader reads it: print settings allow, pre-entitlement does not.
+            DataTable found = db.pdfPrintEnabled(User, "1001");
+            Assert.Equal(1, found.Rows.Count);
+            DataRow rights = found.Rows[0];
+            Assert.True(Convert.ToBoolean(rights["printEnabled"]));
+            Assert.False(Convert.ToBoolean(rights["print_enabled"]));
+            Assert.Equal(0, db.pdfPrintEnabled(User, "9999").Rows.Count);
+        }
+
+        [Fact]
         public void TokenPayloadIsDecodedFromBase64Url()
         {
             // Claims whose base64url form has a '_' (a '/' in base64) and drops two padding letters.

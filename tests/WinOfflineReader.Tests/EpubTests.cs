@@ -132,7 +132,7 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
-        public void ProtectedBookHasItsChaptersAndImagesDecrypted()
+        public void CopyRuleBookHasItsChaptersAndImagesDecryptedWithItsOwnKey()
         {
             string root = NewBook();
             ReaderViewModel.Instance.cp_encryptKey = "copy rule";
@@ -142,10 +142,10 @@ namespace WinOfflineReader.Tests
                 "<itemref idref=\"c1\"/>"));
             string plain = Path.Combine(root, "plain.tmp");
             File.WriteAllText(plain, Chapter("<p>secret</p><img src=\"../fig%201.png\" alt=\"\"/>"));
-            SymetricDEncrypt.EncryptFile(plain, Path.Combine(root, "OEBPS", "Text", "ch1.xhtml"), "device key");
+            SymetricDEncrypt.EncryptFile(plain, Path.Combine(root, "OEBPS", "Text", "ch1.xhtml"), "copy rule");
             byte[] picture = { 137, 80, 78, 71, 1, 2, 3 };
             File.WriteAllBytes(plain, picture);
-            SymetricDEncrypt.EncryptFile(plain, Path.Combine(root, "OEBPS", "fig 1.png"), "device key");
+            SymetricDEncrypt.EncryptFile(plain, Path.Combine(root, "OEBPS", "fig 1.png"), "copy rule");
             File.Delete(plain);
             try
             {

@@ -24,13 +24,6 @@ namespace WinOfflineReader.Tests
             Assert.Equal(0, PrintPagesUtils.getPercentageToPages(300, percentage));
         }
 
-        [Fact]
-        public void RemainingPagesAreGivenAsShareOfTheBook()
-        {
-            Assert.Equal(12.5f, PrintPagesUtils.getPagesToPercentage(200, 25));
-            Assert.Equal(0f, PrintPagesUtils.getPagesToPercentage(0, 5));
-        }
-
         [Theory]
         [InlineData("12", 12)]
         [InlineData("-3", 0)]

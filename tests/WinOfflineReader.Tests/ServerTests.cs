@@ -1,23 +1,29 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Json;
+using WinOfflineReader.Managers;
 using WinOfflineReader.Services;
 using WinOfflineReader.Utils;
+using WinOfflineReader.ViewModel;
 using Xunit;
 
 namespace WinOfflineReader.Tests
 {
     public class ServerTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -149,6 +155,34 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
+        public async Task TenantLookupAsksForTheUserAndReportsTheServicesError()
+        {
+            string prefix = "http://127.0.0.1:" + FreePort() + "/";
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                Task<string> asked = Task.Run(async () =>
+                {
+                    HttpListenerContext context = await listener.GetContextAsync();
+                    string userName = context.Request.QueryString["userName"];
+                    byte[] bytes = Encoding.UTF8.GetBytes("{\"Status\":\"404\",\"Error\":{\"Message\":\"No such user\"}}");
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                    return userName;
+                });
+                ScholarLoginCommand lookup = new ScholarLoginCommand { EmailId = "reader+1@example.com", SiteUrl = prefix.TrimEnd('/') };
+                string error = null;
+                lookup.ErrorEvent += msg => error = msg;
+
+                lookup.execute();
+
+                Assert.Equal("reader+1@example.com", await Within(asked));
+                Assert.Equal("No such user", error);
+            }
+        }
+
+        [Fact]
         public void NotifyErrorMapsKnownCodesEmptyCodesAndPassesOthersThrough()
         {
             ProbeCommand command = new ProbeCommand();
@@ -233,6 +267,119 @@ namespace WinOfflineReader.Tests
         {
             Assert.Equal("Salt & pepper B", ConvertToPlainText.StripHTML("<p>Salt &amp; <b>pepper</b></p><script>x()</script><p>B</p>"));
             Assert.Equal("", ConvertToPlainText.StripHTML(null));
+        }
+    }
+
+    /// <summary>
+    /// SyncCommand against a loopback site, on a new database made by the program's schema.
+    /// </summary>
+    [Collection("Database")]
+    public class ServerSyncTests : IDisposable
+    {
+        private readonly string path;
+
+        public ServerSyncTests()
+        {
+            path = Path.Combine(Path.GetTempPath(), "synctests-" + Guid.NewGuid().ToString("N") + ".db");
+            DBManager.DatabasePath = path;
+            DBQueryManager.Instance.createTables();
+            ReaderViewModel.Instance.physicalKey = "device-1";
+            // Waiting: a new EPUB bookmark (id 1), a new PDF note (id 1, its text stored
+            // encoded), a PDF bookmark deleted offline that the site has (id 2); sent already:
+            // a PDF highlight (id 3). Another user's bookmark is not this account's.
+            Exec("INSERT INTO ioffline_epub_bookmark(userid, damsid, site_id, bookmarktitle, serverbookmarkid) VALUES('7', '1001', 25, 'Chapter 2', 0)");
+            Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid, notedescription) VALUES('7', 25, '1002', 'N', 0, '" + StringEncryption.Encode("my note") + "')");
+            Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid, dataStatus) VALUES('7', 25, '1002', 'B', 5, 'delete')");
+            Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid) VALUES('7', 25, '1002', 'H', 6)");
+            Exec("INSERT INTO ioffline_epub_bookmark(userid, damsid, site_id, bookmarktitle, serverbookmarkid) VALUES('8', '1001', 25, 'Other', 0)");
+        }
+
+        public void Dispose()
+        {
+            SQLiteConnection.ClearAllPools();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            try
+            {
+                File.Delete(path);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private static void Exec(string sql)
+        {
+            using (SQLiteConnection conn = DBManager.Instance.Openconn())
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
+            {
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Answers every request with answerFor(its path) and records its form by path.
+        /// </summary>
+        private static Dictionary<string, NameValueCollection> Serve(HttpListener listener, Func<string, string> answerFor, CancellationToken stop)
+        {
+            Dictionary<string, NameValueCollection> forms = new Dictionary<string, NameValueCollection>();
+            Task.Run(async () =>
+            {
+                while (!stop.IsCancellationRequested)
+                {
+                    HttpListenerContext context = await listener.GetContextAsync();
+                    using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    {
+                        lock (forms)
+                        {
+                            forms[context.Request.Url.AbsolutePath] = HttpUtility.ParseQueryString(reader.ReadToEnd());
+                        }
+                    }
+                    byte[] bytes = Encoding.UTF8.GetBytes(answerFor(context.Request.Url.AbsolutePath));
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            });
+            return forms;
+        }
+
+        [Fact]
+        public void EachKindOfOfflineReadingDataGoesToItsEndpointAndOnlyTheTakenOnesAreMarkedSent()
+        {
+            // A highlight the site refuses: the other kinds are still sent, the error reported.
+            Exec("INSERT INTO ioffline_epub_highlight(userid, damsid, site_id, highlightText, serverhighlightid) VALUES('7', '1001', 25, '" + StringEncryption.Encode("marked") + "', 0)");
+            string prefix = "http://127.0.0.1:" + ServerTests.FreePort() + "/";
+            using (HttpListener listener = new HttpListener())
+            using (CancellationTokenSource stop = new CancellationTokenSource())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                Dictionary<string, NameValueCollection> forms = Serve(listener, p =>
+                    p.EndsWith("syncOfflineBookmarks") ? "{\"S\":\"1\",\"Data\":[{\"id\":1,\"serverid\":901}]}"
+                    : p.EndsWith("syncofflineusernotes") ? "{\"S\":\"1\",\"Data\":[{\"id\":1,\"serverid\":902}]}"
+                    : p.EndsWith("syncOfflineHighlights") ? "{\"S\":\"0\",\"E\":\"SYNC_REFUSED\"}"
+                    : "{\"S\":\"1\"}", stop.Token);
+                SyncCommand sync = new SyncCommand { siteUrl = prefix, uid = "7", site_id = "25", action = "" };
+                string error = null;
+                sync.ErrorEvent += msg => error = msg;
+
+                sync.execute();
+                stop.Cancel();
+
+                Assert.Equal("SYNC_REFUSED", error);
+                Assert.Equal(new[] { "/api/v2.0/epub/syncOfflineBookmarks", "/api/v2.0/epub/syncOfflineHighlights", "/webcall/syncofflineuserbookmarks", "/webcall/syncofflineusernotes" }, new SortedSet<string>(forms.Keys, StringComparer.Ordinal));
+                NameValueCollection epub = forms["/api/v2.0/epub/syncOfflineBookmarks"];
+                Assert.Equal("7", epub["userId"]);
+                Assert.Equal("device-1", epub["deviceId"]);
+                Assert.DoesNotContain("Other", epub["bookmarks"]);
+                Assert.Contains("\"my note\"", forms["/webcall/syncofflineusernotes"]["notes"]);
+                Assert.Equal("901", DBManager.Instance.returnDataTable("SELECT serverbookmarkid FROM ioffline_epub_bookmark WHERE bookmarkid=1").Rows[0][0].ToString());
+                Assert.Equal("0", DBManager.Instance.returnDataTable("SELECT serverhighlightid FROM ioffline_epub_highlight").Rows[0][0].ToString());
+                DataTable pdf = DBManager.Instance.returnDataTable("SELECT noteid, servernoteid FROM ioffline_pdf_notes ORDER BY noteid");
+                Assert.Equal(2, pdf.Rows.Count);
+                Assert.Equal("902", pdf.Rows[0]["servernoteid"].ToString());
+                Assert.Equal("3", pdf.Rows[1]["noteid"].ToString());
+            }
         }
     }
 }

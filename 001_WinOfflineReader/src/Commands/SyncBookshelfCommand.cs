@@ -188,7 +188,7 @@ namespace WinOfflineReader.Commands {
                     if (OfflineModel.Instance.Scholar)
                     {
 						syncURL = new StringBuilder();
-                        syncURL.Append(siteUrl).Append("/catalog/v1/advancedSearch?page-number=");
+                        syncURL.Append(siteUrl).Append("/catalog/v1/advancedSearch?page-number=" + OfflineModel.Instance.pagenumber + "&page-size=100&q=(isSubscribed==true or isUserLibrary==true)&(isActive==true)&entireCatalog=true&order-by=createdTime,asc");
 						RESTService.Instance.SyncCompletedEventScholar += new RESTService.SyncCompletedEventHandlerScholar(resultHandler);
                     }
 

@@ -553,9 +553,8 @@ namespace WinOfflineReader.View
             }
             else
             {
-                // A new model is created in both branches. updatePageView runs only when a model
-                // existed before this call.
-                viewModel = new BSPaginationViewModel();
+                // The existing model is kept, so its page stays unless the count changed above.
+                // updatePageView runs only when a model existed before this call.
                 viewModel.ItemCount = count;
                 paginationView.DataContext = viewModel;
                 paginationView.Visibility = Visibility.Visible;
