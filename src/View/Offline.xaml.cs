@@ -42,7 +42,8 @@ namespace WinOfflineReader.View
 
         /// <summary>
         /// Shows the sign-in: the social login window for brandings that sign in that way,
-        /// otherwise the login screen over the shelf.
+        /// otherwise a new login screen over the shelf (the screen sets itself up for the
+        /// account switch or the tenant list when it is built).
         /// </summary>
         public void LoginScreen(object sender, RoutedEventArgs e)
         {
@@ -59,7 +60,7 @@ namespace WinOfflineReader.View
             }
             else
             {
-                ShowLoginScreen(BSGetBooksLoginScreen.Instance);
+                ShowLoginScreen(new BSGetBooksLoginScreen());
             }
         }
 
@@ -69,7 +70,7 @@ namespace WinOfflineReader.View
         /// </summary>
         public void SubUserLoginScreen(object sender, RoutedEventArgs e)
         {
-            ShowLoginScreen(BSGetBooksLoginScreen.Instance);
+            ShowLoginScreen(new BSGetBooksLoginScreen());
         }
 
         /// <summary>
