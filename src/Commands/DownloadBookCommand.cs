@@ -9,6 +9,7 @@ using System.Threading;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using WinOfflineReader.Enum;
+using WinOfflineReader.Epub;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
@@ -131,7 +132,7 @@ namespace WinOfflineReader.Commands
                 if (url != null)
                 {
                     DownloadPackage(url, package, key);
-                    Unpack(package, bookFolder);
+                    Unpack(package, bookFolder, key);
                     File.Delete(package);
                     download_Date = DBQueryManager.Instance.bsDownload_complete(fileformat, key, dams_id, site_id.ToString(), user_id);
                     completed = true;
@@ -154,13 +155,22 @@ namespace WinOfflineReader.Commands
             }
 
             // Raised outside the try: a fault in a completion handler must not undo the download.
-            if (completed)
+            // The handlers run on this pool thread, where an exception would end the program: it
+            // is logged, as the program's own crash handlers do.
+            try
             {
-                notifyComplete(this, null);
+                if (completed)
+                {
+                    notifyComplete(this, null);
+                }
+                else if (!pauseSource.IsCancellationRequested)
+                {
+                    Failed(bookFolder, package);
+                }
             }
-            else if (!pauseSource.IsCancellationRequested)
+            catch (Exception ex)
             {
-                Failed(bookFolder, package);
+                File.AppendAllLines(OfflineModel.Instance.LogFile, new string[] { "DownloadBookCommand :: " + ex });
             }
             // Paused: the partial package stays where the next download of the book looks.
         }
@@ -220,9 +230,11 @@ namespace WinOfflineReader.Commands
         /// Unpacks the package into the book's folder. A PDF book's file is then named
         /// pdf-&lt;dams_id&gt;.pdf, the name the PDF reader opens; under a copy rule (applyrule not
         /// "0", not a catalogue build) the reader decrypts it with the device key, so it is
-        /// encrypted with that key here.
+        /// encrypted with that key here. An EPUB with the advanced table of contents has its pages
+        /// and pictures read with the device key too (Spine, the parser's copyAvdImage), so they
+        /// are encrypted with it here, after leaving the book key (key) under a copy rule.
         /// </summary>
-        private void Unpack(string package, string bookFolder)
+        private void Unpack(string package, string bookFolder, string key)
         {
             if (Directory.Exists(bookFolder))
             {
@@ -245,6 +257,40 @@ namespace WinOfflineReader.Commands
                     File.Move(pdf + ".enc", pdf, true);
                 }
             }
+            else if (fileformat == BookType.EPUB.Value && IsAdvanced(bookFolder))
+            {
+                bool copyRule = applyrule != "0" && !OfflineModel.Instance.Scholar && !string.IsNullOrEmpty(key);
+                string[] types = { ".html", ".xhtml", ".htm", ".jpg", ".jpeg", ".png", ".bmp", ".gif" };
+                foreach (string file in Directory.GetFiles(bookFolder, "*", SearchOption.AllDirectories).Where(x => types.Contains(Path.GetExtension(x), StringComparer.OrdinalIgnoreCase) && x.IndexOf("\\assets\\css\\logo.png") < 0))
+                {
+                    string plain = file + ".plain";
+                    if (copyRule)
+                    {
+                        SymetricDEncrypt.DecryptImgFile(file, plain, key);
+                    }
+                    else
+                    {
+                        File.Move(file, plain);
+                    }
+                    SymetricDEncrypt.EncryptFile(plain, file, ReaderViewModel.Instance.encryptKey);
+                    File.Delete(plain);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the unpacked EPUB's package (OPF) lists the advanced table of contents, by the
+        /// media type the parser looks for; the parser stops before it for a fixed-layout book.
+        /// </summary>
+        private static bool IsAdvanced(string bookFolder)
+        {
+            string container = Path.Combine(bookFolder, "META-INF", "container.xml");
+            if (!File.Exists(container))
+            {
+                return false;
+            }
+            string opf = File.ReadAllText(Path.Combine(bookFolder, new Container(container).file));
+            return opf.Contains("application/x-ipcncx+xml") && !opf.Contains("pre-paginated");
         }
 
         /// <summary>

@@ -85,6 +85,12 @@ namespace WinOfflineReader.Commands
         private void authenticate_CompleteEvent(object sender, EventArgs e)
         {
             authenticate.addData();
+            if (OfflineModel.Instance.Scholar)
+            {
+                // A tenant login stores the account under the chosen tenant (pub_SiteId), which
+                // can differ from the screen's site (a single tenant offered); sync to the same.
+                site_id = OfflineModel.Instance.pub_SiteId;
+            }
             syncBookshelf(authenticate.userId, authenticate.siteUrl);
         }
 

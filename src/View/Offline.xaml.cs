@@ -94,9 +94,10 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// "Cancel" and "Success" take the login screen away. "IsLogOut" (the last social account
-        /// signed out) brings the window back and asks for a sign-in again. Some callers subscribe
-        /// this a second time, so a second call finds no screen and does nothing.
+        /// "Cancel" and "Success" take the login screen away; "Cancel" also ends the wait a failed
+        /// sign-in left running. "IsLogOut" (the last social account signed out) brings the window
+        /// back and asks for a sign-in again. Some callers subscribe this a second time, so a
+        /// second call finds no screen and does nothing.
         /// </summary>
         public void LoginScreenClose(string status)
         {
@@ -113,6 +114,10 @@ namespace WinOfflineReader.View
             loginScreen.LoginScreenCloseEvent -= LoginScreenClose;
             mainGrid.Children.Remove(loginScreen);
             loginScreen = null;
+            if (status == "Cancel")
+            {
+                progressclose();
+            }
             if (status == "Success" && WindowState == WindowState.Minimized)
             {
                 WindowState = WindowState.Maximized;

@@ -105,12 +105,13 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// What an earlier book left in EPUBModel, and its page counts, are dropped before the next
-        /// is parsed.
+        /// What an earlier book left in EPUBModel, its page counts and its chapter index, are
+        /// dropped before the next is parsed (a book never read opens at chapter index 0).
         /// </summary>
         private static void ClearBook()
         {
             OfflineModel.Instance.epubPageList.Clear();
+            ReaderViewModel.Instance.currPageIndex = 0;
             EPUBModel model = EPUBModel.Instance;
             model.Title = null;
             model.Version = null;

@@ -19,6 +19,9 @@ using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
 using Xunit;
 
+// The tests share the program's singletons (RESTService and its events, DBManager's path): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WinOfflineReader.Tests
 {
     public class ServerTests

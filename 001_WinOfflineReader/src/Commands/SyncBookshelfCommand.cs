@@ -187,6 +187,7 @@ namespace WinOfflineReader.Commands {
                     StringBuilder syncURL = new StringBuilder();
                     if (OfflineModel.Instance.Scholar)
                     {
+                        if (OfflineModel.Instance.Token == "") OfflineModel.Instance.Token = DBQueryManager.Instance.getScholarToken(userID, siteID);
 						syncURL = new StringBuilder();
                         syncURL.Append(siteUrl).Append("/catalog/v1/advancedSearch?page-number=" + OfflineModel.Instance.pagenumber + "&page-size=100&q=(isSubscribed==true or isUserLibrary==true)&(isActive==true)&entireCatalog=true&order-by=createdTime,asc");
 						RESTService.Instance.SyncCompletedEventScholar += new RESTService.SyncCompletedEventHandlerScholar(resultHandler);
@@ -459,6 +460,7 @@ namespace WinOfflineReader.Commands {
                         }
                         resReceived = true;
                     }
+                    else { resReceived = true; notifyError(""); }
                 }
             }
             catch (Exception E)
@@ -524,6 +526,7 @@ namespace WinOfflineReader.Commands {
 
                         resReceived = true;
                     }
+                    else { resReceived = true; notifyError(""); }
                 }
             }
             catch (Exception E)

@@ -228,11 +228,12 @@ namespace WinOfflineReader.View
                         ScholarOrlable.Visibility = Visibility.Hidden;
                     }
                 }
-                else if( GetBooksViewModel.Instance.PublisherList.Count > 0 && string.IsNullOrEmpty(OfflineModel.Instance.LoginTokenKey))
+                else if( GetBooksViewModel.Instance.PublisherList.Count > 0 && string.IsNullOrEmpty(OfflineModel.Instance.LoginTokenKey) && BookShelfViewModel.Instance.Accounts.Count > 0)
                 {
-                    // Reached when publishers are already stored and no launch token is waiting:
-                    // the tenant chooser opens straight away under the first stored account's
-                    // username. Accounts must then hold at least one entry, or this index throws.
+                    // Reached when publishers and an account are already stored and no launch
+                    // token is waiting: the tenant chooser opens straight away under the first
+                    // stored account's username. (Tenants are stored at the e-mail step, before a
+                    // sign-in succeeds; without an account the e-mail step is shown.)
                     Username = BookShelfViewModel.Instance.Accounts[0].username;
                     LoadScholarTenantScreen( GetBooksViewModel.Instance.PublisherList );
                 }
@@ -719,10 +720,12 @@ namespace WinOfflineReader.View
                     }
                 }
 
-                // Non-JALLAZO brandings select the first shelf; JALLAZO selects the shelf whose
-                // site_id matches accountId, and with several matches the last one stays selected.
+                // Non-JALLAZO brandings select the first shelf anew (cleared first, so it loads the
+                // books just synced); JALLAZO selects the shelf whose site_id matches accountId,
+                // and with several matches the last one stays selected.
                 if( OfflineModel.Instance.publisher_branding != ApplicationName.JALLAZOReader.Value )
                 {
+                    ShelvesView.Instance.shelvesList.SelectedIndex = -1;
                     ShelvesView.Instance.shelvesList.SelectedIndex = 0;
                     BSShelvesBookPanelView.Instance.BooksViews( OfflineModel.Instance.BookView );
 
