@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
 using WinOfflineReader.Pdf;
-using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
 
 namespace WinOfflineReader.Commands
@@ -31,7 +30,7 @@ namespace WinOfflineReader.Commands
         public long addHighlight(PDFNoteModel item, double pageWidth)
         {
             highlightid = DBQueryManager.Instance.pdfAddAnnotation("H", item, pageWidth);
-            send(getHighlightRecord());
+            PdfAnnotationSync.Save(highlightid, "highlight");
             return highlightid;
         }
 
@@ -39,7 +38,7 @@ namespace WinOfflineReader.Commands
         {
             PDFNoteModel row = getHighlightRecord();
             DBQueryManager.Instance.pdfUpdateAnnotation(highlightid, "H", row.note_description, color);
-            send(getHighlightRecord());
+            PdfAnnotationSync.Save(highlightid, "highlight");
         }
 
         /// <summary>
@@ -48,9 +47,7 @@ namespace WinOfflineReader.Commands
         public void toNote(string text, string color)
         {
             DBQueryManager.Instance.pdfUpdateAnnotation(highlightid, "N", text, color);
-            PDFNoteModel row = getHighlightRecord();
-            XfdfParser parser = new XfdfParser();
-            PdfAnnotationSync.Save(highlightid, "note", (int)row.PageNo, parser.GetNoteXfdfString(row, parser.GeneratePdfAnnotationId(), (int)row.PageNo));
+            PdfAnnotationSync.Save(highlightid, "note");
         }
 
         public void deleteHighlight()
@@ -78,27 +75,7 @@ namespace WinOfflineReader.Commands
         /// </summary>
         public PDFHighlight getHighlight(string annotid)
         {
-            return toHighlight(DBQueryManager.Instance.pdfGetAnnotation(Convert.ToInt64(annotid)));
-        }
-
-        private static PDFHighlight toHighlight(PDFNoteModel row)
-        {
-            return new PDFHighlight
-            {
-                X1 = row.x1,
-                Y1 = row.y1,
-                X2 = row.x2,
-                Y2 = row.y2,
-                XFDFCoordinates = row.XFDFCoordinates,
-                color_code = row.note_color,
-                selectedtext = row.selectedtext
-            };
-        }
-
-        private void send(PDFNoteModel row)
-        {
-            XfdfParser parser = new XfdfParser();
-            PdfAnnotationSync.Save(highlightid, "highlight", (int)row.PageNo, parser.GetHighlightXfdfString(toHighlight(row), parser.GeneratePdfAnnotationId(), (int)row.PageNo));
+            return PdfAnnotationSync.ToHighlight(DBQueryManager.Instance.pdfGetAnnotation(Convert.ToInt64(annotid)));
         }
     }
 }

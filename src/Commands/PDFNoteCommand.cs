@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
 using WinOfflineReader.Pdf;
-using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
 
 namespace WinOfflineReader.Commands
@@ -34,14 +33,14 @@ namespace WinOfflineReader.Commands
         public long addNote(PDFNoteModel item, double pageWidth)
         {
             noteid = DBQueryManager.Instance.pdfAddAnnotation("N", item, pageWidth);
-            send();
+            PdfAnnotationSync.Save(noteid, "note");
             return noteid;
         }
 
         public void updateNote(string text, string color)
         {
             DBQueryManager.Instance.pdfUpdateAnnotation(noteid, "N", text, color);
-            send();
+            PdfAnnotationSync.Save(noteid, "note");
         }
 
         /// <summary>
@@ -50,19 +49,7 @@ namespace WinOfflineReader.Commands
         public void toHighlight(string color)
         {
             DBQueryManager.Instance.pdfUpdateAnnotation(noteid, "H", "", color);
-            PDFNoteModel row = getNote();
-            PDFHighlight highlight = new PDFHighlight
-            {
-                X1 = row.x1,
-                Y1 = row.y1,
-                X2 = row.x2,
-                Y2 = row.y2,
-                XFDFCoordinates = row.XFDFCoordinates,
-                color_code = row.note_color,
-                selectedtext = row.selectedtext
-            };
-            XfdfParser parser = new XfdfParser();
-            PdfAnnotationSync.Save(noteid, "highlight", (int)row.PageNo, parser.GetHighlightXfdfString(highlight, parser.GeneratePdfAnnotationId(), (int)row.PageNo));
+            PdfAnnotationSync.Save(noteid, "highlight");
         }
 
         public void deleteNote()
@@ -78,13 +65,6 @@ namespace WinOfflineReader.Commands
         public PDFNoteModel getNote()
         {
             return DBQueryManager.Instance.pdfGetAnnotation(noteid);
-        }
-
-        private void send()
-        {
-            PDFNoteModel row = getNote();
-            XfdfParser parser = new XfdfParser();
-            PdfAnnotationSync.Save(noteid, "note", (int)row.PageNo, parser.GetNoteXfdfString(row, parser.GeneratePdfAnnotationId(), (int)row.PageNo));
         }
     }
 }

@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json.Linq;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
+using WinOfflineReader.Services;
 
 namespace WinOfflineReader.Commands
 {
@@ -21,7 +20,6 @@ namespace WinOfflineReader.Commands
         /// The print settings call under the site's webcall/ path.
         /// </summary>
         private const string PrintSettingsCall = "getprintsettings";
-        private static readonly HttpClient client = new HttpClient();
 
         public string bookId;
         public string site_url;
@@ -34,17 +32,13 @@ namespace WinOfflineReader.Commands
         /// </summary>
         public override void execute()
         {
-            Dictionary<string, string> form = new Dictionary<string, string>();
-            form[APIsConstants.APIsPrintParaName[0]] = userId;
-            form[APIsConstants.APIsPrintParaName[1]] = bookId;
             string url = site_url + APIsConstants.APIsWebcall + PrintSettingsCall;
-            Task.Run(async () =>
+            Task.Run(() =>
             {
                 string error = null;
                 try
                 {
-                    HttpResponseMessage response = await client.PostAsync(url, new FormUrlEncodedContent(form));
-                    JObject answer = JObject.Parse(await response.Content.ReadAsStringAsync());
+                    JObject answer = JObject.Parse(RESTService.Instance.Post(url, APIsConstants.APIsPrintParaName, new string[] { userId, bookId }) ?? "");
                     DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, (string)answer["S"] == "1", false);
                     if ((string)answer["S"] == "1")
                     {

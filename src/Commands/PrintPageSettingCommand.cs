@@ -1,14 +1,9 @@
 using System.Collections.Generic;
-using System.Drawing.Printing;
 using System.Linq;
-using System.Windows.Forms;
 using Newtonsoft.Json;
 using pdftron.PDF;
-using pdftron.PDF.OCG;
-using PDFPrintClass;
 using WinOfflineReader.Model;
 using WinOfflineReader.Properties;
-using WinOfflineReader.View;
 
 namespace WinOfflineReader.Commands
 {
@@ -17,29 +12,10 @@ namespace WinOfflineReader.Commands
     /// the reader picks, then adds the pages to those this user printed of the book (setting
     /// printUserInfo, key "userId $ bookid"), from which the print allowance is counted.
     /// </summary>
-    class PrintPageSettingCommand : AbstractCommand
+    class PrintPageSettingCommand : PrintSettingCommand
     {
-        private PDFViewControl view;
-        private string filePath;
-
-        /// <summary>
-        /// Prints from the book shown in view; filePath is the decrypted copy, if one was made.
-        /// </summary>
-        public void execute(PDFViewControl view, string filePath)
-        {
-            this.view = view;
-            this.filePath = filePath;
-            execute();
-        }
-
         public override void execute()
         {
-            PrintDialog dialog = new PrintDialog();
-            dialog.UseEXDialog = true;
-            if (dialog.ShowDialog() != DialogResult.OK)
-            {
-                return;
-            }
             PrintModel print = PrintModel.Instance;
             PDFDoc book = view.GetPDFDoc();
             PDFDoc range = new PDFDoc();
@@ -47,8 +23,10 @@ namespace WinOfflineReader.Commands
             {
                 range.PagePushBack(book.GetPage(page));
             }
-            PageSettings pageSettings = dialog.PrinterSettings.DefaultPageSettings;
-            new PDFPrint().Execute(new PdfView.PrinterArguments(range, dialog.PrinterSettings.PrinterName, filePath, pageSettings, new PrinterMode(), new Context()));
+            if (!this.print(range))
+            {
+                return;
+            }
 
             Dictionary<string, string> printed = JsonConvert.DeserializeObject<Dictionary<string, string>>(Settings.Default.printUserInfo) ?? new Dictionary<string, string>();
             List<int> pages = (print.userPrintedPageArray ?? new List<int>()).Union(print.userUpdatedPageArray).ToList();

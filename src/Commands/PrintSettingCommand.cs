@@ -13,7 +13,7 @@ namespace WinOfflineReader.Commands
     /// </summary>
     class PrintSettingCommand : AbstractCommand
     {
-        private PDFViewControl view;
+        protected PDFViewControl view;
         private string filePath;
 
         /// <summary>
@@ -28,16 +28,26 @@ namespace WinOfflineReader.Commands
 
         public override void execute()
         {
+            if (print(view.GetPDFDoc()))
+            {
+                notifyComplete(this, null);
+            }
+        }
+
+        /// <summary>
+        /// Asks for a printer and prints doc on it; false when the reader cancels.
+        /// </summary>
+        protected bool print(PDFDoc doc)
+        {
             PrintDialog dialog = new PrintDialog();
             dialog.UseEXDialog = true;
             if (dialog.ShowDialog() != DialogResult.OK)
             {
-                return;
+                return false;
             }
             PageSettings pageSettings = dialog.PrinterSettings.DefaultPageSettings;
-            PdfView.PrinterArguments arguments = new PdfView.PrinterArguments(view.GetPDFDoc(), dialog.PrinterSettings.PrinterName, filePath, pageSettings, new PrinterMode(), new Context());
-            new PDFPrint().Execute(arguments);
-            notifyComplete(this, null);
+            new PDFPrint().Execute(new PdfView.PrinterArguments(doc, dialog.PrinterSettings.PrinterName, filePath, pageSettings, new PrinterMode(), new Context()));
+            return true;
         }
     }
 }

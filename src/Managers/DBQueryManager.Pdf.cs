@@ -17,57 +17,21 @@ namespace WinOfflineReader.Managers
     public partial class DBQueryManager
     {
         /// <summary>
-        /// Runs a parameterised query on a connection of its own.
-        /// </summary>
-        private DataTable pdfQuery(SQLiteCommand cmd)
-        {
-            DataTable dt = new DataTable();
-            using (SQLiteConnection conn = DBManager.Instance.Openconn())
-            {
-                cmd.Connection = conn;
-                using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd))
-                {
-                    adapter.Fill(dt);
-                }
-            }
-            cmd.Dispose();
-            return dt;
-        }
-
-        private static void pdfBookParameters(SQLiteCommand cmd, string userid, long siteid, string damsid)
-        {
-            cmd.Parameters.Add(new SQLiteParameter("@userid", userid));
-            cmd.Parameters.Add(new SQLiteParameter("@site_id", siteid));
-            cmd.Parameters.Add(new SQLiteParameter("@damsid", damsid));
-        }
-
-        /// <summary>
         /// Stores a new note ('N') or highlight ('H') and returns its id.
         /// </summary>
         public long pdfAddAnnotation(string type, PDFNoteModel item, double pageWidth)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "INSERT INTO ioffline_pdf_notes(userid,site_id,damsid,type,servernoteid,createddate,modifieddate,dataStatus,notepagenumber,notenextpagenumber,selectedtext,notedescription,notexcoordinate,notex2coordinate,noteycoordinate,notey2coordinate,xfdfcoordinates,notewindowcolor,notepagewidth,origin) " +
-                "VALUES(@userid,@site_id,@damsid,@type,0,@date,@date,'',@page,@page,@selectedtext,@description,@x1,@x2,@y1,@y2,@xfdf,@color,@pagewidth,@origin)";
-            pdfBookParameters(cmd, item.user_id, Convert.ToInt64(item.site_id), item.dams_id);
-            cmd.Parameters.Add(new SQLiteParameter("@type", type));
-            cmd.Parameters.Add(new SQLiteParameter("@date", DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
-            cmd.Parameters.Add(new SQLiteParameter("@page", item.PageNo));
-            cmd.Parameters.Add(new SQLiteParameter("@selectedtext", StringEncryption.Encode(item.selectedtext)));
-            cmd.Parameters.Add(new SQLiteParameter("@description", StringEncryption.Encode(item.note_description)));
-            cmd.Parameters.Add(new SQLiteParameter("@x1", item.x1));
-            cmd.Parameters.Add(new SQLiteParameter("@x2", item.x2));
-            cmd.Parameters.Add(new SQLiteParameter("@y1", item.y1));
-            cmd.Parameters.Add(new SQLiteParameter("@y2", item.y2));
-            cmd.Parameters.Add(new SQLiteParameter("@xfdf", item.XFDFCoordinates));
-            cmd.Parameters.Add(new SQLiteParameter("@color", item.note_color));
-            cmd.Parameters.Add(new SQLiteParameter("@pagewidth", pageWidth));
-            cmd.Parameters.Add(new SQLiteParameter("@origin", item.Origin));
+            using (SQLiteCommand cmd = newCommand("INSERT INTO ioffline_pdf_notes(userid,site_id,damsid,type,servernoteid,createddate,modifieddate,dataStatus,notepagenumber,notenextpagenumber,selectedtext,notedescription,notexcoordinate,notex2coordinate,noteycoordinate,notey2coordinate,xfdfcoordinates,notewindowcolor,notepagewidth,origin) " +
+                "VALUES(@userid,@site_id,@damsid,@type,0,@date,@date,'',@page,@page,@selectedtext,@description,@x1,@x2,@y1,@y2,@xfdf,@color,@pagewidth,@origin)",
+                "@userid", item.user_id, "@site_id", Convert.ToInt64(item.site_id), "@damsid", item.dams_id, "@type", type,
+                "@date", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "@page", item.PageNo,
+                "@selectedtext", StringEncryption.Encode(item.selectedtext), "@description", StringEncryption.Encode(item.note_description),
+                "@x1", item.x1, "@x2", item.x2, "@y1", item.y1, "@y2", item.y2, "@xfdf", item.XFDFCoordinates,
+                "@color", item.note_color, "@pagewidth", pageWidth, "@origin", item.Origin))
             using (SQLiteConnection conn = DBManager.Instance.Openconn())
             {
                 cmd.Connection = conn;
                 cmd.ExecuteNonQuery();
-                cmd.Dispose();
                 return conn.LastInsertRowId;
             }
         }
@@ -78,15 +42,8 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public void pdfUpdateAnnotation(long noteid, string type, string description, string color)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "UPDATE ioffline_pdf_notes SET type=@type, notedescription=@description, notewindowcolor=@color, modifieddate=@date, dataStatus='update' WHERE noteid=@noteid";
-            cmd.Parameters.Add(new SQLiteParameter("@type", type));
-            cmd.Parameters.Add(new SQLiteParameter("@description", StringEncryption.Encode(description)));
-            cmd.Parameters.Add(new SQLiteParameter("@color", color));
-            cmd.Parameters.Add(new SQLiteParameter("@date", DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
-            cmd.Parameters.Add(new SQLiteParameter("@noteid", noteid));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("UPDATE ioffline_pdf_notes SET type=@type, notedescription=@description, notewindowcolor=@color, modifieddate=@date, dataStatus='update' WHERE noteid=@noteid",
+                "@type", type, "@description", StringEncryption.Encode(description), "@color", color, "@date", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "@noteid", noteid);
         }
 
         /// <summary>
@@ -94,12 +51,7 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public void pdfSetServerId(long noteid, long servernoteid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "UPDATE ioffline_pdf_notes SET servernoteid=@servernoteid, dataStatus='' WHERE noteid=@noteid";
-            cmd.Parameters.Add(new SQLiteParameter("@servernoteid", servernoteid));
-            cmd.Parameters.Add(new SQLiteParameter("@noteid", noteid));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("UPDATE ioffline_pdf_notes SET servernoteid=@servernoteid, dataStatus='' WHERE noteid=@noteid", "@servernoteid", servernoteid, "@noteid", noteid);
         }
 
         /// <summary>
@@ -108,17 +60,8 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public void pdfDeleteAnnotation(long noteid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "DELETE FROM ioffline_pdf_notes WHERE noteid=@noteid AND servernoteid=0";
-            cmd.Parameters.Add(new SQLiteParameter("@noteid", noteid));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
-            cmd = new SQLiteCommand();
-            cmd.CommandText = "UPDATE ioffline_pdf_notes SET dataStatus=@status WHERE noteid=@noteid";
-            cmd.Parameters.Add(new SQLiteParameter("@status", SyncdataStatus.DELETE.Value));
-            cmd.Parameters.Add(new SQLiteParameter("@noteid", noteid));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("DELETE FROM ioffline_pdf_notes WHERE noteid=@noteid AND servernoteid=0", "@noteid", noteid);
+            runStatement("UPDATE ioffline_pdf_notes SET dataStatus=@status WHERE noteid=@noteid", "@status", SyncdataStatus.DELETE.Value, "@noteid", noteid);
         }
 
         /// <summary>
@@ -126,11 +69,7 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public void pdfRemoveAnnotation(long noteid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "DELETE FROM ioffline_pdf_notes WHERE noteid=@noteid";
-            cmd.Parameters.Add(new SQLiteParameter("@noteid", noteid));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("DELETE FROM ioffline_pdf_notes WHERE noteid=@noteid", "@noteid", noteid);
         }
 
         /// <summary>
@@ -138,10 +77,7 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public PDFNoteModel pdfGetAnnotation(long noteid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "SELECT * FROM ioffline_pdf_notes WHERE noteid=@noteid";
-            cmd.Parameters.Add(new SQLiteParameter("@noteid", noteid));
-            DataTable dt = pdfQuery(cmd);
+            DataTable dt = selectTable("SELECT * FROM ioffline_pdf_notes WHERE noteid=@noteid", "@noteid", noteid);
             return dt.Rows.Count > 0 ? pdfNoteFromRow(dt.Rows[0]) : null;
         }
 
@@ -150,12 +86,8 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public ObservableCollection<PDFNoteModel> pdfGetAnnotations(string type, string userid, long siteid, string damsid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "SELECT * FROM ioffline_pdf_notes WHERE type=@type AND userid=@userid AND site_id=@site_id AND damsid=@damsid AND ifnull(dataStatus,'')!=@status ORDER BY notepagenumber, noteid";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            cmd.Parameters.Add(new SQLiteParameter("@type", type));
-            cmd.Parameters.Add(new SQLiteParameter("@status", SyncdataStatus.DELETE.Value));
-            DataTable dt = pdfQuery(cmd);
+            DataTable dt = selectTable("SELECT * FROM ioffline_pdf_notes WHERE type=@type AND userid=@userid AND site_id=@site_id AND damsid=@damsid AND ifnull(dataStatus,'')!=@status ORDER BY notepagenumber, noteid",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid, "@type", type, "@status", SyncdataStatus.DELETE.Value);
             ObservableCollection<PDFNoteModel> items = new ObservableCollection<PDFNoteModel>();
             foreach (DataRow row in dt.Rows)
             {
@@ -206,13 +138,8 @@ namespace WinOfflineReader.Managers
             {
                 return;
             }
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "INSERT INTO ioffline_pdf_notes(userid,site_id,damsid,type,servernoteid,createddate,modifieddate,dataStatus,notepagenumber,notenextpagenumber) VALUES(@userid,@site_id,@damsid,'B',0,@date,@date,'',@page,@page)";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            cmd.Parameters.Add(new SQLiteParameter("@date", DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
-            cmd.Parameters.Add(new SQLiteParameter("@page", page));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("INSERT INTO ioffline_pdf_notes(userid,site_id,damsid,type,servernoteid,createddate,modifieddate,dataStatus,notepagenumber,notenextpagenumber) VALUES(@userid,@site_id,@damsid,'B',0,@date,@date,'',@page,@page)",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid, "@date", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "@page", page);
         }
 
         /// <summary>
@@ -245,12 +172,8 @@ namespace WinOfflineReader.Managers
 
         private DataTable pdfBookmarkRows(string userid, long siteid, string damsid, int page)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "SELECT noteid, servernoteid FROM ioffline_pdf_notes WHERE type='B' AND userid=@userid AND site_id=@site_id AND damsid=@damsid AND notepagenumber=@page AND ifnull(dataStatus,'')!=@status";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            cmd.Parameters.Add(new SQLiteParameter("@page", page));
-            cmd.Parameters.Add(new SQLiteParameter("@status", SyncdataStatus.DELETE.Value));
-            return pdfQuery(cmd);
+            return selectTable("SELECT noteid, servernoteid FROM ioffline_pdf_notes WHERE type='B' AND userid=@userid AND site_id=@site_id AND damsid=@damsid AND notepagenumber=@page AND ifnull(dataStatus,'')!=@status",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid, "@page", page, "@status", SyncdataStatus.DELETE.Value);
         }
 
         /// <summary>
@@ -258,11 +181,8 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public ObservableCollection<Bookmark> pdfGetBookmarks(string userid, long siteid, string damsid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "SELECT * FROM ioffline_pdf_notes WHERE type='B' AND userid=@userid AND site_id=@site_id AND damsid=@damsid AND ifnull(dataStatus,'')!=@status ORDER BY notepagenumber";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            cmd.Parameters.Add(new SQLiteParameter("@status", SyncdataStatus.DELETE.Value));
-            DataTable dt = pdfQuery(cmd);
+            DataTable dt = selectTable("SELECT * FROM ioffline_pdf_notes WHERE type='B' AND userid=@userid AND site_id=@site_id AND damsid=@damsid AND ifnull(dataStatus,'')!=@status ORDER BY notepagenumber",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid, "@status", SyncdataStatus.DELETE.Value);
             ObservableCollection<Bookmark> items = new ObservableCollection<Bookmark>();
             foreach (DataRow row in dt.Rows)
             {
@@ -289,10 +209,8 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public ObservableCollection<PdfSettings> pdfGetSettings(string userid, long siteid, string damsid)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "SELECT brightness, pdfview, coverview, pageview FROM ioffline_pdf_settings WHERE userid=@userid AND site_id=@site_id AND damsid=@damsid";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            DataTable dt = pdfQuery(cmd);
+            DataTable dt = selectTable("SELECT brightness, pdfview, coverview, pageview FROM ioffline_pdf_settings WHERE userid=@userid AND site_id=@site_id AND damsid=@damsid",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid);
             ObservableCollection<PdfSettings> items = new ObservableCollection<PdfSettings>();
             foreach (DataRow row in dt.Rows)
             {
@@ -310,15 +228,8 @@ namespace WinOfflineReader.Managers
 
         public void pdfAddSettings(string userid, long siteid, string damsid, PdfSettings settings)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "INSERT INTO ioffline_pdf_settings(userid,site_id,damsid,brightness,pdfview,coverview,pageview) VALUES(@userid,@site_id,@damsid,@brightness,@pdfview,@coverview,@pageview)";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            cmd.Parameters.Add(new SQLiteParameter("@brightness", settings.brightness));
-            cmd.Parameters.Add(new SQLiteParameter("@pdfview", settings.pdfView));
-            cmd.Parameters.Add(new SQLiteParameter("@coverview", settings.coverView));
-            cmd.Parameters.Add(new SQLiteParameter("@pageview", settings.pageView));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("INSERT INTO ioffline_pdf_settings(userid,site_id,damsid,brightness,pdfview,coverview,pageview) VALUES(@userid,@site_id,@damsid,@brightness,@pdfview,@coverview,@pageview)",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid, "@brightness", settings.brightness, "@pdfview", settings.pdfView, "@coverview", settings.coverView, "@pageview", settings.pageView);
         }
 
         /// <summary>
@@ -326,12 +237,8 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public void pdfUpdateSetting(string userid, long siteid, string damsid, string column, object value)
         {
-            SQLiteCommand cmd = new SQLiteCommand();
-            cmd.CommandText = "UPDATE ioffline_pdf_settings SET " + column + "=@value WHERE userid=@userid AND site_id=@site_id AND damsid=@damsid";
-            pdfBookParameters(cmd, userid, siteid, damsid);
-            cmd.Parameters.Add(new SQLiteParameter("@value", value));
-            DBManager.Instance.ExecuteQueryCommand(cmd);
-            cmd.Dispose();
+            runStatement("UPDATE ioffline_pdf_settings SET " + column + "=@value WHERE userid=@userid AND site_id=@site_id AND damsid=@damsid",
+                "@userid", userid, "@site_id", siteid, "@damsid", damsid, "@value", value);
         }
     }
 }

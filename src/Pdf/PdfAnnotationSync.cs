@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
+using WinOfflineReader.Utils;
 using WinOfflineReader.ViewModel;
 
 namespace WinOfflineReader.Pdf
@@ -29,14 +30,25 @@ namespace WinOfflineReader.Pdf
         }
 
         /// <summary>
-        /// Sends a new or changed annotation of the open book; type is "highlight" or "note".
+        /// Sends a new or changed annotation of the open book as it is stored, as the XFDF of its
+        /// type ("highlight" or "note").
         /// </summary>
-        public static void Save(long noteid, string type, int pageNumber, string xfdf)
+        public static void Save(long noteid, string type)
         {
             if (!OfflineModel.Instance.Scholar)
             {
                 return;
             }
+            PDFNoteModel row = DBQueryManager.Instance.pdfGetAnnotation(noteid);
+            if (row == null)
+            {
+                return;
+            }
+            int pageNumber = (int)row.PageNo;
+            XfdfParser parser = new XfdfParser();
+            string xfdf = type == "highlight"
+                ? parser.GetHighlightXfdfString(ToHighlight(row), parser.GeneratePdfAnnotationId(), pageNumber)
+                : parser.GetNoteXfdfString(row, parser.GeneratePdfAnnotationId(), pageNumber);
             JObject body = new JObject
             {
                 { "userId", ReaderViewModel.Instance.Book.user_id },
@@ -52,11 +64,6 @@ namespace WinOfflineReader.Pdf
             {
                 try
                 {
-                    PDFNoteModel row = DBQueryManager.Instance.pdfGetAnnotation(noteid);
-                    if (row == null)
-                    {
-                        return;
-                    }
                     HttpRequestMessage request = row.servernoteid == 0
                         ? new HttpRequestMessage(HttpMethod.Post, ServiceUrl(APIsConstantsScholar.PostAnnotationData))
                         : new HttpRequestMessage(HttpMethod.Put, ServiceUrl(APIsConstantsScholar.PostAnnotationData) + "/" + row.servernoteid);
@@ -74,6 +81,23 @@ namespace WinOfflineReader.Pdf
                 {
                 }
             });
+        }
+
+        /// <summary>
+        /// A stored highlight row as the highlight its XFDF describes.
+        /// </summary>
+        public static PDFHighlight ToHighlight(PDFNoteModel row)
+        {
+            return new PDFHighlight
+            {
+                X1 = row.x1,
+                Y1 = row.y1,
+                X2 = row.x2,
+                Y2 = row.y2,
+                XFDFCoordinates = row.XFDFCoordinates,
+                color_code = row.note_color,
+                selectedtext = row.selectedtext
+            };
         }
 
         /// <summary>
