@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Model;
+using WinOfflineReader.View;
 
 namespace WinOfflineReader
 {
@@ -18,8 +19,7 @@ namespace WinOfflineReader
         /// <summary>
         /// Runs right after the main window is created (the first use of OfflineModel creates a
         /// window of its own, which must not become the main window): sets the program's folder
-        /// and files and runs the start-up command (device key, database, accounts, sync). With no
-        /// account stored, the shelves list asks for the login screen when it first loads.
+        /// and files.
         /// </summary>
         private void InitApplication()
         {
@@ -32,8 +32,24 @@ namespace WinOfflineReader
             Directory.CreateDirectory(folder);
             OfflineModel.Instance.LogFile = Path.Combine(folder, "iofflineLog.txt");
             OfflineModel.Instance.ParameterFile = Path.Combine(folder, "iofflineParameter.txt");
+        }
 
-            new ApplicationInitCommand().execute();
+        /// <summary>
+        /// Runs the start-up command (device key, database, accounts, sync) once the log is
+        /// cleared; when it completes, the current shelf is loaded anew so that it shows the books
+        /// just synced. With no account stored, the shelves list asks for the login screen when it
+        /// first loads.
+        /// </summary>
+        private void StartApplication()
+        {
+            ApplicationInitCommand init = new ApplicationInitCommand();
+            init.CompleteEvent += (sender, e) => Dispatcher.BeginInvoke((Action)(() =>
+            {
+                int shelf = ShelvesView.Instance.shelvesList.SelectedIndex;
+                ShelvesView.Instance.shelvesList.SelectedIndex = -1;
+                ShelvesView.Instance.shelvesList.SelectedIndex = shelf;
+            }));
+            init.execute();
         }
     }
 }

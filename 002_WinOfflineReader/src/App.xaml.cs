@@ -58,6 +58,23 @@ namespace WinOfflineReader
 
             wnd = new Offline();
             InitApplication();
+            // Logger
+            try
+            {
+                // The log is cleared on every start, so it only holds entries from the current
+                // session. The application folder is hidden only when the log file already exists.
+                if (File.Exists(OfflineModel.Instance.LogFile))
+                {
+                    File.WriteAllText(OfflineModel.Instance.LogFile, string.Empty);
+                    string folderFullPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                    DirectoryInfo booksFolderDi = new DirectoryInfo(folderFullPath + Path.DirectorySeparatorChar + OfflineModel.Instance.ApplicationFolder);
+                    // The comparison is exact, so a folder with Hidden plus any other attribute
+                    // gets all its attributes replaced by Hidden alone.
+                    if (booksFolderDi.Attributes != FileAttributes.Hidden) booksFolderDi.Attributes = FileAttributes.Hidden;
+                }
+            }
+            catch (Exception) { }
+            StartApplication();
             CultureInfo uiCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(uiCulture.Name);
             ServicePointManager.DefaultConnectionLimit = 1000;
@@ -115,22 +132,6 @@ namespace WinOfflineReader
                 }
             }
             
-            // Logger
-            try
-            {
-                // The log is cleared on every start, so it only holds entries from the current
-                // session. The application folder is hidden only when the log file already exists.
-                if (File.Exists(OfflineModel.Instance.LogFile))
-                {
-                    File.WriteAllText(OfflineModel.Instance.LogFile, string.Empty);
-                    string folderFullPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                    DirectoryInfo booksFolderDi = new DirectoryInfo(folderFullPath + Path.DirectorySeparatorChar + OfflineModel.Instance.ApplicationFolder);
-                    // The comparison is exact, so a folder with Hidden plus any other attribute
-                    // gets all its attributes replaced by Hidden alone.
-                    if (booksFolderDi.Attributes != FileAttributes.Hidden) booksFolderDi.Attributes = FileAttributes.Hidden;
-                }
-            }
-            catch (Exception) { }
 
             // Set Font
             try

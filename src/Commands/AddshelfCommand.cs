@@ -36,10 +36,11 @@ namespace WinOfflineReader.Commands
         }
 
         /// <summary>
-        /// Creates the shelf item.AddShelfTitle (site item.AddShelfSiteID) and returns its id.
+        /// Creates the shelf item.AddShelfTitle for the current site and returns its id.
         /// </summary>
         public int addShelfWithID(AddShlefModel item)
         {
+            item.AddShelfSiteID = OfflineModel.Instance.currentSiteID;
             using (SQLiteConnection conn = DBManager.Instance.Openconn())
             using (SQLiteCommand cmd = new SQLiteCommand("INSERT INTO addShelf(shelf_title,shelf_siteid) VALUES(@p1,@p2); SELECT last_insert_rowid();", conn))
             {

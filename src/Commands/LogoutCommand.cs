@@ -41,19 +41,24 @@ namespace WinOfflineReader.Commands
         }
 
         /// <summary>
-        /// Deletes the downloaded books of every stored account (their site folders).
+        /// Deletes the downloaded books of the sub-user accounts (their user folders under the
+        /// site), whose rows subuserLoginDeleteTable removes.
         /// </summary>
         public void DeleteDownloadBookFolder()
         {
             for (int i = 0; i < BookShelfViewModel.Instance.Accounts.Count; i++)
             {
-                deleteSiteFolder(BookShelfViewModel.Instance.Accounts[i].site_id.ToString());
+                if (BookShelfViewModel.Instance.Accounts[i].usertype == AccountType.INSTITUTIONAL_USER.Value)
+                    deleteSiteFolder(BookShelfViewModel.Instance.Accounts[i].site_id + "\\" + BookShelfViewModel.Instance.Accounts[i].user_id);
             }
         }
 
-        private static void deleteSiteFolder(string site)
+        /// <summary>
+        /// Deletes the folder under the program's folder (a site's, or a user's under its site).
+        /// </summary>
+        private static void deleteSiteFolder(string folder)
         {
-            string path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + OfflineModel.Instance.ApplicationFolder + "\\" + site;
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + OfflineModel.Instance.ApplicationFolder + "\\" + folder;
             try
             {
                 if (Directory.Exists(path))

@@ -382,7 +382,7 @@ namespace WinOfflineReader.Managers
         public void bsGetShef()
         {
             DataTable dt = DBManager.Instance.returnDataTable("SELECT s.shelf_id, s.shelf_title, s.shelf_siteid, " +
-                "(SELECT COUNT(*) FROM ioffline_book as b, ioffline_site_user_book as sub, ioffline_user as u, ioffline_sites_master as sm, addshelf_books as sh WHERE b.dams_id = sub.dams_id AND sub.dams_id = sh.dams_id AND u.site_id = sub.site_id AND sub.site_id = sh.site_id AND u.user_id = sub.user_id AND u.site_id = sh.site_id AND b.site_id = sh.site_id AND sm.site_id = sh.site_id AND sh.shelf_id = s.shelf_id) AS book_count, " +
+                "(SELECT COUNT(*) FROM ioffline_book as b, ioffline_site_user_book as sub, ioffline_user as u, ioffline_sites_master as sm, addshelf_books as sh WHERE b.dams_id = sub.dams_id AND sub.dams_id = sh.dams_id AND u.site_id = sub.site_id AND sub.site_id = sh.site_id AND u.user_id = sub.user_id AND sub.user_id = sh.user_id AND u.site_id = sh.site_id AND b.site_id = sh.site_id AND sm.site_id = sh.site_id AND sh.shelf_id = s.shelf_id) AS book_count, " +
                 "(SELECT COUNT(*) FROM duplicateShelf as d WHERE d.shelf_id = s.shelf_id) AS dup_count " +
                 "FROM addShelf as s ORDER BY s.shelf_id");
             ObservableCollection<AddShlefModel> shelves = new ObservableCollection<AddShlefModel>();

@@ -73,7 +73,8 @@ namespace WinOfflineReader.View
             }
             Dictionary<string, string> details = new Dictionary<string, string>();
             details["logoURL"] = publisher.logoUrl;
-            details["portalURL"] = publisher.portalUrl;
+            // Tenants are stored without an address: they sign in at the program's site.
+            details["portalURL"] = string.IsNullOrEmpty(publisher.portalUrl) ? OfflineModel.Instance.pub_SiteURL : publisher.portalUrl;
             details["accountID"] = publisher.accountId;
             details["accountName"] = publisher.accountName;
             ((Offline)Application.Current.MainWindow).ShowLoginScreen(new BSGetBooksLoginScreen(details));

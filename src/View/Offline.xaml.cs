@@ -34,7 +34,6 @@ namespace WinOfflineReader.View
             AddHandler(ShelvesView.LoginScreenEvent, new RoutedEventHandler(LoginScreen));
             AddHandler(BSSettingsItemView.LoginScreenEvent, new RoutedEventHandler(LoginScreen));
             AddHandler(BSCustomLogoutItem.LoginScreenEvent, new RoutedEventHandler(LoginScreen));
-            AddHandler(ELSLogoutView.LoginScreenEvent, new RoutedEventHandler(LoginScreen));
             AddHandler(BSSettingsView.PublisherLoginEvent, new RoutedEventHandler(LoginScreen));
             AddHandler(PdfView.FullScreenEvent, new RoutedEventHandler(FullScreen_Handler));
             AddHandler(RToolBar.FullScreenEvent, new RoutedEventHandler(FullScreen_Handler));
@@ -94,10 +93,11 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// "Cancel" and "Success" take the login screen away; "Cancel" also ends the wait a failed
-        /// sign-in left running. "IsLogOut" (the last social account signed out) brings the window
+        /// "Cancel" and "Success" take the login screen away (the social sign-in window has none);
+        /// "Cancel" also ends the wait a failed sign-in left running, and "Success" brings back a
+        /// minimized window. "IsLogOut" (the last social account signed out) brings the window
         /// back and asks for a sign-in again. Some callers subscribe this a second time, so a
-        /// second call finds no screen and does nothing.
+        /// second call finds no screen to take away.
         /// </summary>
         public void LoginScreenClose(string status)
         {
@@ -107,13 +107,6 @@ namespace WinOfflineReader.View
                 LoginScreen(null, null);
                 return;
             }
-            if (loginScreen == null)
-            {
-                return;
-            }
-            loginScreen.LoginScreenCloseEvent -= LoginScreenClose;
-            mainGrid.Children.Remove(loginScreen);
-            loginScreen = null;
             if (status == "Cancel")
             {
                 progressclose();
@@ -122,6 +115,13 @@ namespace WinOfflineReader.View
             {
                 WindowState = WindowState.Maximized;
             }
+            if (loginScreen == null)
+            {
+                return;
+            }
+            loginScreen.LoginScreenCloseEvent -= LoginScreenClose;
+            mainGrid.Children.Remove(loginScreen);
+            loginScreen = null;
         }
 
         /// <summary>

@@ -139,6 +139,8 @@ namespace WinOfflineReader.Tests
         public void ShelfListCountsOnlyBooksTheAccountStillHolds()
         {
             AddBook(Site, User, "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
+            // Another reader of the site holds the same book: it is not this shelf's.
+            AddBook(Site, "8", "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
             AddBook(Site, User, "1002", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
             AddShlefModel shelf = new AddShlefModel { AddShelfId = db.bsDuplicateShelf(new AddShlefModel { AddShelfTitle = "New", AddShelfSiteID = Site }) };
             db.bsAddBook(shelf, "1001", Site, User);

@@ -61,16 +61,17 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
-        public void EachOpeningCountsOnceFromABookNeverRead()
+        public void EachOpeningCountsOnceForThatReadersCopy()
         {
             UseNewDatabase();
             AddSiteWithTwoReaders();
             Assert.Equal(DBNull.Value, Copy("42")["read_count"]);
 
-            new ReadCountCommand { dams_id = "1001" }.execute();
-            new ReadCountCommand { dams_id = "1001" }.execute();
+            new ReadCountCommand { dams_id = "1001", site_ID = 3, user_id = "42" }.execute();
+            new ReadCountCommand { dams_id = "1001", site_ID = 3, user_id = "42" }.execute();
 
             Assert.Equal(2L, Convert.ToInt64(Copy("42")["read_count"]));
+            Assert.Equal(DBNull.Value, Copy("43")["read_count"]);
         }
     }
 }

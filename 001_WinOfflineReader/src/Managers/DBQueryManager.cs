@@ -486,6 +486,7 @@ namespace WinOfflineReader.Managers
                     read_count = read_count_val,
                     author_name = author_name,
                     expiry_date = expiryinLong,
+                    subscription_start_date = !DT.Columns.Contains("subscription_start_date") || DT.Rows[i]["subscription_start_date"] == System.DBNull.Value ? null : DT.Rows[i]["subscription_start_date"].ToString(),
                     published_date_str = publishDate,
                     expiry = expiry_status,
                     edition = num,

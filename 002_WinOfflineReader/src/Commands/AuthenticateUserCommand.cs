@@ -30,6 +30,7 @@ namespace WinOfflineReader.Commands
         public String publisherName;
         public String publisherID = "0";
         public String coverType = "";
+        public bool IsremoteLogin;
         public String userId;
         public String siteLogoUrl;
         private SiteConfigurationCommand siteConfigCommand;
@@ -78,7 +79,7 @@ namespace WinOfflineReader.Commands
                 else if (OfflineModel.Instance.Scholar)
                 {
                     OfflineModel.Instance.isFirstLogin = true;
-                    values = new string[]{username, password,OfflineModel.Instance.TenantId};
+                    values = new string[]{username, password,OfflineModel.Instance.TenantId,IsremoteLogin.ToString()};
                     RESTService.Instance.AuthCompletedEventScholar += resultHandler;
                 }
                 else

@@ -484,8 +484,9 @@ namespace WinOfflineReader.Managers
                 string sync_status = dtable_sites.Rows[i]["sync_status"].ToString();
                 accountType = dtable_sites.Rows[i]["usertype"].ToString();
 
-                // Only NORMAL accounts get a book count (subscript). INSTITUTIONAL accounts show
-                // firstname as username. Every row, of any type, also goes into Accounts.
+                // NORMAL accounts get a book count (subscript). INSTITUTIONAL accounts show
+                // firstname as username. Every row, of any type, also goes into Accounts, with its
+                // book count.
                 if (accountType == AccountType.NORMAL.Value)
                 {
                     accountsNor.Add(new AccountModel
@@ -559,6 +560,7 @@ namespace WinOfflineReader.Managers
                     sync_status = sync_status,
                     username = username,
                     InstitutionName = InstitutionName,
+                    subscript = getPublisherBooksCount(site_id.ToString(), user_id.ToString()),
                     usertype = accountType
                 });
             }

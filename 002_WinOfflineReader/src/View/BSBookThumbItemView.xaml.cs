@@ -244,6 +244,7 @@ namespace WinOfflineReader.View
 
                             ReadCountCommand read = new ReadCountCommand();
                             read.dams_id = cmd.dams_id.ToString();
+                            read.site_ID = cmd.site_ID; read.user_id = cmd.user_id;
                             read.execute();
 
                             BooksDetailsCommand detailsCommand = new BooksDetailsCommand();

@@ -553,8 +553,9 @@ namespace WinOfflineReader.View
             }
             else
             {
-                // The existing model is kept, so its page stays unless the count changed above.
-                // updatePageView runs only when a model existed before this call.
+                // A new model is created in both branches. updatePageView runs only when a model
+                // existed before this call.
+                viewModel = new BSPaginationViewModel();
                 viewModel.ItemCount = count;
                 paginationView.DataContext = viewModel;
                 paginationView.Visibility = Visibility.Visible;
