@@ -198,8 +198,7 @@ namespace WinOfflineReader
         /// <param name="e"></param>
         static void Completed(object sender, AsyncCompletedEventArgs e)
         {
-            if (e.Error == null)
-                InstallFile();
+            InstallFile();
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using WinOfflineReader.ViewModel;
 namespace WinOfflineReader.Managers
 {
     /// <summary>
-    /// The schema and the queries the first-commit pieces of DBQueryManager call but do not hold.
+    /// The schema, and the queries the rest of DBQueryManager calls that it does not hold itself.
     /// Values go in as parameters.
     /// </summary>
     public partial class DBQueryManager

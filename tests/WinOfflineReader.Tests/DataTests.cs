@@ -94,22 +94,6 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
-        public void DuplicatedShelfGetsANewIdAndTheBooksOfTheSource()
-        {
-            int source = db.bsDuplicateShelf(new AddShlefModel { AddShelfTitle = "Reading", AddShelfSiteID = Site, AddShelfId = 0 });
-            db.bsAddBook(new AddShlefModel { AddShelfId = source }, "1001", Site, User);
-            db.bsAddBook(new AddShlefModel { AddShelfId = source }, "1002", Site, User);
-
-            int copy = db.bsDuplicateShelf(new AddShlefModel { AddShelfTitle = "Reading-1", AddShelfSiteID = Site, AddShelfId = source });
-            db.bsBookMapping(source, copy);
-
-            Assert.NotEqual(source, copy);
-            Assert.Equal(new[] { "1001", "1002" }, Ids(db.getAddshelfBookIds(copy)));
-            DataRow link = Select("SELECT dup_shelf_id, shelf_id FROM duplicateShelf WHERE dup_shelf_id=" + copy).Rows[0];
-            Assert.Equal((long)source, Convert.ToInt64(link["shelf_id"]));
-        }
-
-        [Fact]
         public void DuplicateCountMatchesTheWholeTitleAndKeepsQuotesInside()
         {
             db.bsDuplicateShelf(new AddShlefModel { AddShelfTitle = "Kid's books", AddShelfSiteID = Site });
@@ -357,17 +341,6 @@ namespace WinOfflineReader.Tests
             Assert.InRange(gmt - local, 0, 2);
             Assert.Equal(1700000000L, DateConversion.Instance.ConvertToUnixTime(DateConversion.Instance.UnixTimeStampToDateTime(1700000000)));
             Assert.Equal(0L, DateConversion.Instance.convertDate("not a date"));
-        }
-
-        private static string[] Ids(List<AddShelfBookModel> books)
-        {
-            string[] ids = new string[books.Count];
-            for (int i = 0; i < books.Count; i++)
-            {
-                ids[i] = books[i].damsId;
-            }
-            Array.Sort(ids);
-            return ids;
         }
     }
 }

@@ -9,19 +9,15 @@ namespace WinOfflineReader.Tests
     /// </summary>
     public class PdfTests
     {
-        [Fact]
-        public void PercentageAllowanceBecomesWholePagesRoundedDown()
-        {
-            Assert.Equal(9, PrintPagesUtils.getPercentageToPages(95, "10"));
-            Assert.Equal(25, PrintPagesUtils.getPercentageToPages(200, "12.5"));
-        }
-
         [Theory]
-        [InlineData("")]
-        [InlineData("ten")]
-        public void PercentageThatIsNotANumberAllowsNoPages(string percentage)
+        [InlineData(95, "10", 9)]
+        [InlineData(200, "12.5", 25)]
+        // A percentage that is not a number allows no pages.
+        [InlineData(300, "", 0)]
+        [InlineData(300, "ten", 0)]
+        public void PercentageAllowanceBecomesWholePagesRoundedDown(int pages, string percentage, int allowed)
         {
-            Assert.Equal(0, PrintPagesUtils.getPercentageToPages(300, percentage));
+            Assert.Equal(allowed, PrintPagesUtils.getPercentageToPages(pages, percentage));
         }
 
         [Theory]

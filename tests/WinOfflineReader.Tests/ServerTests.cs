@@ -291,7 +291,7 @@ namespace WinOfflineReader.Tests
             // encoded), a PDF bookmark deleted offline that the site has (id 2); sent already:
             // a PDF highlight (id 3). Another user's bookmark is not this account's.
             Exec("INSERT INTO ioffline_epub_bookmark(userid, damsid, site_id, bookmarktitle, serverbookmarkid) VALUES('7', '1001', 25, 'Chapter 2', 0)");
-            Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid, notedescription) VALUES('7', 25, '1002', 'N', 0, '" + StringEncryption.Encode("my note") + "')");
+            Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid, notedescription) VALUES('7', 25, '1002', 'N', 0, @note)", "@note", StringEncryption.Encode("my note"));
             Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid, dataStatus) VALUES('7', 25, '1002', 'B', 5, 'delete')");
             Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid) VALUES('7', 25, '1002', 'H', 6)");
             Exec("INSERT INTO ioffline_epub_bookmark(userid, damsid, site_id, bookmarktitle, serverbookmarkid) VALUES('8', '1001', 25, 'Other', 0)");
@@ -311,11 +311,15 @@ namespace WinOfflineReader.Tests
             }
         }
 
-        private static void Exec(string sql)
+        private static void Exec(string sql, params object[] nameValuePairs)
         {
             using (SQLiteConnection conn = DBManager.Instance.Openconn())
             using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
             {
+                for (int i = 0; i < nameValuePairs.Length; i += 2)
+                {
+                    cmd.Parameters.Add(new SQLiteParameter((string)nameValuePairs[i], nameValuePairs[i + 1]));
+                }
                 cmd.ExecuteNonQuery();
             }
         }
@@ -350,7 +354,7 @@ namespace WinOfflineReader.Tests
         public void EachKindOfOfflineReadingDataGoesToItsEndpointAndOnlyTheTakenOnesAreMarkedSent()
         {
             // A highlight the site refuses: the other kinds are still sent, the error reported.
-            Exec("INSERT INTO ioffline_epub_highlight(userid, damsid, site_id, highlightText, serverhighlightid) VALUES('7', '1001', 25, '" + StringEncryption.Encode("marked") + "', 0)");
+            Exec("INSERT INTO ioffline_epub_highlight(userid, damsid, site_id, highlightText, serverhighlightid) VALUES('7', '1001', 25, @text, 0)", "@text", StringEncryption.Encode("marked"));
             string prefix = "http://127.0.0.1:" + ServerTests.FreePort() + "/";
             using (HttpListener listener = new HttpListener())
             using (CancellationTokenSource stop = new CancellationTokenSource())

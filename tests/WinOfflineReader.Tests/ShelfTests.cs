@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Managers;
@@ -13,17 +14,34 @@ namespace WinOfflineReader.Tests
     /// with every other test that does.
     /// </summary>
     [Collection("Database")]
-    public class ShelfTests
+    public class ShelfTests : IDisposable
     {
-        private static void UseNewDatabase()
+        private readonly string path;
+
+        public ShelfTests()
         {
-            DBManager.DatabasePath = Path.Combine(Path.GetTempPath(), "shelf-" + Guid.NewGuid().ToString("N") + ".db");
+            path = Path.Combine(Path.GetTempPath(), "shelf-" + Guid.NewGuid().ToString("N") + ".db");
+            DBManager.DatabasePath = path;
             DBQueryManager.Instance.createTables();
+        }
+
+        public void Dispose()
+        {
+            SQLiteConnection.ClearAllPools();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            try
+            {
+                File.Delete(path);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         private static void Run(string sql)
         {
-            using (System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand(sql))
+            using (SQLiteCommand cmd = new SQLiteCommand(sql))
             {
                 DBManager.Instance.ExecuteQueryCommand(cmd);
             }
@@ -42,13 +60,19 @@ namespace WinOfflineReader.Tests
 
         private static DataRow Copy(string user)
         {
-            return DBManager.Instance.returnDataTable("SELECT lastread_date, read_count FROM ioffline_site_user_book WHERE user_id='" + user + "'").Rows[0];
+            using (SQLiteConnection conn = DBManager.Instance.Openconn())
+            using (SQLiteCommand cmd = new SQLiteCommand("SELECT lastread_date, read_count FROM ioffline_site_user_book WHERE user_id=@user", conn))
+            {
+                cmd.Parameters.Add(new SQLiteParameter("@user", user));
+                DataTable rows = new DataTable();
+                rows.Load(cmd.ExecuteReader());
+                return rows.Rows[0];
+            }
         }
 
         [Fact]
         public void OpeningABookPutsThatReadersCopyOnTheReadingNowShelf()
         {
-            UseNewDatabase();
             AddSiteWithTwoReaders();
             Assert.Equal(0, DBQueryManager.Instance.BSGetReadingNowCount());
 
@@ -63,7 +87,6 @@ namespace WinOfflineReader.Tests
         [Fact]
         public void EachOpeningCountsOnceForThatReadersCopy()
         {
-            UseNewDatabase();
             AddSiteWithTwoReaders();
             Assert.Equal(DBNull.Value, Copy("42")["read_count"]);
 

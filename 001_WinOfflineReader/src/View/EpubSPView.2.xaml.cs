@@ -655,7 +655,7 @@ namespace WinOfflineReader.View
             {
                 List<string> dams_opf_id = new List<string>();
                 dams_opf_id.Add(opfId);
-                ReaderViewModel.Instance.Chpaters = new Dictionary<string, List<string>> { { dams_id, dams_opf_id } };
+                ReaderViewModel.Instance.Chpaters.Add(dams_id, dams_opf_id);
                 chapterCount = "1";
             }
             return chapterCount;

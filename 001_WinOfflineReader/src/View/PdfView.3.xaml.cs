@@ -513,7 +513,7 @@ namespace WinOfflineReader.View
             else {
                 List<String> chpaterList = new List<string>();
                 chpaterList.Add(chapterTitle);
-                ReaderViewModel.Instance.Chpaters = new Dictionary<String, List<String>> { { dams_id, chpaterList } };
+                ReaderViewModel.Instance.Chpaters.Add(dams_id, chpaterList);
                 count = 1;
             }
             

@@ -80,7 +80,6 @@ namespace WinOfflineReader.Model
         public WinOfflineReader.Json.Scholar_Token_Parser ParsedToken;
         public string Current_Video_damsId = "";
         public string curVidID;
-        public string user_id = string.Empty;
         public WinOfflineReader.View.BSBookListItemView curr_itemList;
         public bool downloadButtonsClicked;
         #endregion

@@ -685,16 +685,16 @@ namespace WinOfflineReader.View
             else if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.DOWNLOADEDBOOKS.Value)
             {
                 // Only books whose download is complete or paused count as downloaded.
-                filterBooks = lstBooks.Where(b => (((b.download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value) || (b.download_status == BookDownloadStatus.PAUSE.Value)) && !(b.title.IndexOf(typedString, StringComparison.OrdinalIgnoreCase) < 0))).ToList();
+                filterBooks = lstBooks.Where(b => (((b.download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value) || (b.download_status == BookDownloadStatus.PAUSED.Value)) && !(b.title.IndexOf(typedString, StringComparison.OrdinalIgnoreCase) < 0))).ToList();
                 if (filterBooks.Count == 0)
                 {
                     filterBooks.Clear();
-                    filterBooks = lstBooks.Where(b => (((b.download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value) || (b.download_status == BookDownloadStatus.PAUSE.Value)) && !(b.author_name.IndexOf(typedString, StringComparison.OrdinalIgnoreCase) < 0))).ToList();
+                    filterBooks = lstBooks.Where(b => (((b.download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value) || (b.download_status == BookDownloadStatus.PAUSED.Value)) && !(b.author_name.IndexOf(typedString, StringComparison.OrdinalIgnoreCase) < 0))).ToList();
                 }
                 if (filterBooks.Count == 0)
                 {
                     filterBooks.Clear();
-                    filterBooks = lstBooks.Where(b => (((b.download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value) || (b.download_status == BookDownloadStatus.PAUSE.Value)) && !(b.main_desc.IndexOf(typedString, StringComparison.OrdinalIgnoreCase) < 0))).ToList();
+                    filterBooks = lstBooks.Where(b => (((b.download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value) || (b.download_status == BookDownloadStatus.PAUSED.Value)) && !(b.main_desc.IndexOf(typedString, StringComparison.OrdinalIgnoreCase) < 0))).ToList();
                 }
             }
             else if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.READING_NOW.Value)
