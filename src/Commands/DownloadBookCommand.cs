@@ -34,6 +34,11 @@ namespace WinOfflineReader.Commands
         /// </summary>
         private static readonly Dictionary<string, DownloadBookCommand> running = new Dictionary<string, DownloadBookCommand>();
 
+        /// <summary>
+        /// The kinds of file of an advanced-contents EPUB kept encrypted with the device key.
+        /// </summary>
+        internal static readonly string[] EncryptedKinds = { ".html", ".xhtml", ".htm", ".jpg", ".jpeg", ".png", ".bmp", ".gif" };
+
         public delegate void BookDownloadFailed(BSBookModel data);
         public event BookDownloadFailed bookdownloadFailedEvent;
 
@@ -260,8 +265,7 @@ namespace WinOfflineReader.Commands
             else if (fileformat == BookType.EPUB.Value && IsAdvanced(bookFolder))
             {
                 bool copyRule = applyrule != "0" && !OfflineModel.Instance.Scholar && !string.IsNullOrEmpty(key);
-                string[] types = { ".html", ".xhtml", ".htm", ".jpg", ".jpeg", ".png", ".bmp", ".gif" };
-                foreach (string file in Directory.GetFiles(bookFolder, "*", SearchOption.AllDirectories).Where(x => types.Contains(Path.GetExtension(x), StringComparer.OrdinalIgnoreCase) && x.IndexOf("\\assets\\css\\logo.png") < 0))
+                foreach (string file in Directory.GetFiles(bookFolder, "*", SearchOption.AllDirectories).Where(x => EncryptedKinds.Contains(Path.GetExtension(x), StringComparer.OrdinalIgnoreCase) && x.IndexOf("\\assets\\css\\logo.png") < 0))
                 {
                     string plain = file + ".plain";
                     if (copyRule)

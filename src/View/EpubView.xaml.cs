@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using Gecko;
 using Gecko.Events;
+using WinOfflineReader.Commands;
 using WinOfflineReader.Epub;
 using WinOfflineReader.Model;
 
@@ -20,6 +21,11 @@ namespace WinOfflineReader.View
         private readonly GeckoWebBrowser browser;
         private int page = -1;
         private int zoom = 100;
+
+        /// <summary>
+        /// Raised when a page is shown; OfflineModel.curEPubChapter holds its number from 1.
+        /// </summary>
+        public event Action PageShown;
 
         public EpubView()
         {
@@ -87,16 +93,25 @@ namespace WinOfflineReader.View
             ApplyZoom();
         }
 
+        /// <summary>
+        /// Opens at the page the shelf chose (OfflineModel.gotoChapter from 1: the last one read or
+        /// the cover), or at the contents page (gotoPage -1) or the one after it (-2), as the
+        /// flowing reader does; both are used once.
+        /// </summary>
         private void EpubView_Loaded(object sender, RoutedEventArgs e)
         {
             if (page < 0)
             {
-                ShowPage(0);
+                int toc = EPUBModel.Instance.Spine.Values.ToList().FindIndex(x => x.ID.Trim().ToLower() == "toc");
+                ShowPage(Math.Max(0, OfflineModel.Instance.gotoPage == -1 ? toc : OfflineModel.Instance.gotoPage == -2 ? toc + 1 : OfflineModel.Instance.gotoChapter - 1));
+                OfflineModel.Instance.gotoPage = 0;
+                OfflineModel.Instance.gotoChapter = 0;
             }
         }
 
         /// <summary>
-        /// A position outside the spine leaves the page shown.
+        /// A position outside the spine leaves the page shown; a shown page is stored as the last
+        /// one read.
         /// </summary>
         private void ShowPage(int position)
         {
@@ -108,6 +123,11 @@ namespace WinOfflineReader.View
             OfflineModel.Instance.curEPubChapter = position + 1;
             string file = Spine.LocalPath(EPUBModel.Instance.Spine.ElementAt(position).Value.Source);
             browser.LoadHtml(EPUBModel.Instance.DictChapters.ElementAt(position).Value, Path.GetDirectoryName(file));
+            new BooksDetailsCommand().UpdateLastReadPage(1, OfflineModel.Instance.curEPubChapter);
+            if (PageShown != null)
+            {
+                PageShown();
+            }
         }
 
         private void browser_DocumentCompleted(object sender, GeckoDocumentCompletedEventArgs e)

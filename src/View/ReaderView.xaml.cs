@@ -132,6 +132,7 @@ namespace WinOfflineReader.View
                 rbottombar.btnNext.Content = Properties.Resources.Epub_NextPage;
                 pageGrid.ColumnDefinitions[0].Width = new GridLength(0);
                 pageGrid.ColumnDefinitions[2].Width = new GridLength(0);
+                Offline.epubView.PageShown += UpdatePosition;
                 return;
             }
 
@@ -576,7 +577,11 @@ namespace WinOfflineReader.View
             settings = new ePubSettingsView();
             settings.Owner = Application.Current.MainWindow;
             settings.fontChangedEvent += (s, args, font) => doc.fontChange(font);
-            settings.zoomClickedEvent += (s, args, action, value) => doc.SetZoom();
+            settings.zoomClickedEvent += (s, args, action, value) =>
+            {
+                doc.SetZoom();
+                doc.epubsp.PageRecalculation();
+            };
             settings.marginClickedEvent += margin => doc.marginChange(margin);
             settings.ModeChangedEvent += settings_ModeChangedEvent;
             settings.swipeClickedEvent += () => ChangeReadingMode(true);

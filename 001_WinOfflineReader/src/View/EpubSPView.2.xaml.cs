@@ -371,6 +371,7 @@ namespace WinOfflineReader.View
                             bdc.UpdateLastReadPage(OfflineModel.Instance.EPubPageOffset, OfflineModel.Instance.curEPubChapter);
                             scrollValue = OfflineModel.Instance.gotoPage - 1;
                             gotoPage(OfflineModel.Instance.gotoPage - 1);
+                            OfflineModel.Instance.gotoPage = 0;
                         }
                         else
                         {

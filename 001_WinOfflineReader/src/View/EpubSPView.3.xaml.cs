@@ -401,6 +401,7 @@ namespace WinOfflineReader.View
 
                 scrollValue = (OfflineModel.Instance.gotoPage - 1);
                 gotoPage(OfflineModel.Instance.gotoPage - 1);
+                OfflineModel.Instance.gotoPage = 0;
 
             }
 
@@ -448,6 +449,7 @@ namespace WinOfflineReader.View
             if (!string.IsNullOrWhiteSpace(OfflineModel.Instance.currentSearch))
             {
                 searchHighlight(OfflineModel.Instance.currentSearch);
+                OfflineModel.Instance.currentSearch = null;
                 // Search hits are located by element ids made of the hit index followed by
                 // "SEARCH".
                 GotoIdLocation(OfflineModel.Instance.currentSearchIndex.ToString() + "SEARCH");

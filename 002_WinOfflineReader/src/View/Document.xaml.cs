@@ -869,6 +869,7 @@ namespace WinOfflineReader.View
                 BooksDetailsCommand comn = new BooksDetailsCommand();
                 comn.UpdateLastReadPage(OfflineModel.Instance.EPubPageOffset, OfflineModel.Instance.curEPubChapter);
                 epubsp.gotoPage(OfflineModel.Instance.gotoPage - 1);
+                OfflineModel.Instance.gotoPage = 0;
 
                 if (currentPagePositionEvent != null)
                 {
@@ -891,6 +892,7 @@ namespace WinOfflineReader.View
         /// </summary>
         public void NextPage()
         {
+            if (ReaderViewModel.Instance.currPageIndex >= ReaderViewModel.Instance.totalChapter() - 1 && (!OfflineModel.Instance.epubSwipeMode || epubsp.scrollValue >= epubsp.pages)) return;
             if (OfflineModel.Instance.epubSwipeMode)
             {
                 if (epubsp.nextPage())
@@ -958,6 +960,7 @@ namespace WinOfflineReader.View
         /// </summary>
         public void PreviousPage()
         {
+            if (ReaderViewModel.Instance.currPageIndex <= 0 && (!OfflineModel.Instance.epubSwipeMode || epubsp.scrollValue <= 1)) return;
             if (OfflineModel.Instance.epubSwipeMode)
             {
                 if (epubsp.prevPage())
