@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json.Linq;
@@ -11,8 +12,9 @@ namespace WinOfflineReader.Commands
     /// <summary>
     /// Fills PrintModel with the print allowance of a PDF before it opens: from the publisher's
     /// site (execute), or from the book's pre-entitlement (getOfflinePrintmodel). Whether printing
-    /// is allowed is also stored for the book (DBQueryManager.pdfUpdatePrintEnabled), where the PDF
-    /// reader looks before it enables its print button.
+    /// is allowed is stored for the book with its rule (DBQueryManager.pdfUpdatePrintEnabled),
+    /// where the PDF reader looks before it enables its print button; the stored rule is what
+    /// PrintModel holds until a new one comes.
     /// </summary>
     class PrintBooksCommand : AbstractCommand
     {
@@ -26,20 +28,20 @@ namespace WinOfflineReader.Commands
         public string userId;
 
         /// <summary>
-        /// Posts userId and bookId (APIsPrintParaName) and keeps the answer's Data
-        /// (pageRangeType, pageRange, watermarkImagePosition) in PrintModel. Complete or Error is
-        /// raised on the UI thread.
+        /// Takes the book's stored rule, then posts userId and bookId (APIsPrintParaName) and
+        /// keeps the answer's Data (pageRangeType, pageRange, watermarkImagePosition) in PrintModel
+        /// and the store. Complete or Error is raised on the UI thread.
         /// </summary>
         public override void execute()
         {
             string url = site_url + APIsConstants.APIsWebcall + PrintSettingsCall;
+            loadPrintmodel(bookId);
             Task.Run(() =>
             {
                 string error = null;
                 try
                 {
                     JObject answer = JObject.Parse(RESTService.Instance.Post(url, APIsConstants.APIsPrintParaName, new string[] { userId, bookId }) ?? "");
-                    DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, (string)answer["S"] == "1", false);
                     if ((string)answer["S"] == "1")
                     {
                         JToken data = answer["Data"];
@@ -48,9 +50,11 @@ namespace WinOfflineReader.Commands
                         PrintModel.Instance.pageRangeType = ((string)data["pageRangeType"] ?? "").ToUpper();
                         PrintModel.Instance.pageRange = (string)data["pageRange"];
                         PrintModel.Instance.watermarkImagePosition = (string)data["watermarkImagePosition"];
+                        DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, true, false, PrintModel.Instance.pageRangeType, PrintModel.Instance.pageRange, PrintModel.Instance.watermarkImagePosition);
                     }
                     else
                     {
+                        DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, false, false, null, null, null);
                         error = (string)answer["E"] ?? "";
                     }
                 }
@@ -69,26 +73,32 @@ namespace WinOfflineReader.Commands
         }
 
         /// <summary>
-        /// Takes the allowance from the pre-entitlement read for this book; without one the
-        /// book gets no page-range rule.
+        /// Stores the print allowance and the copy limit of the pre-entitlement read in this run
+        /// when it is this book's, then takes the book's stored rule; with none stored the book
+        /// gets no page-range rule (and no print right).
         /// </summary>
         public void getOfflinePrintmodel(string dams_id)
         {
+            if (EntitlementModel.Instance.BookID.ToString() == dams_id)
+            {
+                DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, dams_id, EntitlementModel.Instance.printStatus, true, EntitlementModel.Instance.printType, EntitlementModel.Instance.printValue, null);
+                DBQueryManager.Instance.UpdateCopyLimit(userId, dams_id, EntitlementModel.Instance.copyLength);
+            }
+            loadPrintmodel(dams_id);
+            notifyComplete(this, null);
+        }
+
+        /// <summary>
+        /// Puts the print rule stored for the book into PrintModel ("" when none is stored).
+        /// </summary>
+        private void loadPrintmodel(string dams_id)
+        {
+            DataTable stored = DBQueryManager.Instance.pdfPrintEnabled(userId, dams_id);
             PrintModel.Instance.userId = userId;
             PrintModel.Instance.bookid = dams_id;
-            bool allowed = EntitlementModel.Instance.printStatus && EntitlementModel.Instance.BookID.ToString() == dams_id;
-            DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, dams_id, allowed, true);
-            if (allowed)
-            {
-                PrintModel.Instance.pageRangeType = EntitlementModel.Instance.printType;
-                PrintModel.Instance.pageRange = EntitlementModel.Instance.printValue;
-            }
-            else
-            {
-                PrintModel.Instance.pageRangeType = "";
-                PrintModel.Instance.pageRange = "";
-            }
-            notifyComplete(this, null);
+            PrintModel.Instance.pageRangeType = stored.Rows.Count > 0 ? stored.Rows[0]["printRangeType"].ToString() : "";
+            PrintModel.Instance.pageRange = stored.Rows.Count > 0 ? stored.Rows[0]["printRange"].ToString() : "";
+            PrintModel.Instance.watermarkImagePosition = stored.Rows.Count > 0 ? stored.Rows[0]["printWatermark"].ToString() : "";
         }
     }
 }

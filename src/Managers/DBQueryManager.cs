@@ -59,8 +59,9 @@ namespace WinOfflineReader.Managers
             "CREATE TABLE IF NOT EXISTS ioffline_publisher (accountId TEXT PRIMARY KEY, accountName TEXT, categoryId TEXT, description TEXT, portalUrl TEXT, logoUrl TEXT, enable TEXT)",
             // Per book and user: the print rights (print_enabled from the book's pre-entitlement,
             // printEnabled from the publisher's print settings; either allows printing, both
-            // written by PrintBooksCommand) and the characters copied so far.
-            "CREATE TABLE IF NOT EXISTS ioffline_book_config (site_id INTEGER, user_id TEXT, dams_id TEXT, print_enabled BOOLEAN, printEnabled BOOLEAN, currentCopy INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, PRIMARY KEY (site_id, user_id, dams_id))",
+            // written by PrintBooksCommand) with the print rule the last allowance came with, the
+            // characters copied so far and the most that may be copied (the pre-entitlement's).
+            "CREATE TABLE IF NOT EXISTS ioffline_book_config (site_id INTEGER, user_id TEXT, dams_id TEXT, print_enabled BOOLEAN, printEnabled BOOLEAN, printRangeType TEXT, printRange TEXT, printWatermark TEXT, currentCopy INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, copyLimit INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, PRIMARY KEY (site_id, user_id, dams_id))",
             // The media of a book, which mediaDeleteAll clears. Nothing in this program stores
             // rows here: a video book's media come inside its package.
             "CREATE TABLE IF NOT EXISTS ioffline_media (dams_id TEXT)",
@@ -508,37 +509,54 @@ namespace WinOfflineReader.Managers
         }
 
         /// <summary>
-        /// The print rights of a book for the user (print_enabled, printEnabled; no rows when
-        /// none were stored, which leaves printing off).
+        /// The print rights of a book for the user (print_enabled, printEnabled) with their rule
+        /// (printRangeType, printRange, printWatermark); no rows when no rule was stored for the
+        /// book, which leaves printing off.
         /// </summary>
         public DataTable pdfPrintEnabled(string user_id, string dams_id)
         {
-            return selectTable("SELECT print_enabled, printEnabled FROM ioffline_book_config WHERE user_id=@user_id AND dams_id=@dams_id", "@user_id", user_id, "@dams_id", dams_id);
+            return selectTable("SELECT print_enabled, printEnabled, printRangeType, printRange, printWatermark FROM ioffline_book_config WHERE user_id=@user_id AND dams_id=@dams_id AND printRangeType IS NOT NULL", "@user_id", user_id, "@dams_id", dams_id);
         }
 
         /// <summary>
         /// Stores whether the user may print the book, as pdfPrintEnabled reads it: from the
         /// book's pre-entitlement (print_enabled) or from the publisher's print settings
-        /// (printEnabled). Only a book the user holds gets a row.
+        /// (printEnabled). An allowance stores its rule; a refusal keeps the rule an allowance of
+        /// the other source brought. Only a book the user holds gets a row.
         /// </summary>
-        public void pdfUpdatePrintEnabled(string user_id, string dams_id, bool enabled, bool fromPreEntitlement)
+        public void pdfUpdatePrintEnabled(string user_id, string dams_id, bool enabled, bool fromPreEntitlement, string rangeType, string range, string watermark)
         {
             runStatements(new string[]
             {
                 "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id",
                 fromPreEntitlement
                     ? "UPDATE ioffline_book_config SET print_enabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id"
-                    : "UPDATE ioffline_book_config SET printEnabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id"
-            }, "@user_id", user_id, "@dams_id", dams_id, "@enabled", enabled);
+                    : "UPDATE ioffline_book_config SET printEnabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id",
+                "UPDATE ioffline_book_config SET printRangeType=@type, printRange=@range, printWatermark=@watermark WHERE user_id=@user_id AND dams_id=@dams_id AND @enabled"
+            }, "@user_id", user_id, "@dams_id", dams_id, "@enabled", enabled, "@type", rangeType ?? "", "@range", range, "@watermark", watermark);
         }
 
         /// <summary>
-        /// The characters copied from the book so far (currentCopy); always one row.
+        /// The characters copied from the book so far (currentCopy) and the most that may be
+        /// copied (copyLimit, 0 when none is known); always one row.
         /// </summary>
         public DataTable getCopyConfiguration(long site_id, string user_id, long dams_id)
         {
             runStatement("INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) VALUES(@site_id, @user_id, @dams_id)", "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString());
-            return selectTable("SELECT currentCopy FROM ioffline_book_config WHERE site_id=@site_id AND user_id=@user_id AND dams_id=@dams_id", "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString());
+            return selectTable("SELECT currentCopy, copyLimit FROM ioffline_book_config WHERE site_id=@site_id AND user_id=@user_id AND dams_id=@dams_id", "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString());
+        }
+
+        /// <summary>
+        /// Stores the most characters the user may copy from the book, as getCopyConfiguration
+        /// reads it. Only a book the user holds gets a row.
+        /// </summary>
+        public void UpdateCopyLimit(string user_id, string dams_id, long copyLimit)
+        {
+            runStatements(new string[]
+            {
+                "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id",
+                "UPDATE ioffline_book_config SET copyLimit=@limit WHERE user_id=@user_id AND dams_id=@dams_id"
+            }, "@user_id", user_id, "@dams_id", dams_id, "@limit", copyLimit);
         }
 
         /// <summary>

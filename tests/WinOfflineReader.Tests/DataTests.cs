@@ -297,22 +297,39 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
-        public void PrintIsAllowedWhenEitherSourceAllowsItAndOnlyForAHeldBook()
+        public void PrintIsAllowedWhenEitherSourceAllowsItWithItsRuleAndOnlyForAHeldBook()
         {
             AddBook(Site, User, "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
             db.getCopyConfiguration(25, User, 1001);
 
-            db.pdfUpdatePrintEnabled(User, "1001", true, false);
-            db.pdfUpdatePrintEnabled(User, "1001", false, true);
-            db.pdfUpdatePrintEnabled(User, "9999", true, false);
+            db.pdfUpdatePrintEnabled(User, "1001", true, false, "PAGES", "12", "TL");
+            db.pdfUpdatePrintEnabled(User, "1001", false, true, null, null, null);
+            db.pdfUpdatePrintEnabled(User, "9999", true, false, "PAGES", "12", "TL");
+            AddBook(Site, User, "1002", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
+            db.pdfUpdatePrintEnabled(User, "1002", false, true, null, null, null);
 
-            // One row per book, as the PDF reader reads it: print settings allow, pre-entitlement does not.
+            // One row per book, as the PDF reader reads it: print settings allow, pre-entitlement
+            // does not, and the refusal leaves the allowance's rule.
             DataTable found = db.pdfPrintEnabled(User, "1001");
             Assert.Equal(1, found.Rows.Count);
             DataRow rights = found.Rows[0];
             Assert.True(Convert.ToBoolean(rights["printEnabled"]));
             Assert.False(Convert.ToBoolean(rights["print_enabled"]));
+            Assert.Equal("12", rights["printRange"].ToString());
             Assert.Equal(0, db.pdfPrintEnabled(User, "9999").Rows.Count);
+            // A book with no print rule known has no print right.
+            Assert.Equal(0, db.pdfPrintEnabled(User, "1002").Rows.Count);
+        }
+
+        [Fact]
+        public void CopyLimitIsReadWithTheCopyCountAndIsZeroWhereNoneWasStored()
+        {
+            AddBook(Site, User, "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
+
+            db.UpdateCopyLimit(User, "1001", 120);
+
+            Assert.Equal(120L, Convert.ToInt64(db.getCopyConfiguration(25, User, 1001).Rows[0]["copyLimit"]));
+            Assert.Equal(0L, Convert.ToInt64(db.getCopyConfiguration(25, User, 1002).Rows[0]["copyLimit"]));
         }
 
         [Fact]

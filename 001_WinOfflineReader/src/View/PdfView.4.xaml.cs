@@ -350,6 +350,7 @@ namespace WinOfflineReader.View
                         if (OfflineModel.Instance.pub_Name == WinOfflineReader.Properties.Resources.zalleNor_Reader)
                         {
                             OfflineModel.Instance.copyTextLength = Convert.ToInt64(dtDatas.Rows[0]["currentCopy"].ToString());
+                            OfflineModel.Instance.copyLimit = Convert.ToInt64(dtDatas.Rows[0]["copyLimit"].ToString());
                         }
 
                         double[] quads = view.Current_View.GetSelection(page).GetQuads();
