@@ -1,6 +1,9 @@
+using System;
+using System.Data;
 using System.Threading;
 using Newtonsoft.Json;
 using WinOfflineReader.Enum;
+using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
 using WinOfflineReader.Services;
 
@@ -8,8 +11,8 @@ namespace WinOfflineReader.Commands
 {
     /// <summary>
     /// The reading features a site allows its user (bookmarks, highlights, notes, copy, print),
-    /// applied to OfflineModel's feature switches. execute asks the site; setOfflineCongif sets
-    /// them from the account type where the site has no configuration service.
+    /// applied to OfflineModel's feature switches. execute asks the site and stores its answer for
+    /// the account; without an answer, and in setOfflineCongif, the stored answer is applied.
     /// </summary>
     class SiteConfigurationCommand : AbstractCommand
     {
@@ -21,8 +24,8 @@ namespace WinOfflineReader.Commands
 
         /// <summary>
         /// Posts the configuration request (APIsSiteConfigParaName: request, userId) to the site on
-        /// a pool thread; an answer with S "1" sets the switches and completes, any other answer
-        /// reports E.
+        /// a pool thread; an answer with S "1" is stored, sets the switches and completes, any
+        /// other answer sets the stored switches and reports E.
         /// </summary>
         public override void execute()
         {
@@ -45,6 +48,7 @@ namespace WinOfflineReader.Commands
             }
             if (answer != null && answer.S == "1" && answer.Data != null)
             {
+                DBQueryManager.Instance.siteUpdateConfiguration(siteID, userID, answer.Data.bookmark, answer.Data.highlight, answer.Data.note, answer.Data.copy, answer.Data.print);
                 OfflineModel.Instance.bookmarkFeautureEnabled = answer.Data.bookmark;
                 OfflineModel.Instance.highlightFeautureEnabled = answer.Data.highlight;
                 OfflineModel.Instance.noteFeautureEnabled = answer.Data.note;
@@ -54,24 +58,34 @@ namespace WinOfflineReader.Commands
             }
             else
             {
+                setStoredConfiguration(siteID, userID, userType);
                 notifyError(answer != null && answer.E != null ? answer.E : "");
             }
         }
 
         /// <summary>
-        /// Sites without the service: the shared account of an institution (userType
-        /// INSTITUTIONAL) has no personal bookmarks, highlights or notes; every other account has
-        /// all features.
+        /// Sets the switches the site last gave the account (kept locally).
         /// </summary>
         public void setOfflineCongif(long site_id, string user_id, string user_type)
         {
-            bool personal = user_type != AccountType.INSTITUTIONAL.Value;
-            OfflineModel.Instance.bookmarkFeautureEnabled = personal;
-            OfflineModel.Instance.highlightFeautureEnabled = personal;
-            OfflineModel.Instance.noteFeautureEnabled = personal;
-            OfflineModel.Instance.copyFeautureEnabled = true;
-            OfflineModel.Instance.printFeautureEnabled = true;
+            setStoredConfiguration(site_id, user_id, user_type);
             notifyComplete(this, null);
+        }
+
+        /// <summary>
+        /// The switches as stored for the account. With nothing stored, copy and print stay off,
+        /// and the shared account of an institution (userType INSTITUTIONAL) has no personal
+        /// bookmarks, highlights or notes while every other account has them.
+        /// </summary>
+        private void setStoredConfiguration(long site_id, string user_id, string user_type)
+        {
+            DataTable stored = DBQueryManager.Instance.siteGetConfiguration(site_id, user_id);
+            bool personal = user_type != AccountType.INSTITUTIONAL.Value;
+            OfflineModel.Instance.bookmarkFeautureEnabled = stored.Rows.Count > 0 ? Convert.ToBoolean(stored.Rows[0]["bookmarkEnabled"]) : personal;
+            OfflineModel.Instance.highlightFeautureEnabled = stored.Rows.Count > 0 ? Convert.ToBoolean(stored.Rows[0]["highlightEnabled"]) : personal;
+            OfflineModel.Instance.noteFeautureEnabled = stored.Rows.Count > 0 ? Convert.ToBoolean(stored.Rows[0]["noteEnabled"]) : personal;
+            OfflineModel.Instance.copyFeautureEnabled = stored.Rows.Count > 0 && Convert.ToBoolean(stored.Rows[0]["copyEnabled"]);
+            OfflineModel.Instance.printFeautureEnabled = stored.Rows.Count > 0 && Convert.ToBoolean(stored.Rows[0]["printEnabled"]);
         }
 
         /// <summary>

@@ -62,6 +62,8 @@ namespace WinOfflineReader.Managers
             // written by PrintBooksCommand) with the print rule the last allowance came with, the
             // characters copied so far and the most that may be copied (the pre-entitlement's).
             "CREATE TABLE IF NOT EXISTS ioffline_book_config (site_id INTEGER, user_id TEXT, dams_id TEXT, print_enabled BOOLEAN, printEnabled BOOLEAN, printRangeType TEXT, printRange TEXT, printWatermark TEXT, currentCopy INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, copyLimit INTEGER NOT NULL ON CONFLICT REPLACE DEFAULT 0, PRIMARY KEY (site_id, user_id, dams_id))",
+            // Per account: the reading features its site allows (SiteConfigurationCommand).
+            "CREATE TABLE IF NOT EXISTS ioffline_site_config (site_id INTEGER, user_id TEXT, bookmarkEnabled BOOLEAN, highlightEnabled BOOLEAN, noteEnabled BOOLEAN, copyEnabled BOOLEAN, printEnabled BOOLEAN, PRIMARY KEY (site_id, user_id))",
             // The media of a book, which mediaDeleteAll clears. Nothing in this program stores
             // rows here: a video book's media come inside its package.
             "CREATE TABLE IF NOT EXISTS ioffline_media (dams_id TEXT)",
@@ -557,6 +559,23 @@ namespace WinOfflineReader.Managers
                 "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id",
                 "UPDATE ioffline_book_config SET copyLimit=@limit WHERE user_id=@user_id AND dams_id=@dams_id"
             }, "@user_id", user_id, "@dams_id", dams_id, "@limit", copyLimit);
+        }
+
+        /// <summary>
+        /// Stores the reading features the site gave the account.
+        /// </summary>
+        public void siteUpdateConfiguration(long site_id, string user_id, bool bookmark, bool highlight, bool note, bool copy, bool print)
+        {
+            runStatement("INSERT OR REPLACE INTO ioffline_site_config(site_id, user_id, bookmarkEnabled, highlightEnabled, noteEnabled, copyEnabled, printEnabled) VALUES(@site_id, @user_id, @bookmark, @highlight, @note, @copy, @print)",
+                "@site_id", site_id, "@user_id", user_id, "@bookmark", bookmark, "@highlight", highlight, "@note", note, "@copy", copy, "@print", print);
+        }
+
+        /// <summary>
+        /// The reading features last stored for the account (no rows when none were).
+        /// </summary>
+        public DataTable siteGetConfiguration(long site_id, string user_id)
+        {
+            return selectTable("SELECT bookmarkEnabled, highlightEnabled, noteEnabled, copyEnabled, printEnabled FROM ioffline_site_config WHERE site_id=@site_id AND user_id=@user_id", "@site_id", site_id, "@user_id", user_id);
         }
 
         /// <summary>

@@ -333,6 +333,19 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
+        public void SiteSettingsAreStoredPerAccountAndReadBack()
+        {
+            db.siteUpdateConfiguration(25, User, true, true, false, false, true);
+
+            DataRow stored = db.siteGetConfiguration(25, User).Rows[0];
+            Assert.True(Convert.ToBoolean(stored["bookmarkEnabled"]));
+            Assert.False(Convert.ToBoolean(stored["noteEnabled"]));
+            Assert.False(Convert.ToBoolean(stored["copyEnabled"]));
+            Assert.True(Convert.ToBoolean(stored["printEnabled"]));
+            Assert.Equal(0, db.siteGetConfiguration(25, "8").Rows.Count);
+        }
+
+        [Fact]
         public void TokenPayloadIsDecodedFromBase64Url()
         {
             // Claims whose base64url form has a '_' (a '/' in base64) and drops two padding letters.
