@@ -387,6 +387,16 @@ namespace WinOfflineReader.Tests
             Assert.Equal(0L, DateConversion.Instance.convertDate("not a date"));
         }
 
+        [Fact]
+        public void UnreadableExpiryDateHasPassedRatherThanMeaningUnlimited()
+        {
+            long expiry = DateConversion.Instance.convertExpiryDate("not a date");
+
+            // The book-open check takes 0 as "never expires".
+            Assert.NotEqual(0L, expiry);
+            Assert.True(expiry < DateConversion.Instance.convertDateGMT(null));
+        }
+
         private static string[] Ids(List<AddShelfBookModel> books)
         {
             string[] ids = new string[books.Count];
