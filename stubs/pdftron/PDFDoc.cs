@@ -1,9 +1,13 @@
 // Stand-in for PDFTron: the document model (PDFDoc, Page, PageIterator). A document opened from a
-// path keeps the path and parses nothing: it has no pages until pages are pushed.
+// path keeps the path and parses nothing: it has no pages until pages are pushed. Only whether the
+// file is encrypted (has an /Encrypt entry) is read, for the security check.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using pdftron.Common;
+using pdftron.SDF;
 
 namespace pdftron.PDF
 {
@@ -29,11 +33,28 @@ namespace pdftron.PDF
 
         /// <summary>
         /// Sets up decryption with the registered security handlers; true when the document may be
-        /// read. The stand-in reads no encryption dictionary, so every document may.
+        /// read. A file with an /Encrypt entry may be read only when the handler registered as
+        /// "Standard" gives its authorization data (on a refusal it is told through
+        /// AuthorizeFailed); the stand-in checks no password against the file.
         /// </summary>
         public bool InitSecurityHandler()
         {
-            return true;
+            if (fileName == "" || !Regex.IsMatch(File.ReadAllText(fileName, Encoding.Latin1), @"/Encrypt\b"))
+            {
+                return true;
+            }
+            SecurityDescriptor descriptor = SecurityManagerSingleton.Instance().GetHandler("Standard");
+            if (descriptor == null)
+            {
+                return false;
+            }
+            SecurityHandler handler = descriptor.CreateFunction();
+            if (handler.GetAuthorizationData(default(SecurityHandler.Permission)))
+            {
+                return true;
+            }
+            handler.AuthorizeFailed();
+            return false;
         }
 
         public string GetFileName()

@@ -1,5 +1,6 @@
 // Stand-in for PDFTron: pdftron.SDF (low-level objects and the security handler registry).
-// The registry only records what is registered; no encrypted document is opened through it.
+// The registry records what is registered; PDFDoc.InitSecurityHandler asks the "Standard" handler
+// about an encrypted file.
 using System.Collections.Generic;
 
 namespace pdftron.SDF
@@ -46,8 +47,8 @@ namespace pdftron.SDF
 
     /// <summary>
     /// Base class of a security handler; the program supplies its own. The engine asks it for the
-    /// password of an encrypted document (GetAuthorizationData) and reports a wrong one
-    /// (AuthorizeFailed); the stand-in opens no encrypted document, so it never asks.
+    /// password of an encrypted document (GetAuthorizationData) and reports a refusal
+    /// (AuthorizeFailed).
     /// </summary>
     public class SecurityHandler
     {
@@ -99,6 +100,13 @@ namespace pdftron.SDF
         public void RegisterSecurityHandler(string name, SecurityDescriptor descriptor)
         {
             handlers[name] = descriptor;
+        }
+
+        /// <summary>The descriptor registered under name, or null.</summary>
+        internal SecurityDescriptor GetHandler(string name)
+        {
+            SecurityDescriptor descriptor;
+            return handlers.TryGetValue(name, out descriptor) ? descriptor : null;
         }
     }
 
