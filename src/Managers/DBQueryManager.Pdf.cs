@@ -73,6 +73,17 @@ namespace WinOfflineReader.Managers
         }
 
         /// <summary>
+        /// The notes ('N') and highlights ('H') of an account that the server does not have as
+        /// they are: new (servernoteid 0), changed ('update') or deleted ('delete'), with the
+        /// title of their book.
+        /// </summary>
+        public DataTable pdfGetPending(string userid, string siteid)
+        {
+            return selectTable("SELECT n.noteid, n.type, n.servernoteid, n.dataStatus, ifnull(b.title, '') title FROM ioffline_pdf_notes n LEFT JOIN ioffline_book b ON b.dams_id=n.damsid AND b.site_id=n.site_id WHERE n.userid=@userid AND n.site_id=@site_id AND n.type IN ('N', 'H') AND (n.servernoteid=0 OR n.dataStatus IN ('update', @status))",
+                "@userid", userid, "@site_id", siteid, "@status", SyncdataStatus.DELETE.Value);
+        }
+
+        /// <summary>
         /// One note or highlight by id, or null when there is none.
         /// </summary>
         public PDFNoteModel pdfGetAnnotation(long noteid)

@@ -1,9 +1,11 @@
 using System;
+using System.Data;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using WinOfflineReader.Enum;
 using WinOfflineReader.Json;
 using WinOfflineReader.Managers;
 using WinOfflineReader.Model;
@@ -18,7 +20,7 @@ namespace WinOfflineReader.Pdf
     /// record (JSONAnnotationResponse) is kept as its servernoteid; a deleted one is removed there
     /// (DeleteAnnotationData) and then from the database. When the service cannot be reached the
     /// rows stay as they are: new ones with servernoteid 0, changed ones 'update', deleted ones
-    /// 'delete'.
+    /// 'delete', which SendPending sends at the next sync.
     /// </summary>
     public static class PdfAnnotationSync
     {
@@ -30,10 +32,11 @@ namespace WinOfflineReader.Pdf
         }
 
         /// <summary>
-        /// Sends a new or changed annotation of the open book as it is stored, as the XFDF of its
-        /// type ("highlight" or "note").
+        /// Sends a new or changed annotation as it is stored, as the XFDF of its type ("highlight"
+        /// or "note"), under its own user and book; productName is its book's title (by default
+        /// the open book's).
         /// </summary>
-        public static void Save(long noteid, string type)
+        public static void Save(long noteid, string type, string productName = null)
         {
             if (!OfflineModel.Instance.Scholar)
             {
@@ -51,9 +54,9 @@ namespace WinOfflineReader.Pdf
                 : parser.GetNoteXfdfString(row, parser.GeneratePdfAnnotationId(), pageNumber);
             JObject body = new JObject
             {
-                { "userId", ReaderViewModel.Instance.Book.user_id },
-                { "productId", ReaderViewModel.Instance.Book.dams_id },
-                { "productName", ReaderViewModel.Instance.Book.title },
+                { "userId", row.user_id },
+                { "productId", row.dams_id },
+                { "productName", productName ?? ReaderViewModel.Instance.Book.title },
                 { "pageNumber", pageNumber },
                 { "pageName", pageNumber.ToString() },
                 { "type", type },
@@ -81,6 +84,28 @@ namespace WinOfflineReader.Pdf
                 {
                 }
             });
+        }
+
+        /// <summary>
+        /// Sends the account's notes and highlights that an edit could not send (pdfGetPending).
+        /// </summary>
+        public static void SendPending(string uid, string site_id)
+        {
+            if (!OfflineModel.Instance.Scholar)
+            {
+                return;
+            }
+            foreach (DataRow row in DBQueryManager.Instance.pdfGetPending(uid, site_id).Rows)
+            {
+                if (row["dataStatus"].ToString() == SyncdataStatus.DELETE.Value)
+                {
+                    Delete(Convert.ToInt64(row["noteid"]), Convert.ToInt64(row["servernoteid"]));
+                }
+                else
+                {
+                    Save(Convert.ToInt64(row["noteid"]), row["type"].ToString() == "H" ? "highlight" : "note", row["title"].ToString());
+                }
+            }
         }
 
         /// <summary>

@@ -334,6 +334,7 @@ namespace WinOfflineReader.Commands
                             {
                                 Thread.CurrentThread.Name = "SYNC " + sync.uid + " " + sync.site_id;
                                 sync.execute();
+                                WinOfflineReader.Pdf.PdfAnnotationSync.SendPending(sync.uid, sync.site_id);
                             }
                             catch (Exception e)
                             {

@@ -619,6 +619,7 @@ namespace WinOfflineReader.View
                 // apart among running threads.
                 Thread.CurrentThread.Name = "SYNC " + infoCommand.uid + " " + infoCommand.site_id;
                 infoCommand.execute();
+                WinOfflineReader.Pdf.PdfAnnotationSync.SendPending(infoCommand.uid, infoCommand.site_id);
             }));
 
             // Thumbnails are fetched last, after the book list has been reloaded.
