@@ -127,7 +127,7 @@ namespace WinOfflineReader.View
                                 // are converted to screen coordinates for that specific page, so
                                 // the two pages of a spread each use their own page number.
                                 double page_pt_left = 30;
-                                double page_pt_top = Convert.ToDouble(list[i].y1);
+                                double page_pt_top = Convert.ToDouble(list[i].y1, System.Globalization.CultureInfo.InvariantCulture);
                                 pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)(curPageNo - 1));
                                 // When the navigation bar is open, its current width is added to
                                 // the screen x so the icon keeps its place beside the page.
@@ -197,7 +197,7 @@ namespace WinOfflineReader.View
                                 // further 25 pixels are added after conversion to screen
                                 // coordinates.
                                 double page_pt_left = page2.GetPageWidth() + 40;
-                                double page_pt_top = Convert.ToDouble(list[i].y1);
+                                double page_pt_top = Convert.ToDouble(list[i].y1, System.Globalization.CultureInfo.InvariantCulture);
                                 pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)curPageNo);
                                 if (pdfView.IsNaviOpen)
                                     nbt.Margin = new Thickness(Math.Abs(page_pt_left) + pdfView.NaviBarGrid.ActualWidth, page_pt_top, 0, 0);
@@ -252,7 +252,7 @@ namespace WinOfflineReader.View
                                 nbt.BorderBrush = System.Windows.Media.Brushes.Transparent;
                                 nbt.Content = img;
                                 double page_pt_left = 30;
-                                double page_pt_top = Convert.ToDouble(list[i].y1);
+                                double page_pt_top = Convert.ToDouble(list[i].y1, System.Globalization.CultureInfo.InvariantCulture);
                                 pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)curPageNo);
                                 if (pdfView.IsNaviOpen)
                                     nbt.Margin = new Thickness(Math.Abs(page_pt_left) + pdfView.NaviBarGrid.ActualWidth, page_pt_top, 0, 0);
@@ -304,7 +304,7 @@ namespace WinOfflineReader.View
                                 img.Margin = new Thickness(0, 0, 0, 0);
                                 nbt.Content = img;
                                 double page_pt_left = page3.GetPageWidth() + 40;
-                                double page_pt_top = Convert.ToDouble(list[i].y1);
+                                double page_pt_top = Convert.ToDouble(list[i].y1, System.Globalization.CultureInfo.InvariantCulture);
                                 pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)(curPageNo + 1));
                                 if (pdfView.IsNaviOpen)
                                     nbt.Margin = new Thickness(Math.Abs(page_pt_left) + pdfView.NaviBarGrid.ActualWidth, page_pt_top, 0, 0);
@@ -369,7 +369,7 @@ namespace WinOfflineReader.View
                             // In the cover layouts, left-page icons sit 25 page units in rather
                             // than 30.
                             double page_pt_left = 25;
-                            double page_pt_top = Convert.ToDouble(list[i1].y1);
+                            double page_pt_top = Convert.ToDouble(list[i1].y1, System.Globalization.CultureInfo.InvariantCulture);
                             pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)pagenoForNote - (pagenoForNote == 1 ? 0 : 1));
                             if (pdfView.IsNaviOpen)
                                 nbt.Margin = new Thickness(Math.Abs(page_pt_left) + pdfView.NaviBarGrid.ActualWidth, page_pt_top, 0, 0);
@@ -421,7 +421,7 @@ namespace WinOfflineReader.View
                             img.Margin = new Thickness(0, 0, 0, 0);
                             nbt.Content = img;
                             double page_pt_left = page2.GetPageWidth() + 40;
-                            double page_pt_top = Convert.ToDouble(list[i].y1);
+                            double page_pt_top = Convert.ToDouble(list[i].y1, System.Globalization.CultureInfo.InvariantCulture);
                             pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)pagenoForNote);
                             if (pdfView.IsNaviOpen)
                                 nbt.Margin = new Thickness(Math.Abs(page_pt_left) + pdfView.NaviBarGrid.ActualWidth, page_pt_top, 0, 0);
@@ -475,7 +475,7 @@ namespace WinOfflineReader.View
                             nbt.BorderBrush = System.Windows.Media.Brushes.Transparent;
                             nbt.Content = img;
                             double page_pt_left = 30;
-                            double page_pt_top = Convert.ToDouble(list[i].y1);
+                            double page_pt_top = Convert.ToDouble(list[i].y1, System.Globalization.CultureInfo.InvariantCulture);
                             pdfView.Current_View.ConvPagePtToScreenPt(ref page_pt_left, ref page_pt_top, (int)pdfView.GetCurrentPageNumber());
                             if (pdfView.IsNaviOpen)
                                 nbt.Margin = new Thickness(Math.Abs(page_pt_left) + pdfView.NaviBarGrid.ActualWidth, page_pt_top, 0, 0);

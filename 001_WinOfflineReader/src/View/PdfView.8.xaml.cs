@@ -613,10 +613,10 @@ namespace WinOfflineReader.View
 
                 ImageBrush img = new ImageBrush();
                 System.Windows.Controls.Image imgsource = new System.Windows.Controls.Image();
-                double x1 = Convert.ToDouble(res.X1);
-                double y1 = Convert.ToDouble(res.Y1);
-                double x2 = Convert.ToDouble(res.X2);
-                double y2 = Convert.ToDouble(res.Y2);
+                double x1 = Convert.ToDouble(res.X1, System.Globalization.CultureInfo.InvariantCulture);
+                double y1 = Convert.ToDouble(res.Y1, System.Globalization.CultureInfo.InvariantCulture);
+                double x2 = Convert.ToDouble(res.X2, System.Globalization.CultureInfo.InvariantCulture);
+                double y2 = Convert.ToDouble(res.Y2, System.Globalization.CultureInfo.InvariantCulture);
                 var annotRect = new pdftron.PDF.Rect(x1, y1, x2, y2);
                 var pdfViewControl = (PDFViewControl)PDFGrid.Children[0];
                 // The note grid is centred horizontally on the middle of the highlight rectangle
