@@ -438,7 +438,8 @@ namespace WinOfflineReader.View
         }
 
         /// <summary>
-        /// Turns the highlight of annot into a note with this text.
+        /// Turns the highlight of annot into a note with this text, and takes it off the side
+        /// panel's highlights.
         /// </summary>
         public void ToNote(string text, int colorCode, Annot annot)
         {
@@ -447,6 +448,7 @@ namespace WinOfflineReader.View
             command.toNote(text, PdfHighlight.ColorFromCode(colorCode));
             Redraw(command.getHighlightRecord(), "highlight#" + command.highlightid, "note#" + command.highlightid);
             new PDFNoteCommand().execute();
+            _parent.sideView.addHighlight();
         }
 
         public void RemoveHighlight(Annot annot)
