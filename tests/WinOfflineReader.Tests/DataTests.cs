@@ -283,22 +283,52 @@ namespace WinOfflineReader.Tests
         }
 
         [Fact]
-        public void PrintIsAllowedWhenEitherSourceAllowsItAndOnlyForAHeldBook()
+        public void PrintIsAllowedWhenEitherSourceAllowsItWithItsRuleAndOnlyForAHeldBook()
         {
             AddBook(Site, User, "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
             db.getCopyConfiguration(25, User, 1001);
 
-            db.pdfUpdatePrintEnabled(User, "1001", true, false);
-            db.pdfUpdatePrintEnabled(User, "1001", false, true);
-            db.pdfUpdatePrintEnabled(User, "9999", true, false);
+            db.pdfUpdatePrintEnabled(User, "1001", true, false, "PAGES", "12", "TL");
+            db.pdfUpdatePrintEnabled(User, "1001", false, true, null, null, null);
+            db.pdfUpdatePrintEnabled(User, "9999", true, false, "PAGES", "12", "TL");
+            AddBook(Site, User, "1002", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
+            db.pdfUpdatePrintEnabled(User, "1002", false, true, null, null, null);
 
-            // One row per book, as the PDF reader reads it: print settings allow, pre-entitlement does not.
+            // One row per book, as the PDF reader reads it: print settings allow, pre-entitlement
+            // does not, and the refusal leaves the allowance's rule.
             DataTable found = db.pdfPrintEnabled(User, "1001");
             Assert.Equal(1, found.Rows.Count);
             DataRow rights = found.Rows[0];
             Assert.True(Convert.ToBoolean(rights["printEnabled"]));
             Assert.False(Convert.ToBoolean(rights["print_enabled"]));
+            Assert.Equal("12", rights["printRange"].ToString());
             Assert.Equal(0, db.pdfPrintEnabled(User, "9999").Rows.Count);
+            // A book with no print rule known has no print right.
+            Assert.Equal(0, db.pdfPrintEnabled(User, "1002").Rows.Count);
+        }
+
+        [Fact]
+        public void CopyLimitIsReadWithTheCopyCountAndIsZeroWhereNoneWasStored()
+        {
+            AddBook(Site, User, "1001", BookDownloadStatus.DOWNLOAD_COMPLETE.Value);
+
+            db.UpdateCopyLimit(User, "1001", 120);
+
+            Assert.Equal(120L, Convert.ToInt64(db.getCopyConfiguration(25, User, 1001).Rows[0]["copyLimit"]));
+            Assert.Equal(0L, Convert.ToInt64(db.getCopyConfiguration(25, User, 1002).Rows[0]["copyLimit"]));
+        }
+
+        [Fact]
+        public void SiteSettingsAreStoredPerAccountAndReadBack()
+        {
+            db.siteUpdateConfiguration(25, User, true, true, false, false, true);
+
+            DataRow stored = db.siteGetConfiguration(25, User).Rows[0];
+            Assert.True(Convert.ToBoolean(stored["bookmarkEnabled"]));
+            Assert.False(Convert.ToBoolean(stored["noteEnabled"]));
+            Assert.False(Convert.ToBoolean(stored["copyEnabled"]));
+            Assert.True(Convert.ToBoolean(stored["printEnabled"]));
+            Assert.Equal(0, db.siteGetConfiguration(25, "8").Rows.Count);
         }
 
         [Fact]
@@ -341,6 +371,16 @@ namespace WinOfflineReader.Tests
             Assert.InRange(gmt - local, 0, 2);
             Assert.Equal(1700000000L, DateConversion.Instance.ConvertToUnixTime(DateConversion.Instance.UnixTimeStampToDateTime(1700000000)));
             Assert.Equal(0L, DateConversion.Instance.convertDate("not a date"));
+        }
+
+        [Fact]
+        public void UnreadableExpiryDateHasPassedRatherThanMeaningUnlimited()
+        {
+            long expiry = DateConversion.Instance.convertExpiryDate("not a date");
+
+            // The book-open check takes 0 as "never expires".
+            Assert.NotEqual(0L, expiry);
+            Assert.True(expiry < DateConversion.Instance.convertDateGMT(null));
         }
     }
 }
