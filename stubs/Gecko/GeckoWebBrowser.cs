@@ -214,11 +214,11 @@ namespace Gecko
 
         public bool Handled { get; set; }
 
-        public bool DefaultPrevented { get; private set; }
-
+        /// <summary>
+        /// The stand-in runs no page behaviour, so there is no default action to stop.
+        /// </summary>
         public void PreventDefault()
         {
-            DefaultPrevented = true;
         }
     }
 

@@ -30,7 +30,6 @@ namespace pdftron.PDF
             public bool[] Flags = new bool[3];
             public string Contents = "";
             public Rect Rect = new Rect(0, 0, 0, 0);
-            public ColorPt Color;
         }
 
         private readonly Obj sdf;
@@ -86,14 +85,14 @@ namespace pdftron.PDF
             data.Contents = contents;
         }
 
-        public Rect GetRect()
+        internal Rect GetRect()
         {
             return data.Rect;
         }
 
+        /// <summary>The stand-in draws no annotation, so it keeps no colour.</summary>
         public void SetColor(ColorPt color)
         {
-            data.Color = color;
         }
     }
 

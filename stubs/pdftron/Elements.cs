@@ -1,5 +1,5 @@
-// Stand-in for PDFTron: writing page content (Image, Element, ElementBuilder, ElementWriter). The
-// writer keeps the placed elements on the page as plain data; no page content stream is made.
+// Stand-in for PDFTron: writing page content (Image, Element, ElementBuilder, ElementWriter). No
+// page content is made: the writer places nothing.
 using System;
 using System.IO;
 using System.Windows.Media.Imaging;
@@ -42,22 +42,16 @@ namespace pdftron.PDF
     /// <summary>A piece of page content: an image placed by a matrix.</summary>
     public class Element
     {
-        internal Element(Image image, Matrix2D matrix)
+        internal Element()
         {
-            this.image = image;
-            this.matrix = matrix;
         }
-
-        private readonly Image image;
-
-        private readonly Matrix2D matrix;
     }
 
     public class ElementBuilder : IDisposable
     {
         public Element CreateImage(Image image, Matrix2D matrix)
         {
-            return new Element(image, matrix);
+            return new Element();
         }
 
         public void Dispose()
@@ -67,21 +61,16 @@ namespace pdftron.PDF
 
     public class ElementWriter : IDisposable
     {
-        private Page page;
-
         public void Begin(Page page)
         {
-            this.page = page;
         }
 
         public void WritePlacedElement(Element element)
         {
-            page.AddElement(element);
         }
 
         public void End()
         {
-            page = null;
         }
 
         public void Dispose()

@@ -82,18 +82,13 @@ namespace pdftron.PDF
             return new PageIterator(pages);
         }
 
-        /// <summary>Appends a copy of page (with its annotations and content) as the last page.</summary>
+        /// <summary>Appends a copy of page (with its annotations) as the last page.</summary>
         public void PagePushBack(Page page)
         {
             Page copy = new Page(page.GetPageWidth(), page.GetPageHeight());
-            copy.SetRotation(page.GetRotation());
             for (int i = 0; i < page.GetNumAnnots(); i++)
             {
                 copy.AnnotPushBack(page.GetAnnot(i));
-            }
-            foreach (Element element in page.Elements)
-            {
-                copy.AddElement(element);
             }
             copy.SetIndex(pages.Count + 1);
             pages.Add(copy);
@@ -139,11 +134,9 @@ namespace pdftron.PDF
         }
 
         private readonly List<Annot> annots = new List<Annot>();
-        private readonly List<Element> elements = new List<Element>();
         private readonly double width;
         private readonly double height;
         private readonly bool valid;
-        private Rotate rotation = Rotate.e_Rotate0;
         private int index;
 
         /// <summary>An invalid page, as GetPage returns for a number out of range.</summary>
@@ -156,17 +149,6 @@ namespace pdftron.PDF
             this.width = width;
             this.height = height;
             valid = true;
-        }
-
-        /// <summary>The content placed on the page with an ElementWriter.</summary>
-        internal List<Element> Elements
-        {
-            get { return elements; }
-        }
-
-        internal void AddElement(Element element)
-        {
-            elements.Add(element);
         }
 
         internal void SetIndex(int pageNumber)
@@ -193,16 +175,6 @@ namespace pdftron.PDF
         public double GetPageHeight()
         {
             return height;
-        }
-
-        public Rotate GetRotation()
-        {
-            return rotation;
-        }
-
-        public void SetRotation(Rotate angle)
-        {
-            rotation = angle;
         }
 
         public int GetNumAnnots()

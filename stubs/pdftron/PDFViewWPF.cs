@@ -1,6 +1,7 @@
 // Stand-in for PDFTron: the WPF viewer control (PDFViewWPF, with its Selection) and Highlights.
-// It draws nothing: the document, current page, zoom, rotation, presentation and view modes and
-// the text selection are plain state, and the events are raised when that state changes.
+// It draws nothing: the document, current page, zoom, presentation and view modes and the text
+// selection are plain state, and the events are raised when that state changes (a rotation only
+// raises LayoutChanged).
 using System.Collections.Generic;
 using System.Windows.Controls;
 using pdftron.SDF;
@@ -63,7 +64,6 @@ namespace pdftron.PDF
         private PDFDoc doc;
         private int currentPage;
         private double zoom = 1.0;
-        private Page.Rotate rotation = Page.Rotate.e_Rotate0;
         private PagePresentationMode presentationMode = PagePresentationMode.e_single_continuous;
         private PageViewMode viewMode = PageViewMode.e_fit_width;
 
@@ -185,13 +185,11 @@ namespace pdftron.PDF
 
         public void RotateClockwise()
         {
-            rotation = (Page.Rotate)(((int)rotation + 1) % 4);
             RaiseLayoutChanged();
         }
 
         public void RotateCounterClockwise()
         {
-            rotation = (Page.Rotate)(((int)rotation + 3) % 4);
             RaiseLayoutChanged();
         }
 

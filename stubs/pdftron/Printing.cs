@@ -1,5 +1,5 @@
 // Stand-in for PDFTron: the printing types (PDFDraw, PDFRasterizer, PrinterMode, OCG.Context).
-// PDFDraw keeps its settings but rasterises nothing: a page is drawn as a blank area.
+// PDFDraw rasterises nothing, so it keeps none of its settings: a page is drawn as a blank area.
 using System;
 using System.Drawing;
 
@@ -20,32 +20,20 @@ namespace pdftron.PDF
 
     public class PDFDraw : IDisposable
     {
-        private bool printMode;
-
-        private PDFRasterizer.Type rasterizerType;
-
-        private Page.Rotate rotation;
-
-        private double dpi;
-
         public void SetPrintMode(bool printMode)
         {
-            this.printMode = printMode;
         }
 
         public void SetRasterizerType(PDFRasterizer.Type type)
         {
-            rasterizerType = type;
         }
 
         public void SetRotate(Page.Rotate angle)
         {
-            rotation = angle;
         }
 
         public void SetDPI(double dpi)
         {
-            this.dpi = dpi;
         }
 
         /// <summary>Draws page into rect of graphics; the stand-in has no renderer, so nothing is drawn.</summary>

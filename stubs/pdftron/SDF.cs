@@ -56,12 +56,9 @@ namespace pdftron.SDF
         {
         }
 
-        /// <summary>The password handed over by InitPassword.</summary>
-        private string password;
-
+        /// <summary>The stand-in checks no password against a file, so it keeps none.</summary>
         public void InitPassword(string password)
         {
-            this.password = password;
         }
 
         public virtual bool GetAuthorizationData(Permission p)
@@ -80,11 +77,8 @@ namespace pdftron.SDF
     {
         public SecurityDescriptor(string guiName, CreateDelegate createFunction)
         {
-            GuiName = guiName;
             CreateFunction = createFunction;
         }
-
-        public string GuiName { get; private set; }
 
         public CreateDelegate CreateFunction { get; private set; }
     }

@@ -19,12 +19,9 @@ namespace pdftron.PDF
             e_ambient_string = 0x0040
         }
 
-        private PDFDoc doc;
-
         /// <summary>Starts a search of pattern in doc (mode: SearchMode flags); false without a document.</summary>
         public bool Begin(PDFDoc doc, string pattern, int mode)
         {
-            this.doc = doc;
             return doc != null;
         }
 
@@ -39,7 +36,6 @@ namespace pdftron.PDF
 
         public void Dispose()
         {
-            doc = null;
         }
     }
 }
