@@ -100,6 +100,9 @@ namespace WinOfflineReader.View
                 return;
             }
             started = true;
+            // The shelf keeps the kind of its own search in currentSearch, which the pages read as
+            // the reader's search term: the reader starts with none.
+            OfflineModel.Instance.currentSearch = null;
             BSBookModel book = ReaderViewModel.Instance.Book;
             rtoolbar.txtTitle.Text = book.title;
             rtoolbar.btnBookmark.Visibility = OfflineModel.Instance.bookmarkFeautureEnabled ? Visibility.Visible : Visibility.Collapsed;
@@ -314,25 +317,31 @@ namespace WinOfflineReader.View
             UpdatePosition();
         }
 
+        /// <summary>
+        /// The chapter before the one shown; none before the first.
+        /// </summary>
         private void PreviousChapter()
         {
             if (FixedLayout)
             {
                 doc.fixLauoutPreviousPage();
             }
-            else if (doc.epubsp != null)
+            else if (doc.epubsp != null && ReaderViewModel.Instance.currPageIndex > 0)
             {
                 doc.PreviousChapter();
             }
         }
 
+        /// <summary>
+        /// The chapter after the one shown; none after the last.
+        /// </summary>
         private void NextChapter()
         {
             if (FixedLayout)
             {
                 doc.fixLauoutNextPage();
             }
-            else if (doc.epubsp != null)
+            else if (doc.epubsp != null && ReaderViewModel.Instance.currPageIndex < ReaderViewModel.Instance.totalChapter() - 1)
             {
                 doc.NextChapter();
             }
