@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
-using System.IO;
 using System.Text;
 using Newtonsoft.Json;
 using WinOfflineReader.Enum;
@@ -17,50 +16,18 @@ namespace WinOfflineReader.Tests
 {
     /// <summary>
     /// The data jobs that touch no WPF type and no OfflineModel, each against a new SQLite file
-    /// made by the program's schema. DBManager.DatabasePath is global: test classes that set it
-    /// belong to the "Database" collection, so they do not run at the same time.
+    /// made by the program's schema.
     /// </summary>
     [Collection("Database")]
-    public class DataTests : IDisposable
+    public class DataTests : DatabaseTest
     {
         private const string Site = "25";
         private const string User = "7";
 
-        private readonly string path;
         private readonly DBQueryManager db = DBQueryManager.Instance;
 
-        public DataTests()
+        public DataTests() : base("datatests")
         {
-            path = Path.Combine(Path.GetTempPath(), "datatests-" + Guid.NewGuid().ToString("N") + ".db");
-            DBManager.DatabasePath = path;
-            db.createTables();
-        }
-
-        public void Dispose()
-        {
-            SQLiteConnection.ClearAllPools();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            try
-            {
-                File.Delete(path);
-            }
-            catch (IOException)
-            {
-            }
-        }
-
-        private static void Exec(string sql, params object[] nameValuePairs)
-        {
-            using (SQLiteConnection conn = DBManager.Instance.Openconn())
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
-            {
-                for (int i = 0; i < nameValuePairs.Length; i += 2)
-                {
-                    cmd.Parameters.Add(new SQLiteParameter((string)nameValuePairs[i], nameValuePairs[i + 1]));
-                }
-                cmd.ExecuteNonQuery();
-            }
         }
 
         private static DataTable Select(string sql)

@@ -277,15 +277,10 @@ namespace WinOfflineReader.Tests
     /// SyncCommand against a loopback site, on a new database made by the program's schema.
     /// </summary>
     [Collection("Database")]
-    public class ServerSyncTests : IDisposable
+    public class ServerSyncTests : DatabaseTest
     {
-        private readonly string path;
-
-        public ServerSyncTests()
+        public ServerSyncTests() : base("synctests")
         {
-            path = Path.Combine(Path.GetTempPath(), "synctests-" + Guid.NewGuid().ToString("N") + ".db");
-            DBManager.DatabasePath = path;
-            DBQueryManager.Instance.createTables();
             ReaderViewModel.Instance.physicalKey = "device-1";
             // Waiting: a new EPUB bookmark (id 1), a new PDF note (id 1, its text stored
             // encoded), a PDF bookmark deleted offline that the site has (id 2); sent already:
@@ -295,33 +290,6 @@ namespace WinOfflineReader.Tests
             Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid, dataStatus) VALUES('7', 25, '1002', 'B', 5, 'delete')");
             Exec("INSERT INTO ioffline_pdf_notes(userid, site_id, damsid, type, servernoteid) VALUES('7', 25, '1002', 'H', 6)");
             Exec("INSERT INTO ioffline_epub_bookmark(userid, damsid, site_id, bookmarktitle, serverbookmarkid) VALUES('8', '1001', 25, 'Other', 0)");
-        }
-
-        public void Dispose()
-        {
-            SQLiteConnection.ClearAllPools();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            try
-            {
-                File.Delete(path);
-            }
-            catch (IOException)
-            {
-            }
-        }
-
-        private static void Exec(string sql, params object[] nameValuePairs)
-        {
-            using (SQLiteConnection conn = DBManager.Instance.Openconn())
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
-            {
-                for (int i = 0; i < nameValuePairs.Length; i += 2)
-                {
-                    cmd.Parameters.Add(new SQLiteParameter((string)nameValuePairs[i], nameValuePairs[i + 1]));
-                }
-                cmd.ExecuteNonQuery();
-            }
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SQLite;
-using System.IO;
 using WinOfflineReader.Commands;
 using WinOfflineReader.Managers;
 using Xunit;
@@ -14,37 +13,10 @@ namespace WinOfflineReader.Tests
     /// with every other test that does.
     /// </summary>
     [Collection("Database")]
-    public class ShelfTests : IDisposable
+    public class ShelfTests : DatabaseTest
     {
-        private readonly string path;
-
-        public ShelfTests()
+        public ShelfTests() : base("shelf")
         {
-            path = Path.Combine(Path.GetTempPath(), "shelf-" + Guid.NewGuid().ToString("N") + ".db");
-            DBManager.DatabasePath = path;
-            DBQueryManager.Instance.createTables();
-        }
-
-        public void Dispose()
-        {
-            SQLiteConnection.ClearAllPools();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            try
-            {
-                File.Delete(path);
-            }
-            catch (IOException)
-            {
-            }
-        }
-
-        private static void Run(string sql)
-        {
-            using (SQLiteCommand cmd = new SQLiteCommand(sql))
-            {
-                DBManager.Instance.ExecuteQueryCommand(cmd);
-            }
         }
 
         /// <summary>
@@ -52,10 +24,10 @@ namespace WinOfflineReader.Tests
         /// </summary>
         private static void AddSiteWithTwoReaders()
         {
-            Run("INSERT INTO ioffline_sites_master (site_id, user_id, publishername) VALUES (3, '42', 'Pub')");
-            Run("INSERT INTO ioffline_user (user_id, site_id, usertype) VALUES ('42', 3, 'normal'), ('43', 3, 'normal')");
-            Run("INSERT INTO ioffline_book (dams_id, site_id, title) VALUES ('1001', 3, 'Anatomy')");
-            Run("INSERT INTO ioffline_site_user_book (site_id, user_id, dams_id, download_status) VALUES (3, '42', '1001', 'completed'), (3, '43', '1001', 'completed')");
+            Exec("INSERT INTO ioffline_sites_master (site_id, user_id, publishername) VALUES (3, '42', 'Pub')");
+            Exec("INSERT INTO ioffline_user (user_id, site_id, usertype) VALUES ('42', 3, 'normal'), ('43', 3, 'normal')");
+            Exec("INSERT INTO ioffline_book (dams_id, site_id, title) VALUES ('1001', 3, 'Anatomy')");
+            Exec("INSERT INTO ioffline_site_user_book (site_id, user_id, dams_id, download_status) VALUES (3, '42', '1001', 'completed'), (3, '43', '1001', 'completed')");
         }
 
         private static DataRow Copy(string user)
