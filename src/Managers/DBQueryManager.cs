@@ -511,6 +511,17 @@ namespace WinOfflineReader.Managers
         }
 
         /// <summary>
+        /// Makes the book's config row of the user where the user holds the book (@user_id,
+        /// @dams_id).
+        /// </summary>
+        private const string AddHeldBookConfig = "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id";
+
+        /// <summary>
+        /// Makes the config row of @site_id, @user_id, @dams_id.
+        /// </summary>
+        private const string AddBookConfig = "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) VALUES(@site_id, @user_id, @dams_id)";
+
+        /// <summary>
         /// The print rights of a book for the user (print_enabled, printEnabled) with their rule
         /// (printRangeType, printRange, printWatermark); no rows when no rule was stored for the
         /// book, which leaves printing off.
@@ -530,7 +541,7 @@ namespace WinOfflineReader.Managers
         {
             runStatements(new string[]
             {
-                "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id",
+                AddHeldBookConfig,
                 fromPreEntitlement
                     ? "UPDATE ioffline_book_config SET print_enabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id"
                     : "UPDATE ioffline_book_config SET printEnabled=@enabled WHERE user_id=@user_id AND dams_id=@dams_id",
@@ -544,7 +555,7 @@ namespace WinOfflineReader.Managers
         /// </summary>
         public DataTable getCopyConfiguration(long site_id, string user_id, long dams_id)
         {
-            runStatement("INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) VALUES(@site_id, @user_id, @dams_id)", "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString());
+            runStatement(AddBookConfig, "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString());
             return selectTable("SELECT currentCopy, copyLimit FROM ioffline_book_config WHERE site_id=@site_id AND user_id=@user_id AND dams_id=@dams_id", "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString());
         }
 
@@ -556,7 +567,7 @@ namespace WinOfflineReader.Managers
         {
             runStatements(new string[]
             {
-                "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) SELECT site_id, user_id, dams_id FROM ioffline_site_user_book WHERE user_id=@user_id AND dams_id=@dams_id",
+                AddHeldBookConfig,
                 "UPDATE ioffline_book_config SET copyLimit=@limit WHERE user_id=@user_id AND dams_id=@dams_id"
             }, "@user_id", user_id, "@dams_id", dams_id, "@limit", copyLimit);
         }
@@ -585,7 +596,7 @@ namespace WinOfflineReader.Managers
         {
             runStatements(new string[]
             {
-                "INSERT OR IGNORE INTO ioffline_book_config(site_id, user_id, dams_id) VALUES(@site_id, @user_id, @dams_id)",
+                AddBookConfig,
                 "UPDATE ioffline_book_config SET currentCopy=@count WHERE site_id=@site_id AND user_id=@user_id AND dams_id=@dams_id"
             }, "@site_id", site_id, "@user_id", user_id, "@dams_id", dams_id.ToString(), "@count", copyCount);
         }
