@@ -89,9 +89,10 @@ namespace WinOfflineReader.Commands
         }
 
         /// <summary>
-        /// Puts the print rule stored for the book into PrintModel ("" when none is stored).
+        /// Puts the print rule stored for the book into PrintModel ("" when none is stored); the
+        /// PDF reader takes its open book's rule so before it prints.
         /// </summary>
-        private void loadPrintmodel(string dams_id)
+        public void loadPrintmodel(string dams_id)
         {
             DataTable stored = DBQueryManager.Instance.pdfPrintEnabled(userId, dams_id);
             PrintModel.Instance.userId = userId;

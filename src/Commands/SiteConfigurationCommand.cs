@@ -12,7 +12,8 @@ namespace WinOfflineReader.Commands
     /// <summary>
     /// The reading features a site allows its user (bookmarks, highlights, notes, copy, print),
     /// applied to OfflineModel's feature switches. execute asks the site and stores its answer for
-    /// the account; without an answer, and in setOfflineCongif, the stored answer is applied.
+    /// the account; without an answer, and in setOfflineCongif (the Scholar accounts' local
+    /// settings), the stored answer is applied, or the defaults when the account has none.
     /// </summary>
     class SiteConfigurationCommand : AbstractCommand
     {
@@ -73,7 +74,7 @@ namespace WinOfflineReader.Commands
         }
 
         /// <summary>
-        /// The switches as stored for the account. With nothing stored, copy and print stay off,
+        /// The switches as stored for the account. With nothing stored, copy and print are on,
         /// and the shared account of an institution (userType INSTITUTIONAL) has no personal
         /// bookmarks, highlights or notes while every other account has them.
         /// </summary>
@@ -84,8 +85,8 @@ namespace WinOfflineReader.Commands
             OfflineModel.Instance.bookmarkFeautureEnabled = stored.Rows.Count > 0 ? Convert.ToBoolean(stored.Rows[0]["bookmarkEnabled"]) : personal;
             OfflineModel.Instance.highlightFeautureEnabled = stored.Rows.Count > 0 ? Convert.ToBoolean(stored.Rows[0]["highlightEnabled"]) : personal;
             OfflineModel.Instance.noteFeautureEnabled = stored.Rows.Count > 0 ? Convert.ToBoolean(stored.Rows[0]["noteEnabled"]) : personal;
-            OfflineModel.Instance.copyFeautureEnabled = stored.Rows.Count > 0 && Convert.ToBoolean(stored.Rows[0]["copyEnabled"]);
-            OfflineModel.Instance.printFeautureEnabled = stored.Rows.Count > 0 && Convert.ToBoolean(stored.Rows[0]["printEnabled"]);
+            OfflineModel.Instance.copyFeautureEnabled = stored.Rows.Count == 0 || Convert.ToBoolean(stored.Rows[0]["copyEnabled"]);
+            OfflineModel.Instance.printFeautureEnabled = stored.Rows.Count == 0 || Convert.ToBoolean(stored.Rows[0]["printEnabled"]);
         }
 
         /// <summary>

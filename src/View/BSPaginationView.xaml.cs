@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Threading;
 using WinOfflineReader.Enum;
 using WinOfflineReader.Model;
 using WinOfflineReader.ViewModel;
@@ -80,9 +79,6 @@ namespace WinOfflineReader.View
         {
             // The model sets OfflineModel.booksFrom and booksTo, the window the queries load.
             model.CurrentPageIndex = index;
-            // Loading the books recounts the shelf, which gives the pager a new model on the first
-            // page (LoadPagination); once that has run, the page loaded here is shown again.
-            Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => model.CurrentPageIndex = index));
 
             if (!string.IsNullOrEmpty(OfflineModel.Instance.SearchContent))
             {

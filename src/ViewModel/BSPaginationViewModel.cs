@@ -10,14 +10,24 @@ namespace WinOfflineReader.ViewModel
     /// </summary>
     public class BSPaginationViewModel : INotifyPropertyChanged
     {
-        private const int PageSize = 20;
+        public const int PageSize = 20;
 
         /// <summary>
         /// The number of books of the shelf on show, set before a model is made.
         /// </summary>
         public static int itemcount;
 
+        /// <summary>
+        /// The page of the books last handed to the shelf, or last chosen; a new model starts on it.
+        /// </summary>
+        public static int loadedPage;
+
         public event PropertyChangedEventHandler PropertyChanged;
+
+        public BSPaginationViewModel()
+        {
+            CurrentPageIndex = loadedPage;
+        }
 
         private int _itemCount;
         private int _currentPageIndex;
@@ -50,6 +60,7 @@ namespace WinOfflineReader.ViewModel
             set
             {
                 _currentPageIndex = value;
+                loadedPage = value;
                 OfflineModel.Instance.booksFrom = value * PageSize;
                 OfflineModel.Instance.booksTo = OfflineModel.Instance.booksFrom + PageSize;
                 RaisePropertyChanged("CurrentPageIndex");

@@ -47,6 +47,7 @@ namespace WinOfflineReader.ViewModel
             set
             {
                 _bookArrColl = value;
+                BSPaginationViewModel.loadedPage = OfflineModel.Instance.booksFrom / BSPaginationViewModel.PageSize;
                 RaisePropertyChanged("BookArrColl");
             }
         }

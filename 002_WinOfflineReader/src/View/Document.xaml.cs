@@ -849,6 +849,7 @@ namespace WinOfflineReader.View
         public void NextChapter()
         {
             if (loadingCompletedEvent != null) loadingCompletedEvent(false);
+            OfflineModel.Instance.EPubPageOffset = 1;
             _c.updateIndexPlus();
             loadPage();
         }
@@ -950,6 +951,7 @@ namespace WinOfflineReader.View
         public void PreviousChapter()
         {
             if (loadingCompletedEvent != null) loadingCompletedEvent(false);
+            OfflineModel.Instance.EPubPageOffset = 1;
             _c.updateIndexMinus();
             loadPage();
         }
