@@ -34,19 +34,16 @@ namespace Gecko.DOM
 
     public class GeckoTextAreaElement : GeckoHtmlElement
     {
-        private string value;
-
         internal GeckoTextAreaElement() : base("textarea")
         {
         }
 
         /// <summary>
-        /// The text typed in; until set, the element's text content.
+        /// The text typed in: nothing is typed into the stand-in, so the element's text content.
         /// </summary>
         public string Value
         {
-            get { return value ?? TextContent; }
-            set { this.value = value; }
+            get { return TextContent; }
         }
     }
 
@@ -58,7 +55,6 @@ namespace Gecko.DOM
 
         public string Src
         {
-            get { return GetAttribute("src") ?? ""; }
             set { SetAttribute("src", value); }
         }
     }

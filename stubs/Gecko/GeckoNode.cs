@@ -273,7 +273,6 @@ namespace Gecko
         /// </summary>
         public string InnerHtml
         {
-            get { return TextContent; }
             set { SetText(value); }
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for GeckoFx: the browser control, its window and the script context. No page is
 // rendered and no script runs; LoadHtml builds a plain element tree and reports completion.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using Gecko.Events;
@@ -167,10 +166,12 @@ namespace Gecko
         }
     }
 
+    /// <summary>
+    /// The browser's settings; the stand-in runs no script, so the values set are not kept.
+    /// </summary>
     public class GeckoPreferences
     {
         private static readonly GeckoPreferences user = new GeckoPreferences();
-        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public static GeckoPreferences User
         {
@@ -179,38 +180,25 @@ namespace Gecko
 
         public object this[string name]
         {
-            get
-            {
-                object value;
-                return values.TryGetValue(name, out value) ? value : null;
-            }
-            set { values[name] = value; }
+            set { }
         }
     }
 
+    /// <summary>
+    /// The DOM event arguments below name what the program reads; the stand-in renders no page, so
+    /// it raises none of their events and no target exists.
+    /// </summary>
     public class DomEventTarget
     {
-        private readonly GeckoElement element;
-
-        public DomEventTarget(GeckoElement element)
-        {
-            this.element = element;
-        }
-
         public GeckoElement CastToGeckoElement()
         {
-            return element;
+            return null;
         }
     }
 
     public class DomEventArgs : EventArgs
     {
-        public DomEventArgs(DomEventTarget target)
-        {
-            Target = target;
-        }
-
-        public DomEventTarget Target { get; private set; }
+        public DomEventTarget Target { get; }
 
         public bool Handled { get; set; }
 
@@ -224,37 +212,21 @@ namespace Gecko
 
     public class DomMouseEventArgs : DomEventArgs
     {
-        public DomMouseEventArgs(DomEventTarget target, int detail) : base(target)
-        {
-            Detail = detail;
-        }
-
         /// <summary>
         /// For a scroll, the lines moved: positive down, negative up.
         /// </summary>
-        public int Detail { get; private set; }
+        public int Detail { get; }
     }
 
     public class DomKeyEventArgs : DomEventArgs
     {
-        public DomKeyEventArgs(DomEventTarget target, uint keyCode, bool ctrlKey) : base(target)
-        {
-            KeyCode = keyCode;
-            CtrlKey = ctrlKey;
-        }
+        public uint KeyCode { get; }
 
-        public uint KeyCode { get; private set; }
-
-        public bool CtrlKey { get; private set; }
+        public bool CtrlKey { get; }
     }
 
     public class GeckoContextMenuEventArgs : EventArgs
     {
-        public GeckoContextMenuEventArgs(ContextMenuStrip contextMenu)
-        {
-            ContextMenu = contextMenu;
-        }
-
-        public ContextMenuStrip ContextMenu { get; private set; }
+        public ContextMenuStrip ContextMenu { get; }
     }
 }

@@ -60,7 +60,7 @@ namespace pdftron.PDF
             return sdf != null;
         }
 
-        public Obj GetSDFObj()
+        internal Obj GetSDFObj()
         {
             return sdf;
         }

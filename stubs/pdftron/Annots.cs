@@ -1,5 +1,5 @@
 // Stand-in for PDFTron: pdftron.PDF.Annots, the annotation kinds the program names (Link, Markup).
-// Both are views over the same data as the Annot they are made from.
+// A Link is a view over the same data as the Annot it is made from; Markup is only named as a type.
 namespace pdftron.PDF.Annots
 {
     public class Link : Annot
@@ -15,10 +15,7 @@ namespace pdftron.PDF.Annots
         }
     }
 
-    public class Markup : Annot
+    public class Markup
     {
-        public Markup(Annot annot) : base(annot.GetSDFObj())
-        {
-        }
     }
 }

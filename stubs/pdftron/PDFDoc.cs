@@ -256,20 +256,17 @@ namespace pdftron.PDF
             return Math.Abs(x2 - x1);
         }
 
-        public bool Contains(double x, double y)
+        internal bool Contains(double x, double y)
         {
             return x >= Math.Min(x1, x2) && x <= Math.Max(x1, x2) && y >= Math.Min(y1, y2) && y <= Math.Max(y1, y2);
         }
     }
 
-    /// <summary>A colour with components from 0 to 1 (red, green, blue).</summary>
+    /// <summary>A colour with components from 0 to 1 (red, green, blue); the stand-in draws nothing, so none is kept.</summary>
     public class ColorPt
     {
-        private readonly double[] components;
-
         public ColorPt(double red, double green, double blue)
         {
-            components = new[] { red, green, blue };
         }
     }
 }

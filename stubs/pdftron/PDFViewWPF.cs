@@ -1,8 +1,7 @@
 // Stand-in for PDFTron: the WPF viewer control (PDFViewWPF, with its Selection) and Highlights.
-// It draws nothing: the document, current page, zoom, presentation and view modes and the text
-// selection are plain state, and the events are raised when that state changes (a rotation only
-// raises LayoutChanged).
-using System.Collections.Generic;
+// It draws nothing and has no text layer, so nothing is ever selected: the document, current page,
+// zoom, presentation and view modes are plain state, and the events are raised when that state
+// changes (a rotation only raises LayoutChanged).
 using System.Windows.Controls;
 using pdftron.SDF;
 
@@ -38,13 +37,11 @@ namespace pdftron.PDF
         /// <summary>Text selected on one page: its text and its quads (8 numbers, four x,y corners, per quad).</summary>
         public class Selection
         {
-            private readonly int page;
             private readonly string text;
             private readonly double[] quads;
 
-            internal Selection(int page, string text, double[] quads)
+            internal Selection(string text, double[] quads)
             {
-                this.page = page;
                 this.text = text;
                 this.quads = quads;
             }
@@ -60,7 +57,6 @@ namespace pdftron.PDF
             }
         }
 
-        private readonly Dictionary<int, Selection> selections = new Dictionary<int, Selection>();
         private PDFDoc doc;
         private int currentPage;
         private double zoom = 1.0;
@@ -85,7 +81,6 @@ namespace pdftron.PDF
         public void SetDoc(PDFDoc document)
         {
             doc = document;
-            selections.Clear();
             currentPage = doc != null && doc.GetPageCount() > 0 ? 1 : 0;
             RaisePageChanged();
         }
@@ -236,52 +231,28 @@ namespace pdftron.PDF
             }
         }
 
-        /// <summary>The selection on a page; empty (no text, no quads) when nothing is selected there.</summary>
+        /// <summary>The selection on a page: the stand-in has no text layer, so it is always empty.</summary>
         public Selection GetSelection(int pageNumber)
         {
-            Selection selection;
-            if (selections.TryGetValue(pageNumber, out selection))
-            {
-                return selection;
-            }
-            return new Selection(pageNumber, "", new double[0]);
+            return new Selection("", new double[0]);
         }
 
         public bool HasSelectionOnPage(int pageNumber)
         {
-            return selections.ContainsKey(pageNumber);
+            return false;
         }
 
-        /// <summary>Selects the quads of every entry of highlights, page by page.</summary>
+        /// <summary>Selects the hits of highlights; the stand-in's search finds none.</summary>
         public void Select(Highlights highlights)
         {
-            selections.Clear();
-            Dictionary<int, List<double>> quadsByPage = new Dictionary<int, List<double>>();
-            foreach (KeyValuePair<int, double[]> entry in highlights.Entries)
-            {
-                List<double> quads;
-                if (!quadsByPage.TryGetValue(entry.Key, out quads))
-                {
-                    quads = new List<double>();
-                    quadsByPage.Add(entry.Key, quads);
-                }
-                quads.AddRange(entry.Value);
-            }
-            foreach (KeyValuePair<int, List<double>> page in quadsByPage)
-            {
-                selections[page.Key] = new Selection(page.Key, "", page.Value.ToArray());
-            }
         }
 
-        /// <summary>Selects all text; the stand-in has no text layer, so nothing is selected.</summary>
         public void SelectAll()
         {
-            selections.Clear();
         }
 
         public void ClearSelection()
         {
-            selections.Clear();
         }
 
         /// <summary>Searches the text; with no text layer nothing is found, and FindTextFinished reports so.</summary>
@@ -321,34 +292,20 @@ namespace pdftron.PDF
     }
 
     /// <summary>
-    /// A list of (page number, quads) entries, such as the hits of a search, read one at a time
-    /// after Begin.
+    /// The hits of a search, read one at a time after Begin. The stand-in's search finds nothing,
+    /// so it holds none.
     /// </summary>
     public class Highlights
     {
-        private readonly List<KeyValuePair<int, double[]>> entries = new List<KeyValuePair<int, double[]>>();
-        private int position;
-
-        internal List<KeyValuePair<int, double[]>> Entries
-        {
-            get { return entries; }
-        }
-
-        /// <summary>Goes back to the first entry. The document is the one the entries belong to.</summary>
+        /// <summary>Goes back to the first hit. The document is the one the hits belong to.</summary>
         public void Begin(PDFDoc doc)
         {
-            position = 0;
         }
 
-        public bool HasNext()
-        {
-            return position < entries.Count;
-        }
-
-        /// <summary>The page of the current entry, or 0 past the end.</summary>
+        /// <summary>The page of the current hit, or 0 past the end.</summary>
         public int GetCurrentPageNumber()
         {
-            return HasNext() ? entries[position].Key : 0;
+            return 0;
         }
     }
 }

@@ -80,7 +80,7 @@ namespace pdftron.SDF
             CreateFunction = createFunction;
         }
 
-        public CreateDelegate CreateFunction { get; private set; }
+        internal CreateDelegate CreateFunction { get; private set; }
     }
 
     public class SecurityManager

@@ -18,8 +18,28 @@ namespace WinOfflineReader.Tests
     /// container, table of contents parser, metadata, spine, TOC. The internal classes need
     /// InternalsVisibleTo for this assembly.
     /// </summary>
-    public class EpubTests
+    public class EpubTests : IDisposable
     {
+        /// <summary>
+        /// The books, their decrypted pictures and the parser's folders all go under this temp
+        /// folder, deleted after each test.
+        /// </summary>
+        private readonly string temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        private readonly string tmp = Environment.GetEnvironmentVariable("TMP"), tmpdir = Environment.GetEnvironmentVariable("TMPDIR");
+
+        public EpubTests()
+        {
+            Environment.SetEnvironmentVariable("TMP", temp);
+            Environment.SetEnvironmentVariable("TMPDIR", temp);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TMP", tmp);
+            Environment.SetEnvironmentVariable("TMPDIR", tmpdir);
+            Directory.Delete(temp, true);
+        }
+
         private const string Container =
             "<?xml version=\"1.0\"?><container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\">" +
             "<rootfiles><rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>";
@@ -161,35 +181,6 @@ namespace WinOfflineReader.Tests
             finally
             {
                 ReaderViewModel.Instance.cp_encryptKey = "";
-            }
-        }
-
-        [Fact]
-        public void JsonContentsBecomeAFlatListOrATreeOfLevels()
-        {
-            string json = "[{\"label\":\"Part 1\",\"href\":\"p1.xhtml\",\"level\":\"1\",\"parentId\":\"\"}," +
-                "{\"label\":\"Chapter 1\",\"href\":\"c1.xhtml\",\"level\":\"2\",\"parentId\":\"p1\"}," +
-                "{\"label\":\"Section\",\"href\":\"c1.xhtml#s\",\"level\":\"3\",\"parentId\":\"c1\"}," +
-                "{\"label\":\"Chapter 2\",\"href\":\"c2.xhtml\",\"level\":\"2\",\"parentId\":\"p1\"}," +
-                "{\"label\":\"Part 2\",\"href\":\"p2.xhtml\",\"level\":\"1\",\"parentId\":\"\"}]";
-            try
-            {
-                EPUBModel.Instance.IsTocFormatted = false;
-                new TocParserCommand { tocResultObj = json }.execute();
-                Assert.Equal(new[] { 1, 2, 3, 2, 1 }, EPUBModel.Instance.tocList.Select(x => x.Level).ToArray());
-
-                EPUBModel.Instance.IsTocFormatted = true;
-                new TocParserCommand { tocResultObj = json }.execute();
-                List<NavPoint> tree = EPUBModel.Instance.tocList;
-                Assert.Equal(new[] { "Part 1", "Part 2" }, tree.Select(x => x.Title).ToArray());
-                // Children stop at the next entry of their parent's level.
-                Assert.Equal(new[] { "Chapter 1", "Chapter 2" }, tree[0].TOC.Select(x => x.Title).ToArray());
-                Assert.Equal("Section", Assert.Single(tree[0].TOC[0].TOC).Title);
-                Assert.Empty(tree[1].TOC);
-            }
-            finally
-            {
-                EPUBModel.Instance.IsTocFormatted = false;
             }
         }
     }

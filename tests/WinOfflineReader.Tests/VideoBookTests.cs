@@ -22,6 +22,7 @@ namespace WinOfflineReader.Tests
             File.WriteAllText(path, Xml);
 
             VideoBook book = new VideoBook(path);
+            File.Delete(path);
 
             Assert.Equal("Anatomy", book.Title);
             SubSection sub = Assert.Single(Assert.Single(Assert.Single(book.Discs).Sections).SubSections);
