@@ -209,7 +209,22 @@ namespace WinOfflineReader.Tests
 
             Assert.NotEqual("pässword 1", cipher);
             Assert.Equal("pässword 1", AESEncryption.Instance.Decrypt(cipher, "key-one", "CBC", true));
-            Assert.ThrowsAny<CryptographicException>(() => AESEncryption.Instance.Decrypt(cipher, "key-two", "CBC", true));
+            AssertRefused(() => AESEncryption.Instance.Decrypt(cipher, "key-two", "CBC", true), "pässword 1");
+        }
+
+        /// <summary>
+        /// A wrong key fails the padding check, or, about once in 256 tries when the padding
+        /// happens to pass, gives other text.
+        /// </summary>
+        private static void AssertRefused(Func<string> decrypt, string plain)
+        {
+            try
+            {
+                Assert.NotEqual(plain, decrypt());
+            }
+            catch (CryptographicException)
+            {
+            }
         }
 
         [Fact]
@@ -230,7 +245,7 @@ namespace WinOfflineReader.Tests
 
                 Assert.DoesNotContain(key, Encoding.UTF8.GetString(File.ReadAllBytes(path)));
                 Assert.Equal(key, SymetricDEncrypt.elsFileDecrypt(path, "file-password"));
-                Assert.ThrowsAny<CryptographicException>(() => SymetricDEncrypt.elsFileDecrypt(path, "other-password"));
+                AssertRefused(() => SymetricDEncrypt.elsFileDecrypt(path, "other-password"), key);
             }
             finally
             {
