@@ -10,11 +10,12 @@ using WinOfflineReader.Services;
 namespace WinOfflineReader.Commands
 {
     /// <summary>
-    /// Fills PrintModel with the print allowance of a PDF before it opens: from the publisher's
-    /// site (execute), or from the book's pre-entitlement (getOfflinePrintmodel). Whether printing
-    /// is allowed is stored for the book with its rule (DBQueryManager.pdfUpdatePrintEnabled),
-    /// where the PDF reader looks before it enables its print button; the stored rule is what
-    /// PrintModel holds until a new one comes.
+    /// Stores the print allowance of a PDF when it opens or finishes downloading: from the
+    /// publisher's site (execute), or from the book's pre-entitlement (getOfflinePrintmodel).
+    /// Whether printing is allowed is stored for the book with its rule
+    /// (DBQueryManager.pdfUpdatePrintEnabled), where the PDF reader looks before it enables its
+    /// print button; the reader puts its open book's stored rule into PrintModel when it prints
+    /// (loadPrintmodel), so a rule fetched for another book never applies to it.
     /// </summary>
     class PrintBooksCommand : AbstractCommand
     {
@@ -28,14 +29,13 @@ namespace WinOfflineReader.Commands
         public string userId;
 
         /// <summary>
-        /// Takes the book's stored rule, then posts userId and bookId (APIsPrintParaName) and
-        /// keeps the answer's Data (pageRangeType, pageRange, watermarkImagePosition) in PrintModel
-        /// and the store. Complete or Error is raised on the UI thread.
+        /// Posts userId and bookId (APIsPrintParaName) and stores the answer's Data
+        /// (pageRangeType, pageRange, watermarkImagePosition). Complete or Error is raised on the UI
+        /// thread.
         /// </summary>
         public override void execute()
         {
             string url = site_url + APIsConstants.APIsWebcall + PrintSettingsCall;
-            loadPrintmodel(bookId);
             Task.Run(() =>
             {
                 string error = null;
@@ -45,12 +45,7 @@ namespace WinOfflineReader.Commands
                     if ((string)answer["S"] == "1")
                     {
                         JToken data = answer["Data"];
-                        PrintModel.Instance.userId = userId;
-                        PrintModel.Instance.bookid = bookId;
-                        PrintModel.Instance.pageRangeType = ((string)data["pageRangeType"] ?? "").ToUpper();
-                        PrintModel.Instance.pageRange = (string)data["pageRange"];
-                        PrintModel.Instance.watermarkImagePosition = (string)data["watermarkImagePosition"];
-                        DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, true, false, PrintModel.Instance.pageRangeType, PrintModel.Instance.pageRange, PrintModel.Instance.watermarkImagePosition);
+                        DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, bookId, true, false, ((string)data["pageRangeType"] ?? "").ToUpper(), (string)data["pageRange"], (string)data["watermarkImagePosition"]);
                     }
                     else
                     {
@@ -74,8 +69,8 @@ namespace WinOfflineReader.Commands
 
         /// <summary>
         /// Stores the print allowance and the copy limit of the pre-entitlement read in this run
-        /// when it is this book's, then takes the book's stored rule; with none stored the book
-        /// gets no page-range rule (and no print right).
+        /// when it is this book's; otherwise the book keeps what is stored (with nothing stored, no
+        /// page-range rule and no print right).
         /// </summary>
         public void getOfflinePrintmodel(string dams_id)
         {
@@ -84,13 +79,12 @@ namespace WinOfflineReader.Commands
                 DBQueryManager.Instance.pdfUpdatePrintEnabled(userId, dams_id, EntitlementModel.Instance.printStatus, true, EntitlementModel.Instance.printType, EntitlementModel.Instance.printValue, null);
                 DBQueryManager.Instance.UpdateCopyLimit(userId, dams_id, EntitlementModel.Instance.copyLength);
             }
-            loadPrintmodel(dams_id);
             notifyComplete(this, null);
         }
 
         /// <summary>
         /// Puts the print rule stored for the book into PrintModel ("" when none is stored); the
-        /// PDF reader takes its open book's rule so before it prints.
+        /// PDF reader takes its open book's rule so when it prints.
         /// </summary>
         public void loadPrintmodel(string dams_id)
         {
