@@ -83,10 +83,10 @@ namespace WinOfflineReader.Commands
         }
 
         /// <summary>
-        /// Puts the print rule stored for the book into PrintModel ("" when none is stored); the
-        /// PDF reader takes its open book's rule so when it prints.
+        /// Puts the print rule stored for the user's book into PrintModel ("" when none is
+        /// stored); the PDF reader takes its open book's rule so when it prints.
         /// </summary>
-        public void loadPrintmodel(string dams_id)
+        public static void loadPrintmodel(string userId, string dams_id)
         {
             DataTable stored = DBQueryManager.Instance.pdfPrintEnabled(userId, dams_id);
             PrintModel.Instance.userId = userId;

@@ -34,26 +34,24 @@ namespace pdftron.PDF
 
         public delegate void TextFindDoneHandler(PDFViewWPF viewer, bool found, Selection selection);
 
-        /// <summary>Text selected on one page: its text and its quads (8 numbers, four x,y corners, per quad).</summary>
+        /// <summary>
+        /// Text selected on one page: its text and its quads (8 numbers, four x,y corners, per
+        /// quad). With no text layer a selection is always empty.
+        /// </summary>
         public class Selection
         {
-            private readonly string text;
-            private readonly double[] quads;
-
-            internal Selection(string text, double[] quads)
+            internal Selection()
             {
-                this.text = text;
-                this.quads = quads;
             }
 
             public string GetAsUnicode()
             {
-                return text;
+                return "";
             }
 
             public double[] GetQuads()
             {
-                return quads;
+                return new double[0];
             }
         }
 
@@ -234,7 +232,7 @@ namespace pdftron.PDF
         /// <summary>The selection on a page: the stand-in has no text layer, so it is always empty.</summary>
         public Selection GetSelection(int pageNumber)
         {
-            return new Selection("", new double[0]);
+            return new Selection();
         }
 
         public bool HasSelectionOnPage(int pageNumber)

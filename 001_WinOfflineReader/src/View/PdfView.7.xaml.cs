@@ -361,7 +361,7 @@ namespace WinOfflineReader.View
 		/// <param name="e"></param>
 		private void btnPrint_Click(object sender, RoutedEventArgs e)
 		{
-			new PrintBooksCommand { userId = ReaderViewModel.Instance.Book.user_id }.loadPrintmodel(ReaderViewModel.Instance.Book.dams_id);
+			PrintBooksCommand.loadPrintmodel(ReaderViewModel.Instance.Book.user_id, ReaderViewModel.Instance.Book.dams_id);
 			if (PrintModel.Instance.pageRangeType == "PERCENTAGE" || PrintModel.Instance.pageRangeType == "PAGES")
 			{
 				if (printPreView.Visibility != Visibility.Visible)
