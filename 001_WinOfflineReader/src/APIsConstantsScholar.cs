@@ -60,7 +60,7 @@ public class APIsConstantsScholar
     public string Base64ToUtf8(string data)
     {
         byte[] arrBytes = System.Convert.FromBase64String(data);
-        System.Text.Encoding CharSet = Encoding.GetEncoding("ISO-8859-6");
+        System.Text.Encoding CharSet = Encoding.UTF8;
         string html = CharSet.GetString(arrBytes);
         return html;
     }
