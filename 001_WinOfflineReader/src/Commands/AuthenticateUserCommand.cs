@@ -350,7 +350,8 @@ namespace WinOfflineReader.Commands
 						// The Scholar username is the first name; it may be null if the user data
 						// is missing.
 						data.Add("username", response.Data?.UserData?.Firstname);
-						notifyComplete(this, RoutedEventArgs);
+						if (!OfflineModel.Instance.IsInstCommonUser)
+							notifyComplete(this, RoutedEventArgs);
 					}
 					else
 					{
@@ -414,9 +415,12 @@ namespace WinOfflineReader.Commands
 			if(OfflineModel.Instance.Elibrary && EntitlementModel.Instance.itemType == Enum.AccountType.INSTITUTIONAL.Value)
 			{
 				syncBookDetails_CompleteEvent(this, null);
-				(System.Windows.Application.Current.MainWindow as WinOfflineReader.View.Offline).BookshelfPreoaderText.Visibility = System.Windows.Visibility.Collapsed;
-				(System.Windows.Application.Current.MainWindow as WinOfflineReader.View.Offline).BookshelfProgressRing.IsActive = false;
-				(System.Windows.Application.Current.MainWindow as WinOfflineReader.View.Offline).bsView.IsEnabled = true;
+				System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+				{
+					(System.Windows.Application.Current.MainWindow as WinOfflineReader.View.Offline).BookshelfPreoaderText.Visibility = System.Windows.Visibility.Collapsed;
+					(System.Windows.Application.Current.MainWindow as WinOfflineReader.View.Offline).BookshelfProgressRing.IsActive = false;
+					(System.Windows.Application.Current.MainWindow as WinOfflineReader.View.Offline).bsView.IsEnabled = true;
+				}));
 			}
 			else
 			{
