@@ -340,6 +340,7 @@ namespace WinOfflineReader.Commands {
             {
                 if (OfflineModel.Instance.Scholar)
                 {
+                    bool subscriptionFetchPass = CallSubscriptionFetchAPI;
                     // This is the last page of the subscription-fetch pass. The page number is
                     // reset to 1 and execute runs again on a background worker, with the flag
                     // cleared, so the full catalogue search starts from its first page.
@@ -376,8 +377,9 @@ namespace WinOfflineReader.Commands {
                         // If the last page belonged to the subscription-fetch pass, only the flag
                         // is cleared here, because the catalogue pass it starts is still running.
                         // The progress UI is closed and thumbnails load only after the catalogue
-                        // pass ends.
-                        if (CallSubscriptionFetchAPI)
+                        // pass ends. A first login starts no catalogue pass (execute only
+                        // completes), so there the progress UI is closed now.
+                        if (subscriptionFetchPass && !firstlogin)
                         {
                             CallSubscriptionFetchAPI = false;
                         }
@@ -553,6 +555,8 @@ namespace WinOfflineReader.Commands {
             var cmd = new System.Data.SQLite.SQLiteCommand();
 
             cmd.Connection = conn;
+            try
+            {
             using (var trans = conn.BeginTransaction())
             {
                 // Removed products are deleted from the shelf, the catalogue and the user's book
@@ -588,6 +592,14 @@ namespace WinOfflineReader.Commands {
                         Console.WriteLine("Message :-74-: " + e.ToString());
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Message :-75-: " + ex.ToString());
+            }
+            finally
+            {
                 conn.Close();
                 conn.Dispose();
                 cmd.Dispose();
@@ -1104,7 +1116,7 @@ namespace WinOfflineReader.Commands {
 								htbl.Add("isVideoBook", bk);
 								htbl.Add("institution_id", institutionId);
 
-                                if (firstlogin)
+                                if (firstlogin && objDBQuery.bscheckBook(bookId, OfflineModel.Instance.currentSiteID, userID, applyRule, institutionId).Rows.Count == 0)
                                 {
                                     DataTable result = objDBQuery.bscheckBook(bookId, OfflineModel.Instance.currentSiteID, userID, applyRule, institutionId);
                                     if (result.Rows.Count == 0)
@@ -1247,13 +1259,15 @@ namespace WinOfflineReader.Commands {
                                 {
 								    int count = cmd.ExecuteNonQuery();
 									// While the subscription-fetch pass is running, every saved
-									// row is also flagged as last accessed. This reuses @p9 to
-									// @p11, which are set only on the UPDATE path; on the INSERT
-									// path the parameters are missing, and the resulting exception
-									// is caught by the catch around the book.
+									// row is also flagged as last accessed. The row is matched by
+									// its own site, user and book id parameters, so inserted and
+									// updated rows are both flagged.
 									if (CallSubscriptionFetchAPI)
 									{
-                                        cmd.CommandText = "UPDATE ioffline_site_user_book set Lastaccess='True'  WHERE site_id=@p9 and user_id=@p10 and dams_id = @p11;";
+                                        cmd.CommandText = "UPDATE ioffline_site_user_book set Lastaccess='True'  WHERE site_id=@la1 and user_id=@la2 and dams_id = @la3;";
+                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@la1", htbl["siteID"]));
+                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@la2", htbl["userID"]));
+                                        cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@la3", htbl["BID"]));
 										int count1 = cmd.ExecuteNonQuery();
                                     }
 								}
