@@ -181,6 +181,7 @@ namespace WinOfflineReader.Commands
         /// </summary>
         private void resulthandler(Scholar_Institution_Data results)
         {
+            RESTService.Instance.GetInstdataCompletedEventScholar -= resulthandler;
               EntitlementModel.Instance.portalEndPoint = OfflineModel.Instance.pub_SiteURL;
             EntitlementModel.Instance.InstitutionID = results.data.institution.ID;
 
@@ -272,6 +273,7 @@ namespace WinOfflineReader.Commands
 
         private void bookshelf_ErrorEvent(string msg)
         {
+            notifyError(msg);
         }
 
         /// <summary>
