@@ -342,7 +342,7 @@ namespace WinOfflineReader.Managers
                 }
                 else if (downloadstatus == BookDownloadStatus.QUEUED.Value)
                 {
-                    if (institution_id_val != "" || institution_id_val != "0")
+                    if (institution_id_val != "" && institution_id_val != "0")
                     {
                         expiryStr = "";
                         downloadstatus = BookDownloadStatus.READY_TO_DOWNLOAD.Value;
@@ -352,9 +352,8 @@ namespace WinOfflineReader.Managers
                     else
                     {
                         expiryStr = BookDownloadStatus.QUEUED.Value;
+                        readerStatus = "";
                     }
-                    
-                    readerStatus = "";
                     imgop = 0.1;
                 }
                 else if (downloadstatus == BookDownloadStatus.EXPIRED.Value)
