@@ -186,16 +186,23 @@ namespace WinOfflineReader.Managers
             // the whole folder is copied over any existing files and then deleted.
             string tempPath = Path.Combine(Path.GetTempPath(), dnldbCmd.site_id.ToString(), dnldbCmd.user_id, dnldbCmd.dams_id);
 
+            bool copied = false;
             try
             {
-                // A failed copy or delete is swallowed, so completion is still reported even if
-                // the book files did not move.
+                // A failed copy is reported as a failed download, with the book back at
+                // ready-to-download; a temp folder that cannot be deleted is left as it is.
                 FileSystem.CopyDirectory(tempPath, path, true);
+                copied = true;
                 Directory.Delete(tempPath, true);
             }
             catch (Exception e1)
             {
-
+                if (!copied)
+                {
+                    DBQueryManager.Instance.bsReadytoDownloadstatus(dnldbCmd.dams_id, dnldbCmd.site_id.ToString(), dnldbCmd.user_id);
+                    bookdownloadFailed(new BSBookModel() { dams_id = dnldbCmd.dams_id, site_id = dnldbCmd.site_id, user_id = dnldbCmd.user_id });
+                    return;
+                }
             }
 
             dnldbCmd.CompleteEvent -= dnldbCmd_CompleteEvent;
@@ -209,7 +216,7 @@ namespace WinOfflineReader.Managers
             // fields themselves.
             downloadCompletelyEvent(new BSBookModel() {dams_id = dnldbCmd.dams_id, site_id = dnldbCmd.site_id,download_date=dnldbCmd.download_Date});
 
-            if (OfflineModel.Instance.pub_Name == Resources.zalleNor_Reader)
+            if (OfflineModel.Instance.pub_Name == Resources.zalleNor_Reader && BooksViewModel.Instance.BookArrColl.Any(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id))
             {
                 string uid = ""; 
                 // Takes the first account's username, so at least one account must be loaded
@@ -222,7 +229,7 @@ namespace WinOfflineReader.Managers
                 zallenorInsightModel.fileFormat = dnldbCmd.fileformat;
                 zallenorInsightModel.event_type = ZallenorInsightsType.DOWNLOADCOMPLETE.Value;
                 zallenorInsightModel.eventTime = DateConversion.Instance.Millis;           
-                // The book must still be in BookArrColl; a null result throws on the ISBN lookup.
+                // This block runs only while the book is still in BookArrColl.
                 var book = BooksViewModel.Instance.BookArrColl.FirstOrDefault(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id);
                 // ISBN10 is used unless it is "0" or empty, in which case ISBN13 is used.
                 string isbn = book.ISBN10.ToString();
@@ -246,7 +253,7 @@ namespace WinOfflineReader.Managers
             }
 
             //Insight for scholarstudent portal.
-            if (OfflineModel.Instance.Scholar)
+            if (OfflineModel.Instance.Scholar && BooksViewModel.Instance.BookArrColl.Any(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id))
             {
                 string uid = "";
                 uid = BookShelfViewModel.Instance.Accounts[0].username;
