@@ -304,6 +304,7 @@ namespace WinOfflineReader.Model
                     publisherValues.Add("KinesisStreamName", "");
                     Constants.version = "7.4.7";
                     publisherValues.Add("Scholar", true);
+                    publisherValues.Add("TenantId", "");
                     publisherValues.Add("SecretKey", "");
                     publisherValues.Add("ZipKey", "YOUR_ZIP_KEY");
                     publisherValues.Add("ZIPIV", "YOUR_ZIP_IV");
