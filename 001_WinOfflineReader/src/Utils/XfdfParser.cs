@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using WinOfflineReader.Model;
-using System.Text.RegularExpressions;
 
 namespace WinOfflineReader.Utils
 {
@@ -25,7 +24,7 @@ namespace WinOfflineReader.Utils
                 // in an attribute value selects the note element.
                 string type = "highlight";
 
-                if (xfdf.Contains("underline"))
+                if (doc.Root.Descendants(XName.Get("underline", "http://ns.adobe.com/xfdf/")).Any())
                 {
                     type = "underline";
                 }
@@ -55,7 +54,7 @@ namespace WinOfflineReader.Utils
                 XDocument doc = XDocument.Load(new StringReader(xfdf));
                 string type = "highlight";
 
-                if (xfdf.Contains("underline"))
+                if (doc.Root.Descendants(XName.Get("underline", "http://ns.adobe.com/xfdf/")).Any())
                 {
                     type = "underline";
                 }
@@ -107,14 +106,13 @@ namespace WinOfflineReader.Utils
             // numbers.
             string noteobjnumber = GenerateObjNumber();
 
-            // Note text is placed into contents as is, so markup characters in it become part of
-            // the XML.
+            // Note text is placed into contents as escaped XML text.
             string formattedString = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
                                     "<xfdf xmlns=\"http://ns.adobe.com/xfdf/\" xml:space=\"preserve\">\n" +
                                     "\t<annots>\n" +
                                     "\t\t<text color=\"" + note.note_color + "\" opacity=\"1\" creationdate=\"D:20201021105158Z\" flags=\"print,nozoom,norotate\" date=\"D:20201021105231Z\" name=\"" + annotationid + "\" icon=\"Comment\" page=\"" + pageNumber.ToString() + "\" rect=\"" + note.x1+","+ note.y1 + "," +note.x2 + "," + note.y2+"\">\n" +
                                     "\t\t\t<popup date=\"D:20201021105158Z\" page=\"" + note.PageNo + "\" rect=\"" + note.x1 + "," + note.y1 + "," + note.x2 + "," + note.y2 + "\" />\n" +
-                                    "\t\t\t<contents>"+note.note_description+"</contents>\n"+
+                                    "\t\t\t<contents>"+new XText(note.note_description ?? "").ToString()+"</contents>\n"+
                                     "\t\t\t<apref y=\""+note.y2+ "\" x=\"" + note.x1 + "\" gennum=\"0\" objnum=\"" + noteobjnumber + "\" />\n" +
                                     "\t\t</text>\n" +
                                     "\t</annots>\n" +
@@ -156,7 +154,7 @@ namespace WinOfflineReader.Utils
                 XDocument doc = XDocument.Load(new StringReader(xfdf));
                 string type = "highlight";
 
-                if (xfdf.Contains("underline"))
+                if (doc.Root.Descendants(XName.Get("underline", "http://ns.adobe.com/xfdf/")).Any())
                 {
                     type = "underline";
                 }
@@ -167,18 +165,12 @@ namespace WinOfflineReader.Utils
                 List<XElement> e =
                         doc.Root.Element(XName.Get("annots", "http://ns.adobe.com/xfdf/")).Elements(XName.Get(type, "http://ns.adobe.com/xfdf/")).Elements(XName.Get("contents", "http://ns.adobe.com/xfdf/")).ToList();
 
-                Match match = null;
                 // Only the first contents element is read; with none, the empty string is
                 // returned.
                 if (e!=null && e.Count > 0)
                 {
-                    // Takes the text between the first '>' and the last '<' on one line, so
-                    // multi-line contents give no match and an empty value.
-                    match = Regex.Match(e[0].ToString(), @"(?<=>)(.*)(?=<)");                     
-                }
-                if (match != null)
-                {
-                    notecontent = match.Value;
+                    // Takes the element's full text value, with entities decoded.
+                    notecontent = e[0].Value;
                 }
             }
             return notecontent;
