@@ -198,6 +198,12 @@ namespace WinOfflineReader
         /// <param name="e"></param>
         static void Completed(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null)
+            {
+                File.AppendAllLines(OfflineModel.Instance.LogFile, new string[] { "Download File Error ::" + (e.Error != null ? e.Error.ToString() : "Cancelled") + " DateTime ::"
+                                    + DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"), MethodBase.GetCurrentMethod().Name });
+                return;
+            }
             InstallFile();
         }
 
