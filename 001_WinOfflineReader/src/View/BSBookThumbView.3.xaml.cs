@@ -895,9 +895,12 @@ namespace WinOfflineReader.View
                         ScrollViewer.SetVerticalScrollBarVisibility(BookThumbPanel, ScrollBarVisibility.Disabled);
 
                         // The widths are taken from the panel's current ActualWidth. If layout has
-                        // not run yet, these are 0 and -12.
-                        BookItem.Width = BookPanel.ActualWidth;
-                        BookItem.InnerListView.Width = BookPanel.ActualWidth - 12;
+                        // not run yet, they are left at their automatic size.
+                        if (BookPanel.ActualWidth > 12)
+                        {
+                            BookItem.Width = BookPanel.ActualWidth;
+                            BookItem.InnerListView.Width = BookPanel.ActualWidth - 12;
+                        }
                         BookItem.InnerListView.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                         // The inner list is only as tall as the row that holds it, so rows beyond
                         // that height have to be reached by scrolling the inner list.
