@@ -275,9 +275,9 @@ namespace WinOfflineReader.View
 					for (int i = 0; i < item_count; i++)
 					{
 						BSBookModel data = item_Coll[i];
-						data.download_date = 0;
 						if (data.status == "removed") //Added for removed book download option avail after CP delete
 						{
+							data.download_date = 0;
 							filename = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "My WinOffline Books" + Path.DirectorySeparatorChar + data.site_id.ToString() + Path.DirectorySeparatorChar + data.user_id + Path.DirectorySeparatorChar + data.dams_id;
 							try
 							{
@@ -291,7 +291,6 @@ namespace WinOfflineReader.View
 							DBQueryManager.Instance.removeBookFromTablet(data.dams_id, data.site_id.ToString(), data.user_id);
 							DBQueryManager.Instance.mediaDeleteAll(data.dams_id);
 						}
-						DBQueryManager.Instance.mediaDeleteAll(data.dams_id);
 					}
 					BookThumbPanel.SelectedItems.Clear();
 				}
@@ -303,15 +302,14 @@ namespace WinOfflineReader.View
 						for (int i = 0; i < item_count; i++)
 						{
 							BSBookModel data = item_Coll[i];
-							data.download_date = 0;
 							if (data.status == "removed") //Added for removed book download option avail after CP delete
 							{
+								data.download_date = 0;
 								filename = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "My WinOffline Books" + Path.DirectorySeparatorChar + data.site_id.ToString() + Path.DirectorySeparatorChar + data.user_id + Path.DirectorySeparatorChar + data.dams_id;
 								DeleteFile.Instance.deleteFile(filename);
 								DBQueryManager.Instance.removeBookFromTablet(data.dams_id, data.site_id.ToString(), data.user_id);
 								DBQueryManager.Instance.mediaDeleteAll(data.dams_id);
 							}
-							DBQueryManager.Instance.mediaDeleteAll(data.dams_id);
 						}
 						item.InnerListView.SelectedItems.Clear();
 					}
@@ -541,6 +539,8 @@ namespace WinOfflineReader.View
 			}));
 			GC.Collect();
 		}
+		private bool westSortItemsRemoved;
+
 		private void allBooks_Loaded(object sender, RoutedEventArgs e)
 		{
 			//	[Flex]-41 - ESL -UI extensions
@@ -556,8 +556,9 @@ namespace WinOfflineReader.View
 				else
 				{ }
 			}
-			if (OfflineModel.Instance.publisher_branding == Properties.Resources.West_academic)
+			if (OfflineModel.Instance.publisher_branding == Properties.Resources.West_academic && !westSortItemsRemoved)
 			{
+				westSortItemsRemoved = true;
 				// Index 6 is removed before 5 so that index 5 still points at the intended entry.
 				// Removing 5 first would shift the old 6 down into 5.
 				allBooks.Items.RemoveAt(6);
