@@ -61,11 +61,12 @@ namespace WinOfflineReader.View
             else if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.GETSHELFBOOKS.Value)
             {
 
-                String bookcount = BookShelfViewModel.Instance.AddShelfColl.FirstOrDefault(x => x.AddShelfId == OfflineModel.Instance.currentShelfID).AddShelfBookCount;
+                String bookcount = BookShelfViewModel.Instance.AddShelfColl.FirstOrDefault(x => x.AddShelfId == OfflineModel.Instance.currentShelfID)?.AddShelfBookCount;
                 // The shelf count is stored as text such as "Fiction (12)". Splitting on the
-                // parentheses gives ["Fiction ", "12", ""], so index 1 is 12. The current shelf
-                // must be in AddShelfColl, and its count must hold a parenthesised number.
-                books = Convert.ToInt32(bookcount.Split(new char[] { '(', ')' })[1]);
+                // parentheses gives ["Fiction ", "12", ""], so index 1 is 12. A shelf not in
+                // AddShelfColl leaves the count at 0; otherwise its count must hold a parenthesised number.
+                if (bookcount != null)
+                    books = Convert.ToInt32(bookcount.Split(new char[] { '(', ')' })[1]);
 
             }
 
