@@ -248,11 +248,12 @@ namespace WinOfflineReader.View
         private void TextBlock_Loaded(object sender, RoutedEventArgs e)
         {
             // TrimEnd strips every trailing copy of the last character, so "Accounts:" becomes
-            // "Accounts". Loaded can fire again when the control is re-attached, and each time it
-            // strips the current last character. Empty text would throw at the index.
+            // "Accounts". Loaded can fire again when the control is re-attached, so the handler
+            // detaches itself after the first run. Empty text would throw at the index.
             if (OfflineModel.Instance.customLogin)
             {
                 TextBlock logoutItem = sender as TextBlock;
+                logoutItem.Loaded -= TextBlock_Loaded;
                 string ValueText = logoutItem.Text;
                 logoutItem.Text = ValueText.TrimEnd(ValueText[ValueText.Length - 1]);
             }
