@@ -27,6 +27,8 @@ namespace WinOfflineReader.View
     /// </summary>
     public partial class EpubSPView : UserControl
     {
+        private bool normalThemeReloadPending;
+
         /// <summary>
         /// Draws a note: applies the stored highlight through the page script, styles every
         /// matching span, then places a 30px note pin beside the first one. A failure at any step,
@@ -348,6 +350,8 @@ namespace WinOfflineReader.View
                 {
                     string JsResult;
                     var geckoElement = (GeckoHtmlElement)browser.Document.GetElementById(locationId);
+                    if (geckoElement == null)
+                        return;
                     nsISupports snsis = geckoElement.DomObject as nsISupports;
 
                     if (context.EvaluateScript("this.getBoundingClientRect().left", snsis, out JsResult))
@@ -439,9 +443,14 @@ namespace WinOfflineReader.View
                     // Reloading the chapter HTML rebuilds the document, which discards rules added
                     // to the first stylesheet by an earlier night or sepia pass. The load raises
                     // DocumentCompleted again.
-                    if (OfflineModel.Instance.ePubMode == "normal" && normal.IsSealed)
+                    if (OfflineModel.Instance.ePubMode == "normal" && normal.IsSealed && !normalThemeReloadPending)
                     {
+                        normalThemeReloadPending = true;
                         browser.LoadHtml(EPUBModel.Instance.DictChapters.ElementAt(chapter).Value, EPUBModel.Instance.rootDirectory);
+                    }
+                    else
+                    {
+                        normalThemeReloadPending = false;
                     }
                     if (!normal.IsSealed)
                     {
@@ -459,11 +468,11 @@ namespace WinOfflineReader.View
                 // vertical overflow is hidden.
                 if (!OfflineModel.Instance.epubSwipeMode)
                 {
-                    browser.Document.Body.Style.CssText = "overflow-y: scroll; font-family:" + ReaderViewModel.Instance.font + " !important";
+                    browser.Document.Body.Style.CssText = "overflow-y: scroll; background-color: " + bgcolor + "; color: " + fgcolor + "; font-family:" + ReaderViewModel.Instance.font + " !important";
                 }
                 else
                 {
-                    browser.Document.Body.Style.CssText = "overflow-y: hidden; font-family:" + ReaderViewModel.Instance.font + " !important";
+                    browser.Document.Body.Style.CssText = "overflow-y: hidden; background-color: " + bgcolor + "; color: " + fgcolor + "; font-family:" + ReaderViewModel.Instance.font + " !important";
                 }
             }
         }
