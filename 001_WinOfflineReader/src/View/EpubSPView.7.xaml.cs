@@ -32,7 +32,7 @@ namespace WinOfflineReader.View
                 // Passing both class names matches only elements that carry both "highlight" and
                 // "gr".
                 GeckoNodeCollection nodes = browser.Document.GetElementsByClassName("highlight gr");
-                for (int i = 0; i < nodes.Length; i++)
+                for (int i = nodes.Length - 1; i >= 0; i--)
                 {
                     var node = nodes[i] as GeckoHtmlElement;
                     // The inline style and every class are cleared, so the element loses its
