@@ -156,6 +156,9 @@ namespace WinOfflineReader.View
 		[DllImport("user32.dll", SetLastError = true)]
         static extern Boolean PrintWindow(IntPtr hwnd, IntPtr hDC, UInt32 nFlags);
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public EpubSPView()
         {
             try
@@ -326,7 +329,9 @@ namespace WinOfflineReader.View
             browser.DrawToBitmap(bmp, browser.Bounds);
 
             //Convert bitmap to imagesource
-            BitmapSource returnSource = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = bmp.GetHbitmap();
+            BitmapSource returnSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
 
             // Freezing lets the bitmap be used from threads other than the one that created it.
             returnSource.Freeze();
@@ -376,10 +381,22 @@ namespace WinOfflineReader.View
 
             //Copy image based on the given x, y, width and height
             graphics.CopyFromScreen(X, Y, X, Y, new System.Drawing.Size(W, H));
+            graphics.Dispose();
 
-            printscreen.Save("Test.png", System.Drawing.Imaging.ImageFormat.Png);
+#if DEBUG
+            printscreen.Save(Path.Combine(Path.GetTempPath(), "Test.png"), System.Drawing.Imaging.ImageFormat.Png);
+#endif
 
-            return Imaging.CreateBitmapSourceFromHBitmap(printscreen.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = printscreen.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+                printscreen.Dispose();
+            }
         }
 
         /// <summary>
