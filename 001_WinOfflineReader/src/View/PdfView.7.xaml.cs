@@ -298,7 +298,8 @@ namespace WinOfflineReader.View
 		{
 			WebClient webClient = new WebClient();
 			byte[] imageBytes = webClient.DownloadData("http://www.watermark-source.example/superpng/pnggrad16rgb.png");
-			File.WriteAllBytes("D:\\Images\\x.png", imageBytes.ToArray());
+			string imagePath = Path.Combine(Path.GetTempPath(), "x.png");
+			File.WriteAllBytes(imagePath, imageBytes.ToArray());
 			try
 			{
 				using (pdftron.PDF.ElementBuilder eb = new pdftron.PDF.ElementBuilder())
@@ -316,7 +317,7 @@ namespace WinOfflineReader.View
 							//watermark image
 							pdftron.PDF.Page currentPage = doc.GetPage(pageNum);
 							writer.Begin(currentPage);
-							pdftron.PDF.Image x1 = pdftron.PDF.Image.Create(doc, "D:\\Images\\x.png");
+							pdftron.PDF.Image x1 = pdftron.PDF.Image.Create(doc, imagePath);
 							pdftron.PDF.Element img;
 							switch (settings.watermarkImagePosition)
 							{
@@ -342,7 +343,6 @@ namespace WinOfflineReader.View
 							}
 							writer.WritePlacedElement(img);
 							writer.End();
-							doc.PagePushBack(currentPage);
 						}
 					}
 				}
