@@ -917,6 +917,7 @@ namespace WinOfflineReader.View
             {
                 // Emptying the search box, or filling it with spaces only, does the same as
                 // pressing the close button and clears the search highlights.
+                removeSearchHighlight();
                 searchclose_MouseLeftButtonDown(null, null);
             }
 
