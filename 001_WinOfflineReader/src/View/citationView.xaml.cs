@@ -86,8 +86,12 @@ namespace WinOfflineReader.View
                         }
 
                         // The publisher name comes from the account whose site_id matches the
-                        // book, not from the book's own publishername. It is always the last part.
-                        _arrListStr.Add((from X in WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts.Where(X => X.site_id == BK.site_id) select X.publishername.ToString()).FirstOrDefault());
+                        // book, not from the book's own publishername. When found, it is the last part.
+                        string publisherName = (from X in WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts.Where(X => X.site_id == BK.site_id) select X.publishername.ToString()).FirstOrDefault();
+                        if (!string.IsNullOrEmpty(publisherName))
+                        {
+                            _arrListStr.Add(publisherName);
+                        }
 
                         Console.WriteLine("Publisher name ::" + (from X in WinOfflineReader.ViewModel.BookShelfViewModel.Instance.AccountsNor.Where(X => X.site_id == BK.site_id) select X.publishername.ToString()).FirstOrDefault());
 
