@@ -628,8 +628,8 @@ namespace WinOfflineReader
         }
 
         /// <summary>
-        /// The shell\open\command value leaves the executable path unquoted, so a path containing
-        /// spaces depends on how Windows resolves it. Failures are only written to the console.
+        /// The shell\open\command value quotes the executable path, so a path containing spaces
+        /// resolves to that executable. Failures are only written to the console.
         /// </summary>
         private static void RegisterUriScheme(string protocolName, string applicationPath)
         {
@@ -638,7 +638,7 @@ namespace WinOfflineReader
                 RegistryKey user = Registry.CurrentUser.OpenSubKey("Software",true).OpenSubKey("Classes",true);
                 RegistryKey key = user.CreateSubKey(protocolName);
                 key.SetValue("URL Protocol", protocolName);
-                key.CreateSubKey(@"shell\open\command").SetValue("", applicationPath + " %1");
+                key.CreateSubKey(@"shell\open\command").SetValue("", "\"" + applicationPath + "\" %1");
             }
             catch(Exception ex)
             {
