@@ -206,6 +206,7 @@ namespace WinOfflineReader.Commands
 
         private void resulthandler(Scholar_Institution_Data results)
         {
+            RESTService.Instance.GetInstdataCompletedEventScholar -= resulthandler;
             EntitlementModel.Instance.portalEndPoint = OfflineModel.Instance.pub_SiteURL;
             EntitlementModel.Instance.InstitutionID = results.data.institution.ID;
             OfflineModel.Instance.currentSiteID = results.data.institution.TenantId;
@@ -294,6 +295,8 @@ namespace WinOfflineReader.Commands
         }
         void bookshelf_ErrorEvent(string msg)
         {
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => { ((Offline)System.Windows.Application.Current.MainWindow).progressRing.IsActive = false; }), System.Windows.Threading.DispatcherPriority.Normal);
+            notifyError(msg);
         }
         public RoutedEventArgs RoutedEventArgs { get; set; }
     }
