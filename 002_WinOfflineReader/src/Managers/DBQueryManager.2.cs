@@ -87,7 +87,9 @@ namespace WinOfflineReader.Managers
                 }
 
                 // ISBN values that do not parse as a long are skipped; isbn10 and isbn13 are
-                // declared outside the loop, so such a row keeps the previous row's number.
+                // reset for each row, so such a row gets 0.
+                isbn10 = 0;
+                isbn13 = 0;
                 bool result = checkNumeric(DT.Rows[i]["ISBN10"].ToString());
 
                 if (DT.Rows[i]["ISBN10"].ToString() != "" && result == true)
@@ -184,7 +186,7 @@ namespace WinOfflineReader.Managers
                 else if (download_status == BookDownloadStatus.QUEUED.Value)
                 {
                     
-                        if (institution_id != "" || institution_id != "0") //for legacy bs migration.
+                        if (institution_id != "" && institution_id != "0") //for legacy bs migration.
                         {
                             expiry_status = "";
                             download_status = BookDownloadStatus.READY_TO_DOWNLOAD.Value;
@@ -192,9 +194,11 @@ namespace WinOfflineReader.Managers
                             opacity = 0.1;
                         }
                         else
+                        {
                             expiry_status = BookDownloadStatus.QUEUED.Value;
 
-                        readerStatus = "";
+                            readerStatus = "";
+                        }
                     opacity = 0.1;
                 }
 
