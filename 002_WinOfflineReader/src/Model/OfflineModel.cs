@@ -875,6 +875,7 @@ namespace WinOfflineReader.Model
                     ht.Add("KinesisStreamName", "");
                     Constants.version = "7.4.7";
                     ht.Add("Scholar", true);
+                    ht.Add("TenantId", "");
                     ht.Add("SecretKey", "");
                     ht.Add("ZipKey", "<ZIP_KEY_READER>");
                     ht.Add("ZIPIV", "<ZIP_IV_READER>");
