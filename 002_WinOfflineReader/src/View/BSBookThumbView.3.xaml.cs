@@ -810,10 +810,14 @@ namespace WinOfflineReader.View
                         // through the rows.
                         ScrollViewer.SetVerticalScrollBarVisibility(BookThumbPanel, ScrollBarVisibility.Disabled);
 
-                        // The sizes follow BookPanel as measured now. The inner list is 12
-                        // narrower than the panel, so 800 gives 788, and it is as tall as bookRow.
-                        bsbreatcrumbview.Width = BookPanel.ActualWidth;
-                        bsbreatcrumbview.InnerListView.Width = BookPanel.ActualWidth - 12 ;
+                        // The widths follow BookPanel once it has been measured; before that they
+                        // stay automatic. The inner list is 12 narrower than the panel, so 800
+                        // gives 788, and it is as tall as bookRow.
+                        if (BookPanel.ActualWidth > 12)
+                        {
+                            bsbreatcrumbview.Width = BookPanel.ActualWidth;
+                            bsbreatcrumbview.InnerListView.Width = BookPanel.ActualWidth - 12;
+                        }
                         bsbreatcrumbview.InnerListView.HorizontalAlignment = HorizontalAlignment.Left;
                         bsbreatcrumbview.InnerListView.Height = bookRow.ActualHeight;
                         BookThumbPanel.Items.Add(bsbreatcrumbview);
