@@ -384,7 +384,6 @@ namespace WinOfflineReader.View
 
 			// addAccountModel above has just refreshed citem, so GetBooks receives the current
 			// account.
-			OfflineModel.Instance.ShelvesEvent = allBooks.Text;
 			BooksViewModel.instance.GetBooks(OfflineModel.Instance.ShelvesEvent, citem);
 			BooksView(OfflineModel.Instance.BookView);
 		}
