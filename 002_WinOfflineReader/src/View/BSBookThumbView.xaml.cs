@@ -541,7 +541,7 @@ namespace WinOfflineReader.View
                                         // status or the status says so. Anything else past expiry
                                         // is shown as Removed, and the button is turned off either
                                         // way.
-                                        if (BooksViewModel.instance.BookArrColl[j].download_status == BookDownloadStatus.EXPIRED.Value || BooksViewModel.instance.BookArrColl[j].status == BookDownloadStatus.EXPIRED.Value)
+                                        if (bookCollection.download_status == BookDownloadStatus.EXPIRED.Value || bookCollection.status == BookDownloadStatus.EXPIRED.Value)
                                         {
                                             item.status.Text = Properties.Resources.Expired;
 
