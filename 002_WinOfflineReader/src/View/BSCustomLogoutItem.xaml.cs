@@ -214,6 +214,8 @@ namespace WinOfflineReader.View
                 catch { }
             }));
                     
+            Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
+            {
             if (OfflineModel.Instance.publisher_branding != ApplicationName.PublisherReader.Value)
             {
                 // Changing the selection lets PublishershelfSelection load that shelf. If the same
@@ -233,6 +235,7 @@ namespace WinOfflineReader.View
                 else
                     BSShelvesBookPanelView.Instance.BooksViews(OfflineModel.Instance.BookView);                
             }
+            }));
             // The account values are read on this thread before queuing, so the work item uses
             // this account's values even if indx changes later.
             String siteUrl = BookShelfViewModel.Instance.AccountsNor[indx].site_url.ToString();
