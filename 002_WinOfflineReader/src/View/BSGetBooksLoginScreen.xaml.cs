@@ -825,7 +825,11 @@ namespace WinOfflineReader.View
             {
                 if( PasswordTxt.Password != "" )
                     if( !LoginClicked )
+                    {
+                        Username = UserNameTxt.Text;
+                        Password = PasswordTxt.Password;
                         this.signIn();
+                    }
                     else
                         PasswordTxt.Focus();
             }
@@ -896,11 +900,11 @@ namespace WinOfflineReader.View
                         account.user_id = BookShelfViewModel.Instance.Accounts[index].user_id;
                         OfflineModel.Instance.ShelvesEvent = ShelvesEvent.PUBLISHERBOOKS.Value;
                         BooksViewModel.instance.GetBooks( ShelvesEvent.PUBLISHERBOOKS.Value, account );
+                        OfflineModel.Instance.Token = DBQueryManager.Instance.getScholarToken( account.user_id.ToString(), Convert.ToInt64( SelectedTenant.accountId ) );
                         login_CompleteEvent( this, null );
                         DBQueryManager.Instance.bsGetShef();
-                        // The stored token for this user and tenant is loaded and parsed to set
+                        // The stored token for this user and tenant, loaded above, is parsed to set
                         // the eLibrary and classroom flags.
-                        OfflineModel.Instance.Token = DBQueryManager.Instance.getScholarToken( account.user_id.ToString(), Convert.ToInt64( SelectedTenant.accountId ) );
                         OfflineModel.Instance.ParsedToken = JsonConvert.DeserializeObject<Scholar_Token_Parser>( UserTokenParser.Instance.ParseUserInfoFromToken( OfflineModel.Instance.Token ) );
                         OfflineModel.Instance.Elibrary = AccountType.ScholarBussinessmodel( OfflineModel.Instance.ParsedToken );
                         OfflineModel.Instance.IsClassRoom = AccountType.IsClassroomModel( OfflineModel.Instance.ParsedToken );
@@ -1361,9 +1365,9 @@ namespace WinOfflineReader.View
                     OfflineModel.Instance.ShelvesEvent = ShelvesEvent.PUBLISHERBOOKS.Value;
                     BooksViewModel.instance.GetBooks( ShelvesEvent.PUBLISHERBOOKS.Value, account );
 
+                    OfflineModel.Instance.Token = DBQueryManager.Instance.getScholarToken( account.user_id.ToString(), Convert.ToInt64( SelectedTenant.accountId ) );
                     login_CompleteEvent( this, null );
                     DBQueryManager.Instance.bsGetShef();
-                    OfflineModel.Instance.Token = DBQueryManager.Instance.getScholarToken( account.user_id.ToString(), Convert.ToInt64( SelectedTenant.accountId ) );
                     OfflineModel.Instance.ParsedToken = JsonConvert.DeserializeObject<Scholar_Token_Parser>( UserTokenParser.Instance.ParseUserInfoFromToken( OfflineModel.Instance.Token ) );
                     OfflineModel.Instance.Elibrary = AccountType.ScholarBussinessmodel( OfflineModel.Instance.ParsedToken );
                     OfflineModel.Instance.IsClassRoom = AccountType.IsClassroomModel( OfflineModel.Instance.ParsedToken );
