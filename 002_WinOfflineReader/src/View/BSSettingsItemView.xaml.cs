@@ -370,7 +370,7 @@ namespace WinOfflineReader.View
                         uid = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.AccountsNor[indx].user_id.ToString();
                         siteID = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.AccountsNor[indx].site_id.ToString();
                     }
-                    Title.Text = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts[0]?.InstitutionName;
+                    Title.Text = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts.FirstOrDefault()?.InstitutionName;
                     OfflineModel.Instance.syncClicked = true;
 
                     // Dispatcher.Invoke runs the setup on the UI thread, so the label change and
@@ -420,11 +420,11 @@ namespace WinOfflineReader.View
                        SyncBookshelfCommand syncBookDetails = new SyncBookshelfCommand();
                        if (OfflineModel.Instance.IsNormalUser)
                        {
-                           Title.Text = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts[0].username.ToString();
+                           Title.Text = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts.FirstOrDefault()?.username;
                        }
                        else
                        {
-                           Title.Text = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts[0].InstitutionName.ToString();
+                           Title.Text = WinOfflineReader.ViewModel.BookShelfViewModel.Instance.Accounts.FirstOrDefault()?.InstitutionName;
                        }
                        if (OfflineModel.Instance.Scholar)
                        {
