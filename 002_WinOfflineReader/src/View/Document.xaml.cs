@@ -232,6 +232,7 @@ namespace WinOfflineReader.View
         {
             int chapterCount = ReaderViewModel.Instance.totalChapter() - 2;
 
+            if (chapterCount == 0) return;
             long eachLine = Convert.ToInt64(ver_sliderLine.ActualHeight) / chapterCount;
             for (int i = 0; i < BookmarkViewModel.Instance.BookmarkArrColl.Count; i++)
             {
@@ -271,6 +272,7 @@ namespace WinOfflineReader.View
         {
             int chapterCount = ReaderViewModel.Instance.totalChapter() - 2;
 
+            if (chapterCount == 0) return;
             long eachLine = Convert.ToInt64(ver_sliderLine.ActualHeight) / chapterCount;
             for (int i = 0; i < SaveHighlightViewModel.Instance.SavehighlightArrColl.Count; i++)
             {
@@ -789,6 +791,7 @@ namespace WinOfflineReader.View
             clearNotifications();
             int chapterCount = ReaderViewModel.Instance.totalChapter() - 2;
 
+            if (chapterCount == 0) return;
             long eachLine = Convert.ToInt64(ver_sliderLine.ActualHeight) /  chapterCount;
             Double height = eachLine*2;
             height += 12;
