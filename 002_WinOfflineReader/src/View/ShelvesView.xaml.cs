@@ -235,7 +235,7 @@ namespace WinOfflineReader.View
                     site_url = publisher.site_url,
                     sync_message = publisher.sync_message,
                     sync_status = publisher.sync_status,
-                    username = publisher.firstname,
+                    username = publisher.username,
                     usertype = publisher.usertype,
                     subscript=publisher.subscript                  
 
