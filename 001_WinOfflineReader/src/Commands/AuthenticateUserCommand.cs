@@ -381,6 +381,7 @@ namespace WinOfflineReader.Commands
 		/// </summary>
 		private void resulthandler(Scholar_Institution_Data results)
 		{
+			RESTService.Instance.GetInstdataCompletedEventScholar -= resulthandler;
 			EntitlementModel.Instance.portalEndPoint = OfflineModel.Instance.pub_SiteURL;
 			EntitlementModel.Instance.InstitutionID = results.data.institution.ID;
 			OfflineModel.Instance.currentSiteID = results.data.institution.TenantId;

@@ -353,7 +353,7 @@ namespace WinOfflineReader.Commands
                             AccountType.ScholarBussinessmodel(Newtonsoft.Json.JsonConvert.DeserializeObject<Scholar_Token_Parser>(UserTokenParser.Instance.ParseUserInfoFromToken(OfflineModel.Instance.Token)));
                         }
                         // An institutional token can also be a common user, so this request can be
-                        // sent a second time with the handler attached twice.
+                        // sent a second time; the handler detaches itself, so each answer runs it once.
                         if (EntitlementModel.Instance.itemType == AccountType.INSTITUTIONAL.Value)
                         {
                             StringBuilder builder = new StringBuilder();
@@ -408,6 +408,7 @@ namespace WinOfflineReader.Commands
         /// </summary>
         private void resulthandler(Scholar_Institution_Data results)
         {
+            RESTService.Instance.GetInstdataCompletedEventScholar -= resulthandler;
             if (results.Status == "200")
             {
                 EntitlementModel.Instance.portalEndPoint = OfflineModel.Instance.pub_SiteURL;
