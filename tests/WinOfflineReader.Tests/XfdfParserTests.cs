@@ -23,7 +23,17 @@ namespace WinOfflineReader.Tests
 
             Assert.Equal("#ffff55", parser.GetColorFromXfdf(xfdf));
             Assert.Equal(new[] { "10", "20", "30", "40" }, parser.GetCoordinates(xfdf));
-            Assert.Contains("Salt &amp; &lt;pepper&gt;", parser.GetOldNoteContent(xfdf));
+            Assert.Contains("Salt & <pepper>", parser.GetOldNoteContent(xfdf));
+        }
+
+        [Fact]
+        public void TextOfSeveralLinesReadsBackWhole()
+        {
+            PDFHighlight highlight = new PDFHighlight { X1 = "1", Y1 = "2", X2 = "3", Y2 = "4", color_code = "#ffff55", selectedtext = "first line\nsecond line" };
+
+            string xfdf = parser.GetHighlightXfdfString(highlight, "id-3", 1);
+
+            Assert.Contains("first line\nsecond line", parser.GetOldNoteContent(xfdf));
         }
 
         [Fact]

@@ -193,16 +193,10 @@ namespace WinOfflineReader.Utils
                 var elements = doc.Root.Element(XName.Get("annots", "http://ns.adobe.com/xfdf/"))
                 .Elements(XName.Get(nodeInner, "http://ns.adobe.com/xfdf/"))
                 .Elements(XName.Get("contents", "http://ns.adobe.com/xfdf/")).ToList();
-                System.Text.RegularExpressions.Match match = null;
                 if (elements != null && elements.Count>0)
                 {
-                    // Takes the text between the first '>' and the last '<' on a line; '.' does
-                    // not match a newline, so multi-line contents yield only part or nothing.
-                    match = System.Text.RegularExpressions.Regex.Match(elements[0].ToString(), "(?<=>)(.*)(?=<)");
-                }
-                if (match != null)
-                {
-                    contents = match.Value;
+                    // Takes the element's full text value, with entities decoded.
+                    contents = elements[0].Value;
                 }
             }
              return contents;
