@@ -46,11 +46,10 @@ namespace WinOfflineReader.View
                     for (i = 0; i < listCount; i++)
                     {
                         BSBookModel book = DetailsListOutter[i];
-                        // The download date is cleared for every book in the list, not only for
-                        // the removed ones.
-                        book.download_date = 0;
+                        // Only the removed books lose their download date, files and media.
                         if (book.status == "removed")
                         {
+                            book.download_date = 0;
                             // The path is Personal folder, then "My WinOffline Books", then site,
                             // user and book id. For example, site 3, user 42 and book 1001 give
                             // "...\My WinOffline Books\3\42\1001".
@@ -65,9 +64,6 @@ namespace WinOfflineReader.View
                             DBQueryManager.Instance.removeBookFromTablet(book.dams_id, book.site_id.ToString(), book.user_id);
                             DBQueryManager.Instance.mediaDeleteAll(book.dams_id);
                         }
-                        // This runs for every book in the list, so media rows are cleared for
-                        // books that were not removed as well.
-                        DBQueryManager.Instance.mediaDeleteAll(book.dams_id);
                     }
                     BookThumbPanel.SelectedItems.Clear();
                 }
@@ -82,15 +78,14 @@ namespace WinOfflineReader.View
                         for (i = 0; i < listCount; i++)
                         {
                             BSBookModel book = DetailsListOutter[i];
-                            book.download_date = 0;
                             if (book.status == "removed")
                             {
+                                book.download_date = 0;
                                 rootpath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + "My WinOffline Books" + Path.DirectorySeparatorChar + book.site_id.ToString() + Path.DirectorySeparatorChar + book.user_id + Path.DirectorySeparatorChar + book.dams_id;
                                 DeleteFile.Instance.deleteFile(rootpath);
                                 DBQueryManager.Instance.removeBookFromTablet(book.dams_id, book.site_id.ToString(), book.user_id);
                                 DBQueryManager.Instance.mediaDeleteAll(book.dams_id);
                             }
-                            DBQueryManager.Instance.mediaDeleteAll(book.dams_id);
                         }
                         lvBookView.InnerListView.SelectedItems.Clear();
                     }
@@ -310,10 +305,13 @@ namespace WinOfflineReader.View
             GC.Collect();
         }
 
+        private bool valmeraSortItemsRemoved;
+
         private void allBooks_Loaded(object sender, RoutedEventArgs e)
         {
-            if (OfflineModel.Instance.publisher_branding == Properties.Resources.Valmera)
+            if (OfflineModel.Instance.publisher_branding == Properties.Resources.Valmera && !valmeraSortItemsRemoved)
             {
+                valmeraSortItemsRemoved = true;
                 // The higher index is removed first. That way index 5 still points at the same
                 // entry it did before anything was removed.
                 allBooks.Items.RemoveAt(6);
@@ -428,10 +426,12 @@ namespace WinOfflineReader.View
             }
             else if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.GETSHELFBOOKS.Value)
             {
-                string count = BookShelfViewModel.Instance.AddShelfColl.FirstOrDefault(x => x.AddShelfId == OfflineModel.Instance.currentShelfID).AddShelfBookCount;
+                string count = BookShelfViewModel.Instance.AddShelfColl.FirstOrDefault(x => x.AddShelfId == OfflineModel.Instance.currentShelfID)?.AddShelfBookCount;
                 // The count is the text between parentheses in the shelf label. For example,
-                // "Fiction (12)" splits into "Fiction ", "12" and "", and element 1 gives 12.
-                countbook = Convert.ToInt32(count.Split('(', ')')[1]);
+                // "Fiction (12)" splits into "Fiction ", "12" and "", and element 1 gives 12. A
+                // shelf not in AddShelfColl leaves the count at 0.
+                if (count != null)
+                    countbook = Convert.ToInt32(count.Split('(', ')')[1]);
             }
             else if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.PUBLISHERBOOKS.Value)
             {
