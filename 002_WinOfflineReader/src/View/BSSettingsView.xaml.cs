@@ -246,10 +246,12 @@ namespace WinOfflineReader.View
         private void TextBlock_Loaded(object sender, RoutedEventArgs e)
         {
             // TrimEnd drops every trailing copy of the last character, for example "Accounts:"
-            // becomes "Accounts". Empty text would throw here.
+            // becomes "Accounts". Loaded can fire again when the control is re-attached, so the
+            // handler detaches itself after the first run. Empty text would throw here.
             if (OfflineModel.Instance.customLogin)
             {
                 TextBlock txtBlock = sender as TextBlock;
+                txtBlock.Loaded -= TextBlock_Loaded;
                 string text = txtBlock.Text;
                 txtBlock.Text = text.TrimEnd(text[text.Length - 1]);
             }
