@@ -367,8 +367,6 @@ namespace WinOfflineReader.View
             else if (allBooks.Text.ToString() == Properties.Resources.Last_Read.ToString()) OfflineModel.Instance.sortKey = "Last Read";
             else if (allBooks.Text.ToString() == Properties.Resources.Expiry_Date.ToString()) OfflineModel.Instance.sortKey = "Expiry Date";
             else if (allBooks.Text.ToString() == Properties.Resources.Book_Format.ToString()) OfflineModel.Instance.sortKey = "Expiry Date";
-            // The shelf event is set to the selected text itself.
-            OfflineModel.Instance.ShelvesEvent = allBooks.Text;
             BooksViewModel.instance.GetBooks(OfflineModel.Instance.ShelvesEvent, citem);
             BooksView(OfflineModel.Instance.BookView);
 
