@@ -260,7 +260,7 @@ namespace WinOfflineReader.View
 		}
 
 		/// <summary>
-		/// [ENG-831][Method to delete the cp removed books through restore button]
+		/// Method to delete the cp removed books through restore button
 		/// </summary>
 		private void itemDeleteCPRemoved()
 		{
@@ -330,7 +330,7 @@ namespace WinOfflineReader.View
 			string filename = "";
 			if (OfflineModel.Instance.BookView == bookView.Thumbnailview.Value)
 			{
-			//ENG-152 On Delete delete all the selected items
+			// On Delete delete all the selected items
 			ThumbItemDelete:
 
 				foreach (BSBookThumbItemView item in BookThumbPanel.SelectedItems)
@@ -384,7 +384,6 @@ namespace WinOfflineReader.View
 						 
 						}		
 						
-					    //SSL-2132
 						DBQueryManager.Instance.removeBookFromTablet(data.dams_id, data.site_id.ToString(), data.user_id);
 						DBQueryManager.Instance.bsGetShef();
 						// Removing the item changes SelectedItems while the foreach is enumerating
@@ -392,7 +391,6 @@ namespace WinOfflineReader.View
 						// selection.
 						BookThumbPanel.Items.Remove(item);
 						DBQueryManager.Instance.mediaDeleteAll(data.dams_id);
-						//SSL-2132
 						goto ThumbItemDelete;
 
                     }
@@ -407,7 +405,7 @@ namespace WinOfflineReader.View
 				BSBookListView item = BookThumbPanel.Items[0] as BSBookListView;
 				if (item != null)
 				{
-				//ENG-152 On Delete delete all the selected items
+				// On Delete delete all the selected items
 				ListItemDelete:
 					foreach (BSBookListItemView Litem in item.InnerListView.SelectedItems)
 					{
@@ -430,7 +428,6 @@ namespace WinOfflineReader.View
 								data.download_status = BookDownloadStatus.READY_TO_DOWNLOAD.Value;
 								data.image_opacity = 1;
 
-								//ENG-6199 Article disappears from thumbnail view after deleting Download
 								Litem.DataContext = null;
 								Litem.DataContext = data;
 
@@ -443,14 +440,12 @@ namespace WinOfflineReader.View
 							filename = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + OfflineModel.Instance.ApplicationFolder + Path.DirectorySeparatorChar + data.site_id.ToString() + Path.DirectorySeparatorChar
 								   + data.user_id + Path.DirectorySeparatorChar + data.dams_id;
 							DeleteFile.Instance.deleteFile(filename);						
-							//SSL-2132
 							DBQueryManager.Instance.removeBookFromTablet(data.dams_id, data.site_id.ToString(), data.user_id);
 							DBQueryManager.Instance.bsGetShef();
 							// Removing the row changes the selection being enumerated, so the loop
 							// is restarted below.
 							item.InnerListView.Items.Remove(Litem);
 							DBQueryManager.Instance.mediaDeleteAll(data.dams_id);
-							//SSL-2132
 							goto ListItemDelete;
 
                         }
@@ -504,7 +499,6 @@ namespace WinOfflineReader.View
 				// are loaded. Otherwise the header names a user shelf.
 				if (BookShelfViewModel.Instance.curAccount.Count > 0)
 				{
-					//ENG-4604
 					if (OfflineModel.Instance.bookHeader == BookShelfViewModel.Instance.curAccount[0].publishername)
 						DBQueryManager.Instance.bsGetPublisherBooks(BookShelfViewModel.Instance.curAccount[0], order);
 					else
@@ -527,7 +521,6 @@ namespace WinOfflineReader.View
 			thumbnailCmd.execute();
 		}
 
-		//ENG-5325
 		private void thumbnailCmd_CompleteEvent(object sender, EventArgs e)
 		{
 			// The completion can arrive off the UI thread, so thumbCompleted is marshalled to the
@@ -543,7 +536,6 @@ namespace WinOfflineReader.View
 
 		private void allBooks_Loaded(object sender, RoutedEventArgs e)
 		{
-			//	[Flex]-41 - ESL -UI extensions
 			if (OfflineModel.Instance.Enterprise && BookShelfViewModel.Instance.Accounts[0].usertype != AccountType.INSTITUTIONAL.Value)
 			{
 				// The guard keeps Last_Access from being added again when the control loads more
@@ -574,7 +566,6 @@ namespace WinOfflineReader.View
 			{
 				allBooks.IsEnabled = false;
 				EmptyShelf.Text = Properties.Resources.Your_bookshelf_is_empty;
-				//SSL-550
 				if (OfflineModel.Instance.publisher_branding == ApplicationName.IPCReader.Value && OfflineModel.Instance.ShelvesEvent == ShelvesEvent.DOWNLOADEDBOOKS.Value && !(BookShelfViewModel.Instance.AccountsNor.Count > 0))
 				{
 					EmptyShelf.Text = Properties.Resources.Your_bookshelf_is_empty + "\n" + Properties.Resources.Your_bookshelf_is_empty_Message;

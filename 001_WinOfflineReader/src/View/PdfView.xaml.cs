@@ -301,7 +301,7 @@ namespace WinOfflineReader.View
 
             }
 
-            #region IPUB-12176
+            #region Print button
             // Printing stays off unless a row exists and either print_enabled or printEnabled is
             // true. DBNull in a column counts as false.
             bool printEnabled = false;

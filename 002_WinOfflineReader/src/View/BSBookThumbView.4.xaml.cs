@@ -198,7 +198,7 @@ namespace WinOfflineReader.View
 
 								OfflineModel.Instance.SociallogWin.IsGotUserId = false;
 
-                                #region YRK-7376
+                                #region Social login
 
 								if (!OfflineModel.Instance.SociallogWin.IsGotUserId)
 								{
@@ -390,7 +390,7 @@ namespace WinOfflineReader.View
 
 		public void allBooks_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			#region YRK-6769 for filters
+			#region Filters
 			// A cleared selection (index -1) changes nothing.
 			if (allBooks.SelectedIndex == -1)
 			{
