@@ -366,49 +366,49 @@ namespace WinOfflineReader.View
                         // single item of BookThumbPanel. Removing the handler before adding it
                         // leaves one subscription of BookThumbPanel_CollectionChanged on the inner
                         // list's items.
-                        BSBookListView bsbreatcrumbview = new BSBookListView();
-                        ((System.Collections.Specialized.INotifyCollectionChanged)bsbreatcrumbview.InnerListView.Items).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(BookThumbPanel_CollectionChanged);
-                        ((System.Collections.Specialized.INotifyCollectionChanged)bsbreatcrumbview.InnerListView.Items).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(BookThumbPanel_CollectionChanged);
+                        BSBookListView bookListView = new BSBookListView();
+                        ((System.Collections.Specialized.INotifyCollectionChanged)bookListView.InnerListView.Items).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(BookThumbPanel_CollectionChanged);
+                        ((System.Collections.Specialized.INotifyCollectionChanged)bookListView.InnerListView.Items).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(BookThumbPanel_CollectionChanged);
                         // The list view is pushed 10 pixels outward on every side and the panel
                         // margin is cleared, so the rows reach the panel edges.
-                        bsbreatcrumbview.Margin = new Thickness(-10);
+                        bookListView.Margin = new Thickness(-10);
                         BookThumbPanel.Margin = new Thickness(0);
                         for (int i = 0; i < bookarrcount; ++i)
                         {
                             Console.WriteLine("BSBookListItemView" + i);
-                            BSBookListItemView bsbreatcrumbitemview = new BSBookListItemView();
-                            bsbreatcrumbitemview.DataContext = BooksViewModel.instance.BookArrColl[i];
+                            BSBookListItemView bookListItemView = new BSBookListItemView();
+                            bookListItemView.DataContext = BooksViewModel.instance.BookArrColl[i];
                             if (File.Exists(BooksViewModel.instance.BookArrColl[i].bookimage))
                             {
-                                bsbreatcrumbitemview.backcover.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.thumbLogo.Visibility = Visibility.Visible;
+                                bookListItemView.backcover.Visibility = Visibility.Hidden;
+                                bookListItemView.thumbLogo.Visibility = Visibility.Visible;
                             }
                             else
                             {
-                                bsbreatcrumbitemview.backcover.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.thumbLogo.Visibility = Visibility.Hidden;
+                                bookListItemView.backcover.Visibility = Visibility.Visible;
+                                bookListItemView.thumbLogo.Visibility = Visibility.Hidden;
                             }
 
-                            bsbreatcrumbitemview.AutherText.Text = BooksViewModel.instance.BookArrColl[i].author_disp_type;
+                            bookListItemView.AutherText.Text = BooksViewModel.instance.BookArrColl[i].author_disp_type;
                             // Detail rows collapse to height 0 when their field is empty: the
                             // author row when author_name is "", the pages row when no_of_pages is
                             // 0, and the size row when filesize is "" or "0". The pages row height
                             // is finally decided by the no_of_pages check below, whatever this
                             // branch sets.
                             if (BooksViewModel.instance.BookArrColl[i].author_name == "")
-                                bsbreatcrumbitemview.AuthorRow.Height = new GridLength(0);
+                                bookListItemView.AuthorRow.Height = new GridLength(0);
                             else
-                                bsbreatcrumbitemview.PagesRow.Height = new GridLength(20);
+                                bookListItemView.PagesRow.Height = new GridLength(20);
 
                             if (BooksViewModel.instance.BookArrColl[i].no_of_pages == 0)
-                                bsbreatcrumbitemview.PagesRow.Height = new GridLength(0);
+                                bookListItemView.PagesRow.Height = new GridLength(0);
                             else
-                                bsbreatcrumbitemview.PagesRow.Height = new GridLength(20);
+                                bookListItemView.PagesRow.Height = new GridLength(20);
 
                             if (BooksViewModel.instance.BookArrColl[i].filesize == "" || BooksViewModel.instance.BookArrColl[i].filesize == "0")
-                                bsbreatcrumbitemview.SizeRow.Height = new GridLength(0);
+                                bookListItemView.SizeRow.Height = new GridLength(0);
                             else
-                                bsbreatcrumbitemview.SizeRow.Height = new GridLength(20);
+                                bookListItemView.SizeRow.Height = new GridLength(20);
 
 
                             // ActualWidth stays 0 until BookPanel has been laid out.
@@ -417,12 +417,12 @@ namespace WinOfflineReader.View
                             // narrower than the panel, so 800 gives 780.
                             if (BookPanel.ActualWidth <= 0)
                             {
-                                bsbreatcrumbitemview.itemGrid.Width = new GridLength(1.0, GridUnitType.Star).Value;
+                                bookListItemView.itemGrid.Width = new GridLength(1.0, GridUnitType.Star).Value;
 
                             }
                             else
                             {
-                                bsbreatcrumbitemview.itemGrid.Width = BookPanel.ActualWidth - 20;
+                                bookListItemView.itemGrid.Width = BookPanel.ActualWidth - 20;
                             }
 
                             // Only the first account whose site_id matches the book sets the
@@ -444,11 +444,11 @@ namespace WinOfflineReader.View
                                             if (!File.Exists(BooksViewModel.instance.BookArrColl[i].bookimage.ToString()))
                                             {
                                                 Uri uriSource = new Uri(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/Images/coverArt.png");
-                                                bsbreatcrumbitemview.ClientImage.Source = new BitmapImage(uriSource);
+                                                bookListItemView.ClientImage.Source = new BitmapImage(uriSource);
                                             }
                                             else
                                             {
-                                                bsbreatcrumbitemview.ClientImage.Source = new BitmapImage();
+                                                bookListItemView.ClientImage.Source = new BitmapImage();
                                             }
                                         }
                                         else
@@ -456,11 +456,11 @@ namespace WinOfflineReader.View
 
                                             if (string.IsNullOrEmpty(BookShelfViewModel.Instance.Accounts[j].site_logo.ToString()))
                                             {
-                                                bsbreatcrumbitemview.ClientImage.Source = new BitmapImage();
+                                                bookListItemView.ClientImage.Source = new BitmapImage();
                                             }
                                             else
                                             {
-                                                bsbreatcrumbitemview.ClientImage.Source = new BitmapImage(new Uri(BookShelfViewModel.Instance.Accounts[j].site_logo.ToString()));
+                                                bookListItemView.ClientImage.Source = new BitmapImage(new Uri(BookShelfViewModel.Instance.Accounts[j].site_logo.ToString()));
                                             }
                                         }
                                     }
@@ -471,20 +471,20 @@ namespace WinOfflineReader.View
                             
                             // Formats other than PDF and EPUB leave typImage without a source.
                             if (BooksViewModel.instance.BookArrColl[i].fileformat == BookType.PDF.Value)
-                                bsbreatcrumbitemview.typImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/pdf_icon.png", UriKind.RelativeOrAbsolute));
+                                bookListItemView.typImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/pdf_icon.png", UriKind.RelativeOrAbsolute));
                             if (BooksViewModel.instance.BookArrColl[i].fileformat == BookType.EPUB.Value)
-                                bsbreatcrumbitemview.typImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/e-pub_icon.png", UriKind.RelativeOrAbsolute));
+                                bookListItemView.typImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/e-pub_icon.png", UriKind.RelativeOrAbsolute));
                             // Setting DataContext back to the same book would not count as a
                             // change. Nulling it first makes the bindings re-read the book after
                             // the properties set above.
-                            bsbreatcrumbitemview.DataContext= null;
-                            bsbreatcrumbitemview.DataContext = BooksViewModel.instance.BookArrColl[i];
+                            bookListItemView.DataContext= null;
+                            bookListItemView.DataContext = BooksViewModel.instance.BookArrColl[i];
 
                             if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.READY_TO_DOWNLOAD.Value)
                             {
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Hidden;
+                                bookListItemView.downloadImg.Visibility = Visibility.Visible;
+                                bookListItemView.pauseImg.Visibility = Visibility.Hidden;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Hidden;
                                 #region
                                 System.DateTime dateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Local);
                                 dateTime = dateTime.AddSeconds(BooksViewModel.instance.BookArrColl[i].expiry_date);
@@ -495,9 +495,9 @@ namespace WinOfflineReader.View
                                 // takes the else branch here.
                                 if (System.DateTime.Compare(dateTime, System.DateTime.Today) >= 0)
                                 {
-                                    bsbreatcrumbitemview.status.Text = Properties.Resources.Download;
+                                    bookListItemView.status.Text = Properties.Resources.Download;
 
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
                                     string accessText = null;
                                     if (BooksViewModel.instance.BookArrColl[i].author_name != "")
                                         accessText = AccessibilityViewModel.Instance.BSA_BooksItemDownload + BooksViewModel.instance.BookArrColl[i].title + ". " + BooksViewModel.instance.BookArrColl[i].author_disp_type + BooksViewModel.instance.BookArrColl[i].author_name + ". " + AccessibilityViewModel.Instance.BSA_CommonUseArrowKey + ". " +
@@ -517,9 +517,9 @@ namespace WinOfflineReader.View
                                     if (BooksViewModel.instance.BookArrColl[i].status == BookDownloadStatus.EXPIRED.Value
                                         || BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.EXPIRED.Value)
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Expired;
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Expired;
-                                        bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Red);
+                                        bookListItemView.status.Text = Properties.Resources.Expired;
+                                        bookListItemView.download.Content = Properties.Resources.Expired;
+                                        bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Red);
                                     }
                                     else
                                     {
@@ -530,28 +530,28 @@ namespace WinOfflineReader.View
                                             // A book with expiry_date 0 under the branding named
                                             // by CYLATIX_Reader stays downloadable instead of
                                             // being shown as removed.
-                                            bsbreatcrumbitemview.status.Text = Properties.Resources.Download;
-                                            bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
+                                            bookListItemView.status.Text = Properties.Resources.Download;
+                                            bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
                                         }
                                         else
                                         {
-                                            bsbreatcrumbitemview.status.Text = Properties.Resources.Removed;
-                                            bsbreatcrumbitemview.download.Content = Properties.Resources.Removed;
+                                            bookListItemView.status.Text = Properties.Resources.Removed;
+                                            bookListItemView.download.Content = Properties.Resources.Removed;
 
-                                            bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Red);
+                                            bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Red);
                                         }
                                     }
                                 }
-                                if (bsbreatcrumbitemview.download.Content == null) bsbreatcrumbitemview.download.Content = Properties.Resources.Download; else bsbreatcrumbitemview.download.IsEnabled = false;
-                                bsbreatcrumbitemview.downloadstatus.Text = "";
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Hidden;
+                                if (bookListItemView.download.Content == null) bookListItemView.download.Content = Properties.Resources.Download; else bookListItemView.download.IsEnabled = false;
+                                bookListItemView.downloadstatus.Text = "";
+                                bookListItemView.progressRing.Visibility = Visibility.Hidden;
                                 #endregion
                             }
                             else if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.RETRY.Value)
                             {
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Hidden;
+                                bookListItemView.downloadImg.Visibility = Visibility.Visible;
+                                bookListItemView.pauseImg.Visibility = Visibility.Hidden;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Hidden;
                                 #region
                                 System.DateTime dateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Local);
                                 dateTime = dateTime.AddSeconds(BooksViewModel.instance.BookArrColl[i].expiry_date);
@@ -559,9 +559,9 @@ namespace WinOfflineReader.View
                                 // caption when current, red Expired or Removed otherwise.
                                 if (System.DateTime.Compare(dateTime, System.DateTime.Today) >= 0)
                                 {
-                                    bsbreatcrumbitemview.status.Text = Properties.Resources.Retry;
+                                    bookListItemView.status.Text = Properties.Resources.Retry;
 
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
                                     string accessText = null;
                                     if (BooksViewModel.instance.BookArrColl[i].author_name != "")
                                         accessText = AccessibilityViewModel.Instance.BSA_BooksItemRetry + BooksViewModel.instance.BookArrColl[i].title + ". " + BooksViewModel.instance.BookArrColl[i].author_disp_type + BooksViewModel.instance.BookArrColl[i].author_name + ". " + AccessibilityViewModel.Instance.BSA_CommonUseArrowKey + ". " +
@@ -578,30 +578,30 @@ namespace WinOfflineReader.View
                                     if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.EXPIRED.Value
                                          || BooksViewModel.instance.BookArrColl[i].status == BookDownloadStatus.EXPIRED.Value)
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Expired;
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Expired;
+                                        bookListItemView.status.Text = Properties.Resources.Expired;
+                                        bookListItemView.download.Content = Properties.Resources.Expired;
                                     }
                                     else
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Removed;
+                                        bookListItemView.status.Text = Properties.Resources.Removed;
 
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Removed;
+                                        bookListItemView.download.Content = Properties.Resources.Removed;
                                     }
 
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Red);
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Red);
                                 }
-                                bsbreatcrumbitemview.download.Content = Properties.Resources.Retry;
-                                bsbreatcrumbitemview.downloadstatus.Text = Properties.Resources.Retry;
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Hidden;
+                                bookListItemView.download.Content = Properties.Resources.Retry;
+                                bookListItemView.downloadstatus.Text = Properties.Resources.Retry;
+                                bookListItemView.progressRing.Visibility = Visibility.Hidden;
 
                                 #endregion
                             }
 
                             else if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.QUEUED.Value)
                             {
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Hidden;
+                                bookListItemView.downloadImg.Visibility = Visibility.Visible;
+                                bookListItemView.pauseImg.Visibility = Visibility.Hidden;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Hidden;
                                 #region
                                 System.DateTime dateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Local);
                                 Console.WriteLine(BooksViewModel.instance.BookArrColl[i].download_status + " listview Expiry date::" + dateTime.ToString());
@@ -610,8 +610,8 @@ namespace WinOfflineReader.View
                                 // same as a queued tile.
                                 if (System.DateTime.Compare(dateTime, System.DateTime.Today) >= 0)
                                 {
-                                    bsbreatcrumbitemview.status.Text = Properties.Resources.Queued;
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
+                                    bookListItemView.status.Text = Properties.Resources.Queued;
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
                                     string accessText = null;
                                     if (BooksViewModel.instance.BookArrColl[i].author_name != "")
                                         accessText = AccessibilityViewModel.Instance.BSA_BooksItemPause + BooksViewModel.instance.BookArrColl[i].title + ". " + BooksViewModel.instance.BookArrColl[i].author_disp_type + BooksViewModel.instance.BookArrColl[i].author_name + ". " + AccessibilityViewModel.Instance.BSA_CommonUseArrowKey + ". " +
@@ -628,29 +628,29 @@ namespace WinOfflineReader.View
                                     if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.EXPIRED.Value
                                          || BooksViewModel.instance.BookArrColl[i].status == BookDownloadStatus.EXPIRED.Value)
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Expired;
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Expired;
+                                        bookListItemView.status.Text = Properties.Resources.Expired;
+                                        bookListItemView.download.Content = Properties.Resources.Expired;
                                     }
                                     else
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Removed;
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Removed;
+                                        bookListItemView.status.Text = Properties.Resources.Removed;
+                                        bookListItemView.download.Content = Properties.Resources.Removed;
                                     }
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Red);
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Red);
                                 }
-                                bsbreatcrumbitemview.download.Content = Properties.Resources.Queued;
-                                bsbreatcrumbitemview.downloadstatus.Text = "";
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Hidden;
+                                bookListItemView.download.Content = Properties.Resources.Queued;
+                                bookListItemView.downloadstatus.Text = "";
+                                bookListItemView.progressRing.Visibility = Visibility.Hidden;
                                 #endregion
                             }
                             else if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.DOWNLOADING.Value)
                             {
-                                bsbreatcrumbitemview.status.Text = Properties.Resources.Downloading;
-                                bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
-                                bsbreatcrumbitemview.download.Content = Properties.Resources.Downloading;
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Hidden;
+                                bookListItemView.status.Text = Properties.Resources.Downloading;
+                                bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
+                                bookListItemView.download.Content = Properties.Resources.Downloading;
+                                bookListItemView.downloadImg.Visibility = Visibility.Hidden;
+                                bookListItemView.pauseImg.Visibility = Visibility.Visible;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Hidden;
 
                                 DataCollection<PieSegment> progressValue = new DataCollection<PieSegment>();
                                 progressValue.Add(new PieSegment()
@@ -664,18 +664,18 @@ namespace WinOfflineReader.View
                                     Color = Colors.Transparent,
                                     Value = 100 - BooksViewModel.instance.BookArrColl[i].download_percent,
                                 });
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.progressRing.Data = progressValue;
+                                bookListItemView.progressRing.Visibility = Visibility.Visible;
+                                bookListItemView.progressRing.Data = progressValue;
                             }
 
                             else if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.PAUSE.Value)
                             {
-                                bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
-                                bsbreatcrumbitemview.download.Content = Properties.Resources.Resume;
-                                bsbreatcrumbitemview.status.Text = Properties.Resources.Pause;
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Visible;
+                                bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Yellow);
+                                bookListItemView.download.Content = Properties.Resources.Resume;
+                                bookListItemView.status.Text = Properties.Resources.Pause;
+                                bookListItemView.downloadImg.Visibility = Visibility.Hidden;
+                                bookListItemView.pauseImg.Visibility = Visibility.Hidden;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Visible;
 
                                 DataCollection<PieSegment> progressValue = new DataCollection<PieSegment>();
                                 progressValue.Add(new PieSegment()
@@ -689,10 +689,10 @@ namespace WinOfflineReader.View
                                     Color = Colors.Transparent,
                                     Value = 100 - BooksViewModel.instance.BookArrColl[i].download_percent,
                                 });
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.progressRing.Data = progressValue;
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Visible;
-                                bsbreatcrumbitemview.thumbLogo.Opacity = 1.0;
+                                bookListItemView.progressRing.Visibility = Visibility.Visible;
+                                bookListItemView.progressRing.Data = progressValue;
+                                bookListItemView.progressRing.Visibility = Visibility.Visible;
+                                bookListItemView.thumbLogo.Opacity = 1.0;
                                 string accessText = null;
                                 if (BooksViewModel.instance.BookArrColl[i].author_name != "")
                                     accessText = AccessibilityViewModel.Instance.BSA_BooksItemResume + BooksViewModel.instance.BookArrColl[i].title + ". " + BooksViewModel.instance.BookArrColl[i].author_disp_type + BooksViewModel.instance.BookArrColl[i].author_name + ". " + AccessibilityViewModel.Instance.BSA_CommonUseArrowKey + ". " +
@@ -706,9 +706,9 @@ namespace WinOfflineReader.View
                             }
                             else if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.DOWNLOAD_COMPLETE.Value)
                             {
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Hidden;
+                                bookListItemView.downloadImg.Visibility = Visibility.Hidden;
+                                bookListItemView.pauseImg.Visibility = Visibility.Hidden;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Hidden;
                                 #region
                                 System.DateTime dateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Local);
                                 dateTime = dateTime.AddSeconds(BooksViewModel.instance.BookArrColl[i].expiry_date);
@@ -718,10 +718,10 @@ namespace WinOfflineReader.View
                                     // A current downloaded book shows the Read button and the New
                                     // status. The expiry text built below goes only into the
                                     // spoken description, not onto the row.
-                                    bsbreatcrumbitemview.download.Content = Properties.Resources.Read;
-                                    bsbreatcrumbitemview.download.IsEnabled = true;
-                                    bsbreatcrumbitemview.status.Text =Properties.Resources.New;
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Blue);
+                                    bookListItemView.download.Content = Properties.Resources.Read;
+                                    bookListItemView.download.IsEnabled = true;
+                                    bookListItemView.status.Text =Properties.Resources.New;
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Blue);
                                     string status = Properties.Resources.Expires_on + dateTime.ToString("yyyy MMM dd");
                                     if (OfflineModel.Instance.Scholar)
                                     {
@@ -748,19 +748,19 @@ namespace WinOfflineReader.View
                                     if (BooksViewModel.instance.BookArrColl[i].status == BookDownloadStatus.EXPIRED.Value
                                          || BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.EXPIRED.Value)
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Expired;
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Expired;
+                                        bookListItemView.status.Text = Properties.Resources.Expired;
+                                        bookListItemView.download.Content = Properties.Resources.Expired;
                                     }
                                     else
                                     {
-                                        bsbreatcrumbitemview.status.Text = Properties.Resources.Removed;
-                                        bsbreatcrumbitemview.download.Content = Properties.Resources.Removed;
+                                        bookListItemView.status.Text = Properties.Resources.Removed;
+                                        bookListItemView.download.Content = Properties.Resources.Removed;
                                     }
-                                    bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Red);
+                                    bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Red);
                                 }
-                                bsbreatcrumbitemview.downloadstatus.Text = "";
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.thumbLogo.Opacity = 1.0;
+                                bookListItemView.downloadstatus.Text = "";
+                                bookListItemView.progressRing.Visibility = Visibility.Hidden;
+                                bookListItemView.thumbLogo.Opacity = 1.0;
 
                                 #endregion
                             }
@@ -777,32 +777,32 @@ namespace WinOfflineReader.View
                                 // values but whose status is expired or removed is handled by the
                                 // earlier branch instead. The button stays disabled for these
                                 // books.
-                                bsbreatcrumbitemview.downloadImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.pauseImg.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.ResumeImg.Visibility = Visibility.Hidden;
+                                bookListItemView.downloadImg.Visibility = Visibility.Hidden;
+                                bookListItemView.pauseImg.Visibility = Visibility.Hidden;
+                                bookListItemView.ResumeImg.Visibility = Visibility.Hidden;
                                 #region
-                                bsbreatcrumbitemview.status.Text = Properties.Resources.Expired;
-                                bsbreatcrumbitemview.download.IsEnabled = false;
+                                bookListItemView.status.Text = Properties.Resources.Expired;
+                                bookListItemView.download.IsEnabled = false;
 
                                 if (BooksViewModel.instance.BookArrColl[i].download_status == BookDownloadStatus.EXPIRED.Value
                                        || BooksViewModel.instance.BookArrColl[i].status == BookDownloadStatus.EXPIRED.Value)
                                 {
-                                    bsbreatcrumbitemview.status.Text = Properties.Resources.Expired;
-                                    bsbreatcrumbitemview.download.Content = Properties.Resources.Expired;
+                                    bookListItemView.status.Text = Properties.Resources.Expired;
+                                    bookListItemView.download.Content = Properties.Resources.Expired;
                                 }
                                 else
                                 {
-                                    bsbreatcrumbitemview.status.Text = Properties.Resources.Removed;
-                                    bsbreatcrumbitemview.download.Content = Properties.Resources.Removed;
+                                    bookListItemView.status.Text = Properties.Resources.Removed;
+                                    bookListItemView.download.Content = Properties.Resources.Removed;
                                 }
 
-                                bsbreatcrumbitemview.statusicon.Fill = new SolidColorBrush(Colors.Red);
-                                bsbreatcrumbitemview.downloadstatus.Text = "";
-                                bsbreatcrumbitemview.progressRing.Visibility = Visibility.Hidden;
-                                bsbreatcrumbitemview.thumbLogo.Opacity = 1.0;
+                                bookListItemView.statusicon.Fill = new SolidColorBrush(Colors.Red);
+                                bookListItemView.downloadstatus.Text = "";
+                                bookListItemView.progressRing.Visibility = Visibility.Hidden;
+                                bookListItemView.thumbLogo.Opacity = 1.0;
                                 #endregion
                             }
-                            bsbreatcrumbview.InnerListView.Items.Add(bsbreatcrumbitemview);
+                            bookListView.InnerListView.Items.Add(bookListItemView);
                         }
                         ContextMenu();
                         // Outer vertical scrolling is turned off and the inner list height is tied
@@ -815,12 +815,12 @@ namespace WinOfflineReader.View
                         // gives 788, and it is as tall as bookRow.
                         if (BookPanel.ActualWidth > 12)
                         {
-                            bsbreatcrumbview.Width = BookPanel.ActualWidth;
-                            bsbreatcrumbview.InnerListView.Width = BookPanel.ActualWidth - 12;
+                            bookListView.Width = BookPanel.ActualWidth;
+                            bookListView.InnerListView.Width = BookPanel.ActualWidth - 12;
                         }
-                        bsbreatcrumbview.InnerListView.HorizontalAlignment = HorizontalAlignment.Left;
-                        bsbreatcrumbview.InnerListView.Height = bookRow.ActualHeight;
-                        BookThumbPanel.Items.Add(bsbreatcrumbview);
+                        bookListView.InnerListView.HorizontalAlignment = HorizontalAlignment.Left;
+                        bookListView.InnerListView.Height = bookRow.ActualHeight;
+                        BookThumbPanel.Items.Add(bookListView);
                     }
 
                 }));
