@@ -216,7 +216,10 @@ namespace WinOfflineReader.Managers
             // fields themselves.
             downloadCompletelyEvent(new BSBookModel() {dams_id = dnldbCmd.dams_id, site_id = dnldbCmd.site_id,download_date=dnldbCmd.download_Date});
 
-            if (OfflineModel.Instance.pub_Name == Resources.zalleNor_Reader && BooksViewModel.Instance.BookArrColl.Any(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id))
+            // The insights read the book's details from the shelf, so a book no longer on it
+            // sends none.
+            BSBookModel book = BooksViewModel.Instance.BookArrColl.FirstOrDefault(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id);
+            if (OfflineModel.Instance.pub_Name == Resources.zalleNor_Reader && book != null)
             {
                 string uid = ""; 
                 // Takes the first account's username, so at least one account must be loaded
@@ -229,8 +232,6 @@ namespace WinOfflineReader.Managers
                 zallenorInsightModel.fileFormat = dnldbCmd.fileformat;
                 zallenorInsightModel.event_type = ZallenorInsightsType.DOWNLOADCOMPLETE.Value;
                 zallenorInsightModel.eventTime = DateConversion.Instance.Millis;           
-                // This block runs only while the book is still in BookArrColl.
-                var book = BooksViewModel.Instance.BookArrColl.FirstOrDefault(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id);
                 // ISBN10 is used unless it is "0" or empty, in which case ISBN13 is used.
                 string isbn = book.ISBN10.ToString();
                 if (isbn == "0" || string.IsNullOrEmpty(isbn))
@@ -253,7 +254,7 @@ namespace WinOfflineReader.Managers
             }
 
             //Insight for scholarstudent portal.
-            if (OfflineModel.Instance.Scholar && BooksViewModel.Instance.BookArrColl.Any(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id))
+            if (OfflineModel.Instance.Scholar && book != null)
             {
                 string uid = "";
                 uid = BookShelfViewModel.Instance.Accounts[0].username;
@@ -266,7 +267,6 @@ namespace WinOfflineReader.Managers
                 scholarInsightModel.FileFormat = dnldbCmd.fileformat;
                 scholarInsightModel.Event_type = ScholarInsightType.DOWNLOADCOMPLETE.Value;
                 scholarInsightModel.EventTime = DateConversion.Instance.Millis;
-                var book = BooksViewModel.Instance.BookArrColl.FirstOrDefault(x => x.dams_id == dnldbCmd.dams_id.ToString() && x.site_id == dnldbCmd.site_id);
                 string isbn = book.ISBN10.ToString();
                 if (isbn == "0" || string.IsNullOrEmpty(isbn))
                     isbn = book.ISBN13.ToString();
