@@ -1116,9 +1116,11 @@ namespace WinOfflineReader.Commands {
 								htbl.Add("isVideoBook", bk);
 								htbl.Add("institution_id", institutionId);
 
-                                if (firstlogin && objDBQuery.bscheckBook(bookId, OfflineModel.Instance.currentSiteID, userID, applyRule, institutionId).Rows.Count == 0)
+                                // One lookup serves both branches: a book the user already holds
+                                // is updated, also on a first login.
+                                DataTable result = objDBQuery.bscheckBook(bookId, OfflineModel.Instance.currentSiteID, userID, applyRule, institutionId);
+                                if (firstlogin && result.Rows.Count == 0)
                                 {
-                                    DataTable result = objDBQuery.bscheckBook(bookId, OfflineModel.Instance.currentSiteID, userID, applyRule, institutionId);
                                     if (result.Rows.Count == 0)
                                     {
                                         Console.WriteLine("First Login ::" + bookId);
@@ -1166,7 +1168,6 @@ namespace WinOfflineReader.Commands {
 								}
                                 else
                                 {
-                                    DataTable result = objDBQuery.bscheckBook(bookId, OfflineModel.Instance.currentSiteID, userID, applyRule, institutionId);
                                     if (result.Rows.Count == 0)
                                     {
                                         Console.WriteLine("Second Login ::" + bookId);
