@@ -483,11 +483,11 @@ namespace WinOfflineReader.Epub
 
                     break;
                 }
-                if (EpubToc.rootFiles.FullPath.Contains("json"))
+                if (EpubToc.rootFiles.FullPath.Split('.')[0].Contains("json"))
                 {
                     // Keeps the text before the first dot and replaces "json" with "opf" in it,
-                    // for example "json/content.json" becomes "opf/content.json". A name with no
-                    // "json" before its first dot comes back unchanged, and the loop never ends.
+                    // for example "json/content.json" becomes "opf/content.json". The new name
+                    // has no "json" before its first dot, so it is tried once and then reported.
                     EpubToc.rootFiles.FullPath = EpubToc.rootFiles.FullPath.Split('.')[0].Replace("json", "opf").ToString() + ".json";
                     continue;
                 }
@@ -677,6 +677,7 @@ namespace WinOfflineReader.Epub
             private set;
         }
         private BackgroundWorker bw;
+        private bool searchAgain;
         private DoWorkEventArgs returnArgs;
         ObservableCollection<ePubSearchModel> searchList;
         private String htmlContent;
@@ -695,8 +696,14 @@ namespace WinOfflineReader.Epub
         }
         private void SearchComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // This fires after a cancel too, with whatever results were found. No new search is
-            // started here, so a term given while busy is never searched.
+            // A search cancelled for a term given while busy starts again here, with the values
+            // execute stored last; only the search of the last term reports its results.
+            if (searchAgain)
+            {
+                searchAgain = false;
+                bw.RunWorkerAsync();
+                return;
+            }
             searchCompletelyEvent(searchList);
         }
         public void execute(string SearchTerm, string htmlContent, long chapterNo)
@@ -704,9 +711,9 @@ namespace WinOfflineReader.Epub
             this.SearchTerm = SearchTerm;
             this.htmlContent = htmlContent;
             this.chapterNo = chapterNo;
-            // The results are cleared on the caller's thread while the worker may still be adding
-            // to the same collection.
-            searchList.Clear();
+            // While a search runs, its worker is adding to the results; it clears them itself when
+            // it starts again.
+            if (!bw.IsBusy) searchList.Clear();
 
             this.Search();
 
@@ -719,6 +726,7 @@ namespace WinOfflineReader.Epub
                 //We are we cancel the current query, the RunWorkerCompleted will fire when we cancel so the async call
                 //will be made there. Because we are setting the “searchTerm” class level the search will use the new
                 //values of the search term.
+                searchAgain = true;
                 bw.CancelAsync();
             }
             else
@@ -733,7 +741,7 @@ namespace WinOfflineReader.Epub
             searchList.Clear();
 
             //* Escape special character: the term is matched as plain text
-            SearchTerm = Regex.Escape(SearchTerm);
+            string SearchTerm = Regex.Escape(this.SearchTerm);
             //* End
             htmlContent = Regex.Replace(htmlContent, @"(\s)\s+", "$1");
             SearchTerm.ToLower().ToString();
@@ -741,7 +749,7 @@ namespace WinOfflineReader.Epub
             int i = mc.Count;
             foreach (Match m in mc)
             {
-
+                if (bw.CancellationPending) { e.Cancel = true; return; }
                 List<int> indxArr = new List<int>();
                 // This rebuilds the full list of whitespace positions for every match, so the work
                 // grows with the number of matches times the content length.
