@@ -150,6 +150,7 @@ namespace WinOfflineReader.Commands
                         UserInfoCommand cmd = new UserInfoCommand();
                         cmd.UID = this.userId;
                         cmd.CompleteEvent += new Complete(cmd_CompleteEvent);
+                        cmd.ErrorEvent += new Error(notifyError);
                         cmd.execute();                       
                     }
                 }
@@ -241,6 +242,7 @@ namespace WinOfflineReader.Commands
                             UserInfoCommand cmd = new UserInfoCommand();
                             cmd.UID = this.userId;
                             cmd.CompleteEvent += new Complete(cmd_CompleteEvent);
+                            cmd.ErrorEvent += new Error(notifyError);
                             cmd.execute();
                         }
                     }
@@ -382,6 +384,7 @@ namespace WinOfflineReader.Commands
                             UserInfoCommand cmd = new UserInfoCommand();
                             cmd.UID = this.userId;
                             cmd.CompleteEvent += new Complete(cmd_CompleteEvent);
+                            cmd.ErrorEvent += new Error(notifyError);
                             cmd.execute();
                         }
                     }

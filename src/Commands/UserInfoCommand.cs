@@ -27,10 +27,14 @@ namespace WinOfflineReader.Commands
         }
         private void resultHandler(UserInfoResponseJParser response)
         {
+            RESTService.Instance.UserInfoCompletedEvent -= resultHandler;
             if (response != null)
             {
-                RESTService.Instance.UserInfoCompletedEvent -= resultHandler;
                 notifyComplete(response, null);
+            }
+            else
+            {
+                notifyError(Properties.Resources.Error + ".....");
             }
         }
     }

@@ -155,6 +155,7 @@ namespace WinOfflineReader.Commands
 						UserInfoCommand command = new UserInfoCommand();
 						command.UID = userId;
 						command.CompleteEvent += cmd_CompleteEvent;
+						command.ErrorEvent += notifyError;
 						command.execute();
 					}
 				}
@@ -238,6 +239,7 @@ namespace WinOfflineReader.Commands
 						UserInfoCommand command = new UserInfoCommand();
 						command.UID = userId;
 						command.CompleteEvent += cmd_CompleteEvent;
+						command.ErrorEvent += notifyError;
 						command.execute();
 					}
 				}
@@ -359,6 +361,7 @@ namespace WinOfflineReader.Commands
 						UserInfoCommand command = new UserInfoCommand();
 						command.UID = userId;
 						command.CompleteEvent += cmd_CompleteEvent;
+						command.ErrorEvent += notifyError;
 						command.execute();
 					}
 				}

@@ -29,11 +29,14 @@ namespace WinOfflineReader.Commands
         }
         private void resultHandler(UserInfoResponseJParser response)
         {
-            // A null response leaves the handler attached and raises nothing.
+            RESTService.Instance.UserInfoCompletedEvent -= new RESTService.UserInfoCompletedEventHandler(resultHandler);
             if (response != null)
             {
-                RESTService.Instance.UserInfoCompletedEvent -= new RESTService.UserInfoCompletedEventHandler(resultHandler);
                 notifyComplete(response, null);
+            }
+            else
+            {
+                notifyError(Properties.Resources.Error + ".....");
             }
         }
     }
