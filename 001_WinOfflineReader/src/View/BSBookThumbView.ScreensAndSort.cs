@@ -357,7 +357,7 @@ namespace WinOfflineReader.View
             // citem must be refreshed before GetBooks, which receives it.
             addAccountModel();
             // The sort key is the displayed text, then mapped to a fixed English key when it
-            // matches a localized resource. Book_Format also maps to "Expiry Date".
+            // matches a localized resource.
             OfflineModel.Instance.sortKey = allBooks.Text;
             if (allBooks.Text.ToString() == Properties.Resources.All_Books.ToString()) OfflineModel.Instance.sortKey = allBooks.Text.ToString();
             else if (allBooks.Text.ToString() == Properties.Resources.Title_AZ.ToString()) OfflineModel.Instance.sortKey = "Title (A-Z)";
@@ -366,7 +366,7 @@ namespace WinOfflineReader.View
             else if (allBooks.Text.ToString() == Properties.Resources.Most_Read.ToString()) OfflineModel.Instance.sortKey = "Most Read";
             else if (allBooks.Text.ToString() == Properties.Resources.Last_Read.ToString()) OfflineModel.Instance.sortKey = "Last Read";
             else if (allBooks.Text.ToString() == Properties.Resources.Expiry_Date.ToString()) OfflineModel.Instance.sortKey = "Expiry Date";
-            else if (allBooks.Text.ToString() == Properties.Resources.Book_Format.ToString()) OfflineModel.Instance.sortKey = "Expiry Date";
+            else if (allBooks.Text.ToString() == Properties.Resources.Book_Format.ToString()) OfflineModel.Instance.sortKey = "Book Format";
             BooksViewModel.instance.GetBooks(OfflineModel.Instance.ShelvesEvent, citem);
             BooksView(OfflineModel.Instance.BookView);
 
@@ -480,7 +480,7 @@ namespace WinOfflineReader.View
                             else if (allBooks.SelectedValue.ToString() == Properties.Resources.Most_Read.ToString()) OfflineModel.Instance.sortKey = "Most Read";
                             else if (allBooks.SelectedValue.ToString() == Properties.Resources.Last_Read.ToString()) OfflineModel.Instance.sortKey = "Last Read";
                             else if (allBooks.SelectedValue.ToString() == Properties.Resources.Expiry_Date.ToString()) OfflineModel.Instance.sortKey = "Expiry Date";
-                            else if (allBooks.SelectedValue.ToString() == Properties.Resources.Book_Format.ToString()) OfflineModel.Instance.sortKey = "Expiry Date";
+                            else if (allBooks.SelectedValue.ToString() == Properties.Resources.Book_Format.ToString()) OfflineModel.Instance.sortKey = "Book Format";
                         }
 
                         // Under this branding the downloaded-books shelf is reloaded as the
