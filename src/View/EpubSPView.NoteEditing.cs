@@ -94,7 +94,7 @@ namespace WinOfflineReader.View
                 }
                 catch
                 {
-
+                    return;
                 }
 
                 // Persist epub highlight to DB

@@ -226,7 +226,7 @@ namespace WinOfflineReader.View
                             string result;
                             string xy = "";
                             nsISupports js;
-                            if (heading.TagName == "DIV")
+                            if (heading.TagName == "DIV" && heading.GetElementsByTagName("IMG").Length > 0)
                             {
                                 js = (nsISupports)((GeckoDomDocument)browser.Document).GetHtmlElementById(currChapterPosition).GetElementsByTagName("IMG")[0].DomObject;
                             }
@@ -633,10 +633,11 @@ namespace WinOfflineReader.View
                         double d1 = ((ReaderView)((Offline)System.Windows.Application.Current.MainWindow).ViewGrid.Children[0]).doc.epubsp.browser.Width * scrollValue;
                         browser.Window.ScrollTo(Convert.ToInt32(d1), 0);
                         scrollValue++;
-                        // startOffset and endOffset are fractions of the chapter's scroll width,
-                        // clamped to 1. With width 900, margin 40, scrollValue 3 and scroll width
-                        // 4700: start = 940 * 3 / 4700 = 0.6 and end = 940 * 4 / 4700 = 0.8.
-                        double startOffset1 = (((ReaderView)((Offline)System.Windows.Application.Current.MainWindow).ViewGrid.Children[0]).doc.epubsp.browser.Width + OfflineModel.Instance.epubMargin) * scrollValue;
+                        // startOffset and endOffset are fractions of the chapter's scroll width
+                        // that bound the page now shown, clamped to 1, as in prevPage. With width
+                        // 900, margin 40, scrollValue 3 and scroll width 4700: start = 940 * 2 /
+                        // 4700 = 0.4 and end = 940 * 3 / 4700 = 0.6.
+                        double startOffset1 = (((ReaderView)((Offline)System.Windows.Application.Current.MainWindow).ViewGrid.Children[0]).doc.epubsp.browser.Width + OfflineModel.Instance.epubMargin) * (scrollValue - 1);
                         OfflineModel.Instance.startOffset = startOffset1 / ((GeckoDomDocument)browser.Document).DocumentElement.ScrollWidth;
                         if (OfflineModel.Instance.startOffset >= 1)
                         {
@@ -645,7 +646,7 @@ namespace WinOfflineReader.View
                         }
                         else
                         {
-                            double endOffset = (((ReaderView)((Offline)System.Windows.Application.Current.MainWindow).ViewGrid.Children[0]).doc.epubsp.browser.Width + OfflineModel.Instance.epubMargin) * (scrollValue + 1);
+                            double endOffset = (((ReaderView)((Offline)System.Windows.Application.Current.MainWindow).ViewGrid.Children[0]).doc.epubsp.browser.Width + OfflineModel.Instance.epubMargin) * scrollValue;
                             OfflineModel.Instance.endOffset = endOffset / ((GeckoDomDocument)browser.Document).DocumentElement.ScrollWidth;
                         }
                     }

@@ -413,8 +413,9 @@ namespace WinOfflineReader.View
                 // be a later chapter. With chapters at pages 12 and 25 and curPage 20, page 25
                 // wins (distance 5 against 8). The cast to long drops the .1, so a subsection ties
                 // with a chapter on the same page. OrderBy is stable, so the chapter wins that tie
-                // because it was added first.
-                KeyValuePair<float, string> item1 = PageList.OrderBy(x => Math.Abs((long)x.Key - curPage)).First();
+                // because it was added first. A PDF without bookmarks has no entries and reports an
+                // empty chapter title, as the EPUB reader does for a chapter without one.
+                KeyValuePair<float, string> item1 = PageList.OrderBy(x => Math.Abs((long)x.Key - curPage)).DefaultIfEmpty(new KeyValuePair<float, string>(0, "CH::")).First();
                 var InsightData = new ScholarInsightModel();
 
                 var submenu = "";
