@@ -1282,7 +1282,7 @@ namespace WinOfflineReader.View
             }
 
             // More than one tenant opens the chooser, and exactly one goes straight to its
-            // password screen. With none, PublisherList[0] throws ArgumentOutOfRangeException.
+            // password screen. With none, an unknown error is shown.
             if( GetBooksViewModel.Instance.PublisherList.Count > 1 )
             {
                 this.DataContext = GetBooksViewModel.Instance.PublisherList;
@@ -1290,7 +1290,7 @@ namespace WinOfflineReader.View
                 LoadScholarTenantScreen( GetBooksViewModel.Instance.PublisherList );
 
             }
-            else
+            else if( GetBooksViewModel.Instance.PublisherList.Count == 1 )
             {
                 OfflineModel.Instance.TenantId = GetBooksViewModel.Instance.PublisherList[0].accountId;
                 OfflineModel.Instance.pub_SiteId = OfflineModel.Instance.TenantId;
@@ -1300,6 +1300,10 @@ namespace WinOfflineReader.View
                     BSToolBar.Instance.TenantLogo.Source = new BitmapImage(new Uri(GetBooksViewModel.Instance.PublisherList[0].logoUrl));
                 }
                 LoadScholarPasswordScreen( GetBooksViewModel.Instance.PublisherList[0] );
+            }
+            else
+            {
+                ScholarLogin_ErrorEvent( WinOfflineReader.Properties.Resources.Error_Unknown );
             }
 
         }

@@ -237,7 +237,7 @@ namespace WinOfflineReader.View
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
             // Stopped on the first tick so each timer runs the load once.
-            dispatcherTimer.Stop();
+            ((DispatcherTimer)sender).Stop();
             DBQueryManager.Instance.bsGetSearchAllBooks();
         }
 
@@ -888,6 +888,10 @@ namespace WinOfflineReader.View
             {
 
                 Console.WriteLine("Now here To Blank Search");
+                if (lstBooks.Count == 0)
+                {
+                    lstBooks = BooksViewModel.Instance.SearchBooksColl.ToList();
+                }
                 if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.DOWNLOADEDBOOKS.Value)
                     BooksViewModel.instance.AllBooksCount = lstBooks.Count;
                 else if (OfflineModel.Instance.ShelvesEvent == ShelvesEvent.VIDEOBOOKS.Value)
